@@ -1,0 +1,55 @@
+using System.CodeDom.Compiler;
+using CRM.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CRM.Pages {
+	public partial class CatalogCompanies : ContentPage {
+		[GeneratedCode ("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")] private ContentPage root;
+		[GeneratedCode ("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")] private SelectAllEntry quantity;
+		private void __InitComponentRuntime ()
+		{
+			this.LoadFromXaml (typeof (CatalogCompanies));
+			root = this.FindByName<ContentPage> ("root");
+			quantity = this.FindByName<SelectAllEntry> ("quantity");
+		}
+		private sealed class amw
+		{
+			internal object[] parentValues;
+			internal CatalogCompanies root;
+			public amw ()
+			{
+			}
+			internal object LoadDataTemplate ()
+			{
+				var grid = new Grid {
+					RowSpacing = 5d,
+					ColumnSpacing = 3d,
+					Padding = new Thickness (3d, 3d, 3d, 3d)
+				};
+				grid.RowDefinitions.Add (new RowDefinition { Height = GridLength.Auto });
+				grid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (8d, GridUnitType.Star) });
+				grid.ColumnDefinitions.Add (new ColumnDefinition { Width = GridLength.Auto });
+
+				var companyLabel = new Label {
+					FontSize = Device.GetNamedSize (NamedSize.Medium, typeof (Label)),
+					FontAttributes = FontAttributes.Bold | FontAttributes.Italic
+				};
+				Grid.SetRow (companyLabel, 0);
+				Grid.SetColumn (companyLabel, 0);
+				companyLabel.SetBinding (Label.TextProperty, "CompanyName");
+				grid.Children.Add (companyLabel);
+
+				return new ViewCell { View = grid };
+			}
+		}
+		private sealed partial class amx
+		{
+			internal object[] parentValues;
+			internal CatalogCompanies root;
+			public amx ()
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CRM.Pages
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class DeliveriesDetail : ContentPage
+	{
+        public DeliveriesDetail()
+		{
+			InitializeComponent ();
+		}
+
+        private async void btnClose_Clicked(object sender, EventArgs e)
+        {
+            // Assumes the page was shown modally; PopModalAsync closes it and returns to the
+            // calling page.
+            await this.Navigation.PopModalAsync();
+        }
+    }
+}

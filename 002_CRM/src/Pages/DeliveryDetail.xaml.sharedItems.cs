@@ -1,0 +1,48 @@
+using System;
+using SignaturePad.Forms;
+using CRM.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using CRM.Extensions;
+using FFImageLoading.Forms;
+using Newtonsoft.Json;
+using CRM.Data;
+using CRM.Base;
+
+namespace CRM.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DeliveryDetail : ContentPage
+    {
+        public SignaturePadView signature;
+        public Controls.CustomMap Map;
+        public DeliveryDetail(object model)
+        {
+            // Must run first, because map and signaturePad are only set once the XAML has loaded.
+            InitializeComponent();
+            Map = map;
+            signature = signaturePad;
+            // The model may be either view model type; if it is neither, or has no location, the
+            // map stays without pins.
+            DeliveriesOutboundViewModel m = (model as DeliveriesOutboundViewModel);
+            if (m != null && m.CurrentLocation != null)
+            {
+                Map.ClearPins();
+                // Label is set here as well as passed to the pin. Latitude and Longitude must both
+                // hold values.
+                Map.AddPin(m.CurrentLocation.Latitude.Value, m.CurrentLocation.Longitude.Value, Label = m.CurrentLocation.Marker);
+            }
+
+            DeliveriesOutboundResourceViewModel m1 = (model as DeliveriesOutboundResourceViewModel);
+            if (m1 != null && m1.CurrentLocation != null)
+            { 
+                // Only the resource view model gets a reference back to this page.
+                m1.deliveryPage = this;
+                Map.ClearPins();
+                Map.AddPin(m1.CurrentLocation.Latitude.Value, m1.CurrentLocation.Longitude.Value, Label = m1.CurrentLocation.Marker);
+            }
+            BindingContext = model;
+        }
+        public String Label { get; }
+    }
+}

@@ -1,0 +1,27 @@
+using Xamarin.Forms;
+
+namespace CRM.Pages {
+    
+    
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class NoInternet : Xamarin.Forms.ContentPage {
+        
+        public NoInternet() {
+            this.InitializeComponent();
+        }
+        
+        protected override bool OnBackButtonPressed()
+        {
+            if (this.Navigation.NavigationStack.Count > 1)
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    this.Navigation.PopAsync();
+                });
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using CRM.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CRM.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PaymentIn : ContentPage
+    {
+        /// <summary>
+        /// Page content comes from the compiled XAML.
+        /// </summary>
+        public PaymentIn()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            // A new view model is built on every appearance, so state from a previous visit is
+            // discarded each time.
+            BindingContext = new PaymentInViewModel(this);
+
+            base.OnAppearing();
+        }
+    }
+}

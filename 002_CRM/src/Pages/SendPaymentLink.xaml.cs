@@ -1,0 +1,21 @@
+using CRM.Shared.Constants;
+using CRM.Views;
+using CRM.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static CRM.Shared.InfiniteScrolling.QueryableListDataModel;
+
+namespace CRM.Pages
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class SendPaymentLink : BackSensePage
+	{
+		public SendPaymentLink()
+		{
+			InitializeComponent();
+			// Item-row commands bind through x:Reference root, so they resolve against this view
+			// model.
+			BindingContext = new PaymentLinkViewModel(this);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CRM.Services
+{
+    /// <summary>
+    /// Carries no data; only its presence on a member matters.
+    /// </summary>
+    public class CurrencyAttribute : Attribute
+    {
+    }
+}
