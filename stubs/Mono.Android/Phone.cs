@@ -24,8 +24,26 @@ namespace StandIn
         /// <summary>The folder that holds the phone's storage: the app's files, its personal folder and public Downloads.</summary>
         public static string StorageDir { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "crm-phone");
 
+        /// <summary>The app installed on the phone, as its manifest names it.</summary>
+        public static string PackageName { get; set; } = "in.prompt.livecommerce";
+
+        /// <summary>The installed app's version name.</summary>
+        public static string VersionName { get; set; } = "1.0";
+
+        /// <summary>Whether the user let the app draw over other apps.</summary>
+        public static bool DrawOverlays { get; set; } = true;
+
+        static (double Latitude, double Longitude)? position;
+
         /// <summary>The phone's position; null while GPS is off.</summary>
-        public static (double Latitude, double Longitude)? Position { get; set; }
+        public static (double Latitude, double Longitude)? Position
+        {
+            get => position;
+            set { position = value; PositionChanged?.Invoke(); }
+        }
+
+        /// <summary>Raised when the phone gets a new position or GPS goes off.</summary>
+        public static event Action PositionChanged;
 
         /// <summary>Whether the phone has a network.</summary>
         public static bool Online { get; set; } = true;
@@ -58,7 +76,21 @@ namespace StandIn
             return true;
         }
 
-        /// <summary>Raised when a question is put to the user.</summary>
+        /// <summary>The app takes back a question it put (a dialog dismissed, an overlay removed): it ends unanswered, with null.</summary>
+        public static void Withdraw(Task<string> asked)
+        {
+            Prompt prompt;
+            lock (open)
+            {
+                prompt = open.Find(p => p.Answer.Task == asked);
+                if (prompt == null) return;
+                open.Remove(prompt);
+            }
+            prompt.Answer.TrySetResult(null);
+            Changed?.Invoke();
+        }
+
+        /// <summary>Raised when a question is put to the user or taken back.</summary>
         public static event Action Changed;
 
         /// <summary>What leaves the app (an intent to another app, a call, an e-mail) as the phone shows it.</summary>
