@@ -240,4 +240,6 @@ namespace Android.Content
         public DialogClickEventArgs(int which) { Which = which; }
         public int Which { get; }
     }
+
+    public abstract class ContentProvider : Java.Lang.Object { }
 }
