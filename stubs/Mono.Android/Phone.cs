@@ -62,6 +62,15 @@ namespace StandIn
             return prompt.Answer.Task;
         }
 
+        /// <summary>Asks the user to type a text; the task ends with the text, or with the button pressed instead.</summary>
+        public static Task<string> AskText(string title, string message, params string[] buttons)
+        {
+            var prompt = new Prompt { Title = title, Message = message, Buttons = buttons, TakesText = true };
+            lock (open) open.Add(prompt);
+            Changed?.Invoke();
+            return prompt.Answer.Task;
+        }
+
         /// <summary>The user answers the newest open question.</summary>
         public static bool Answer(string buttonOrText)
         {
