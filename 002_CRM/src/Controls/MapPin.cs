@@ -1,4 +1,3 @@
-using CRM.Model;
 using Xamarin.Forms.Maps;
 
 namespace  CRM.Controls
