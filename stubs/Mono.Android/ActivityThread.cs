@@ -25,9 +25,14 @@ namespace StandIn
         /// <summary>Starts the app's process: the calling thread becomes its main thread; creates the Application and calls OnCreate.</summary>
         public static T StartApplication<T>() where T : Application
         {
+            // A new process: nothing of an earlier one is left queued, scheduled or running.
             if (!MainLoop.IsMainThread) MainLoop.Attach();
+            MainLoop.Clear();
+            ContextImpl.Instance.NewProcess();
+            PendingIntent.NewProcess();
             lock (activities) activities.Clear();
             lock (services) services.Clear();
+            Pending.Clear();
             var ctor = typeof(T).GetConstructor(new[] { typeof(IntPtr), typeof(JniHandleOwnership) });
             var app = ctor != null
                 ? (T)ctor.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer })

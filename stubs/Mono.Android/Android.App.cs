@@ -261,6 +261,11 @@ namespace Android.App
 
         PendingIntent((int, string) key, Intent intent) { this.key = key; this.intent = intent; }
 
+        internal static void NewProcess()
+        {
+            lock (live) live.Clear();
+        }
+
         /// <summary>Null with NoCreate when none exists for this request code and target.</summary>
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {

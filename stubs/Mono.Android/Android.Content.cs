@@ -74,6 +74,11 @@ namespace Android.Content
             }
         }
 
+        internal void NewProcess()
+        {
+            lock (services) services.Clear();
+        }
+
         public override string PackageName => StandIn.Phone.PackageName;
         public override PackageManager PackageManager => packageManager;
         public override ApplicationInfo ApplicationInfo => new ApplicationInfo(PackageName);

@@ -129,6 +129,12 @@ namespace StandIn
             SynchronizationContext.SetSynchronizationContext(new Context());
         }
 
+        /// <summary>Drops everything queued: the app's process ends.</summary>
+        internal static void Clear()
+        {
+            lock (gate) queue.Clear();
+        }
+
         public static void Post(Action work, TimeSpan delay = default)
         {
             lock (gate)
