@@ -7,7 +7,6 @@ using CRM.ViewModels;
 using CRM.Repository;
 using CRM.Views;
 
-using Color = CRM.Helpers.Color;
 using CRM.Helpers;
 using CRM.CrossDevice;
 
@@ -172,7 +171,7 @@ namespace CRM.Pages
 
                 var profileHeader = new Label
                 {
-                    TextColor = Color.DarkGray.ToFormsColor(),
+                    TextColor = Color.DarkGray,
                     Text = CRMApp.User.Name ?? CRMApp.User.Username,
                     FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label))
                 };

@@ -3,7 +3,6 @@ using CRM.Views;
 using CRM.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static CRM.Shared.InfiniteScrolling.QueryableListDataModel;
 
 namespace CRM.Pages
 {

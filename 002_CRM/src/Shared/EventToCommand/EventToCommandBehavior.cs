@@ -1,0 +1,122 @@
+using System;
+using System.Reflection;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace CRM.Shared.EventToCommand
+{
+    /// <summary>
+    /// Runs Command when the view raises the event named EventName. The command gets CommandParameter
+    /// when set, else the event's args through EventArgsConverter, else the args themselves.
+    /// </summary>
+    public class EventToCommandBehavior : Behavior<View>
+    {
+        public static readonly BindableProperty EventNameProperty = BindableProperty.Create("EventName", typeof(string), typeof(EventToCommandBehavior), null, propertyChanged: OnEventNameChanged);
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(EventToCommandBehavior), null);
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(EventToCommandBehavior), null);
+        public static readonly BindableProperty EventArgsConverterProperty = BindableProperty.Create("EventArgsConverter", typeof(IValueConverter), typeof(EventToCommandBehavior), null);
+
+        public string EventName
+        {
+            set { SetValue(EventNameProperty, value); }
+            get { return (string)GetValue(EventNameProperty); }
+        }
+
+        public ICommand Command
+        {
+            set { SetValue(CommandProperty, value); }
+            get { return (ICommand)GetValue(CommandProperty); }
+        }
+
+        public object CommandParameter
+        {
+            set { SetValue(CommandParameterProperty, value); }
+            get { return GetValue(CommandParameterProperty); }
+        }
+
+        public IValueConverter EventArgsConverter
+        {
+            set { SetValue(EventArgsConverterProperty, value); }
+            get { return (IValueConverter)GetValue(EventArgsConverterProperty); }
+        }
+
+        View associatedObject;
+        EventInfo eventInfo;
+        Delegate eventHandler;
+
+        protected override void OnAttachedTo(View bindable)
+        {
+            base.OnAttachedTo(bindable);
+            associatedObject = bindable;
+            // Bindings on the behavior resolve against the view's view model.
+            BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += OnViewBindingContextChanged;
+            RegisterEvent(EventName);
+        }
+
+        protected override void OnDetachingFrom(View bindable)
+        {
+            DeregisterEvent();
+            bindable.BindingContextChanged -= OnViewBindingContextChanged;
+            associatedObject = null;
+            BindingContext = null;
+            base.OnDetachingFrom(bindable);
+        }
+
+        void OnViewBindingContextChanged(object sender, EventArgs e)
+        {
+            BindingContext = associatedObject.BindingContext;
+        }
+
+        static void OnEventNameChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var behavior = (EventToCommandBehavior)bindable;
+            if (behavior.associatedObject == null)
+            {
+                return;
+            }
+            behavior.DeregisterEvent();
+            behavior.RegisterEvent((string)newValue);
+        }
+
+        void RegisterEvent(string name)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                return;
+            }
+            eventInfo = associatedObject.GetType().GetRuntimeEvent(name)
+                ?? throw new ArgumentException($"EventToCommandBehavior: no event '{name}' on {associatedObject.GetType().Name}");
+            var invoke = typeof(EventToCommandBehavior).GetTypeInfo().GetDeclaredMethod(nameof(OnEvent));
+            eventHandler = invoke.CreateDelegate(eventInfo.EventHandlerType, this);
+            eventInfo.AddEventHandler(associatedObject, eventHandler);
+        }
+
+        void DeregisterEvent()
+        {
+            if (eventInfo != null && eventHandler != null)
+            {
+                eventInfo.RemoveEventHandler(associatedObject, eventHandler);
+            }
+            eventInfo = null;
+            eventHandler = null;
+        }
+
+        void OnEvent(object sender, EventArgs eventArgs)
+        {
+            if (Command == null)
+            {
+                return;
+            }
+            object parameter = CommandParameter;
+            if (parameter == null)
+            {
+                parameter = EventArgsConverter != null ? EventArgsConverter.Convert(eventArgs, typeof(object), null, null) : eventArgs;
+            }
+            if (Command.CanExecute(parameter))
+            {
+                Command.Execute(parameter);
+            }
+        }
+    }
+}
