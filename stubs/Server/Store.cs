@@ -106,7 +106,7 @@ public sealed class Store
 
     public Store(string dataFile)
     {
-        Root = JsonNode.Parse(File.ReadAllText(dataFile)).AsObject();
+        Root = JsonNode.Parse(File.ReadAllText(dataFile), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject();
         J.Walk(Root, J.ResolveRelative);
         foreach (var name in new[] { "Users", "Mappings", "Products", "PaymentAccounts" })
             foreach (var o in All(name).Where(o => o["Id"] == null)) o.Set("Id", NextId(name));
