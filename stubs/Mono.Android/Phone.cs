@@ -27,8 +27,12 @@ namespace StandIn
         /// <summary>The phone's position; null while GPS is off.</summary>
         public static (double Latitude, double Longitude)? Position { get; set; }
 
-        /// <summary>Whether the phone has a network.</summary>
-        public static bool Online { get; set; } = true;
+        static bool online = true;
+
+        /// <summary>Whether the phone has a network; a change raises OnlineChanged.</summary>
+        public static bool Online { get => online; set { if (online == value) return; online = value; OnlineChanged?.Invoke(); } }
+
+        public static event Action OnlineChanged;
 
         static readonly List<Prompt> open = new List<Prompt>();
 
