@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace CRM.Helpers
 {
-    public static class Models
+    namespace Models
     {
         public class ZenvovoCompany
         {

@@ -8,10 +8,19 @@ namespace CRM.Services.Api
     public static class ApiCommon
     {
         public static string CachedUrl = string.Empty;
+
+        /// <summary>
+        /// The back-end's address from the CRM_SERVER setting, ending in a slash; null when unset.
+        /// When set it comes before the host request and every built-in host name.
+        /// </summary>
+        public static string Server() => string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CRM_SERVER")) ? null : Environment.GetEnvironmentVariable("CRM_SERVER").TrimEnd('/') + "/";
+
         public static async Task<string> GetUrl(string Key, string url = "http://lb.example:9000/")
         {
             try
             {
+                if (Server() != null) return Server();
+
                 if (!string.IsNullOrEmpty(CachedUrl))
                 {
                     return CachedUrl;

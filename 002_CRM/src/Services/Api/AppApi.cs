@@ -17,7 +17,7 @@ namespace CRM.Services.Api
             {
                 var m = new ApiClient();
                 m.AddUrlParameter("Package", Package);
-                var _url = defaultUrl;
+                var _url = ApiCommon.Server() ?? defaultUrl;
                 if (string.IsNullOrEmpty(_url))
                 {
                     _url = defaultUrl;

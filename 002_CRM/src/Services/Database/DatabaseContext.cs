@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
 using SQLite;
 using Notification = CRM.Repositories.Notification;
+using Preserve = Xamarin.Forms.Internals.PreserveAttribute;
 
 namespace CRM.Services.Database
 {
