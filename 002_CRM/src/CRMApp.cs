@@ -16,6 +16,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
+using User = CRM.Repositories.User;
 
 namespace CRM
 {

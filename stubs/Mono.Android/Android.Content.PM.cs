@@ -22,6 +22,12 @@ namespace Android.Content.PM
             public NameNotFoundException(string name) : base(name) { }
         }
 
+        public const string FeatureTelephony = "android.hardware.telephony";
+        public const string FeatureLocationGps = "android.hardware.location.gps";
+
+        /// <summary>The phone makes calls and has a GPS.</summary>
+        public virtual bool HasSystemFeature(string name) => name == FeatureTelephony || name == FeatureLocationGps;
+
         /// <summary>Only the app itself is installed.</summary>
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {

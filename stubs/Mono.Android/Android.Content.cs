@@ -16,6 +16,7 @@ namespace Android.Content
         public const string AlarmService = "alarm";
         public const string JobSchedulerService = "jobscheduler";
         public const string LocationService = "location";
+        public const string BatteryService = "batterymanager";
         public const string TelephonyService = "phone";
         public const string WindowService = "window";
 
@@ -98,6 +99,7 @@ namespace Android.Content
                         JobSchedulerService => new Android.App.Job.JobScheduler(),
                         LocationService => new Android.Locations.LocationManager(),
                         WindowService => new Android.Views.WindowManager(),
+                        BatteryService => new Android.OS.BatteryManager(),
                         _ => null,
                     };
                     if (service != null) services[name] = service;
@@ -140,6 +142,8 @@ namespace Android.Content
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionCall = "android.intent.action.CALL";
+        public const string ActionDial = "android.intent.action.DIAL";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string ExtraEmail = "android.intent.extra.EMAIL";

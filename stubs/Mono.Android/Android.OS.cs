@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.OS: Bundle, Build (this phone's identity), Environment (folders under
-// the phone's storage), StatFs (the real disk's numbers), SystemClock, IBinder, IParcelable, WakeLockFlags.
+// the phone's storage), StatFs (the real disk's numbers), SystemClock, IBinder, IParcelable, WakeLockFlags,
+// BatteryManager (the phone's charge).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,6 +89,15 @@ namespace Android.OS
         public virtual int BlockSize => blockSize;
         public virtual int BlockCount => (int)Math.Min(int.MaxValue, drive.TotalSize / blockSize);
         public virtual int AvailableBlocks => (int)Math.Min(int.MaxValue, drive.AvailableFreeSpace / blockSize);
+    }
+
+    public enum BatteryProperty { Capacity = 4 }
+
+    public class BatteryManager : Java.Lang.Object
+    {
+        internal BatteryManager() { }
+
+        public virtual int GetIntProperty(int id) => id == (int)BatteryProperty.Capacity ? StandIn.Phone.BatteryPercent : int.MinValue;
     }
 
     public static class SystemClock

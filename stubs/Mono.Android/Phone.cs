@@ -30,6 +30,9 @@ namespace StandIn
         /// <summary>The installed app's version name.</summary>
         public static string VersionName { get; set; } = "1.0";
 
+        /// <summary>The battery's charge in percent.</summary>
+        public static int BatteryPercent { get; set; } = 100;
+
         /// <summary>Whether the user let the app draw over other apps.</summary>
         public static bool DrawOverlays { get; set; } = true;
 
