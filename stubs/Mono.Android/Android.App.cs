@@ -81,6 +81,16 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 
+        /// <summary>The phone asks the user; the answer comes back through OnRequestPermissionsResult on the main thread.</summary>
+        public void RequestPermissions(string[] permissions, int requestCode)
+        {
+            Phone.Ask("Permission", "Allow the app: " + string.Join(", ", permissions) + "?", "Allow", "Deny").ContinueWith(answer =>
+            {
+                var result = answer.Result == "Allow" ? Permission.Granted : Permission.Denied;
+                MainLoop.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => result).ToArray()));
+            });
+        }
+
         public virtual void Finish()
         {
             if (IsFinishing) return;

@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials' Permissions: a request is put to the phone's user (StandIn.Phone.Ask),
-// who allows or denies it; an allowed permission stays granted, as Android keeps it.
+// Stand-in for Xamarin.Essentials' Permissions: a request goes through the activity given to Platform.Init, whose
+// phone asks the user; an allowed permission stays granted, as Android keeps it.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -12,13 +12,13 @@ namespace Xamarin.Essentials
     {
         public abstract class BasePermission
         {
-            /// <summary>What the app asks to do, as the phone's dialog words it.</summary>
-            protected internal abstract string Purpose { get; }
+            /// <summary>The Android permission asked for.</summary>
+            protected internal abstract string AndroidPermission { get; }
         }
 
-        public class StorageWrite : BasePermission { protected internal override string Purpose => "access photos, media and files on your device"; }
-        public class Phone : BasePermission { protected internal override string Purpose => "make and manage phone calls"; }
-        public class LocationWhenInUse : BasePermission { protected internal override string Purpose => "access this device's location"; }
+        public class StorageWrite : BasePermission { protected internal override string AndroidPermission => "android.permission.WRITE_EXTERNAL_STORAGE"; }
+        public class Phone : BasePermission { protected internal override string AndroidPermission => "android.permission.CALL_PHONE"; }
+        public class LocationWhenInUse : BasePermission { protected internal override string AndroidPermission => "android.permission.ACCESS_FINE_LOCATION"; }
 
         static readonly HashSet<Type> granted = new HashSet<Type>();
 
@@ -30,8 +30,7 @@ namespace Xamarin.Essentials
         public static async Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
             if (await CheckStatusAsync<TPermission>() == PermissionStatus.Granted) return PermissionStatus.Granted;
-            var answer = await StandIn.Phone.Ask("Permission", $"Allow this app to {new TPermission().Purpose}?", "Allow", "Deny");
-            if (answer != "Allow") return PermissionStatus.Denied;
+            if (!await Platform.RequestPermission(new TPermission().AndroidPermission)) return PermissionStatus.Denied;
             lock (granted) granted.Add(typeof(TPermission));
             return PermissionStatus.Granted;
         }
