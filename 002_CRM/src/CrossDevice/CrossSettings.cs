@@ -17,7 +17,7 @@ namespace CRM.CrossDevice
         readonly object gate = new object();
 
         static string FilePath(string fileName) =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), (fileName ?? "Settings") + ".json");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify), (fileName ?? "Settings") + ".json");
 
         static Dictionary<string, JToken> Load(string fileName) =>
             File.Exists(FilePath(fileName)) ? JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(FilePath(fileName))) : new Dictionary<string, JToken>();
