@@ -30,6 +30,9 @@ namespace StandIn
         /// <summary>The installed app's version name.</summary>
         public static string VersionName { get; set; } = "1.0";
 
+        /// <summary>The battery's charge in percent.</summary>
+        public static int BatteryPercent { get; set; } = 100;
+
         /// <summary>Whether the user let the app draw over other apps.</summary>
         public static bool DrawOverlays { get; set; } = true;
 
@@ -45,8 +48,12 @@ namespace StandIn
         /// <summary>Raised when the phone gets a new position or GPS goes off.</summary>
         public static event Action PositionChanged;
 
-        /// <summary>Whether the phone has a network.</summary>
-        public static bool Online { get; set; } = true;
+        static bool online = true;
+
+        /// <summary>Whether the phone has a network; a change raises OnlineChanged.</summary>
+        public static bool Online { get => online; set { if (online == value) return; online = value; OnlineChanged?.Invoke(); } }
+
+        public static event Action OnlineChanged;
 
         static readonly List<Prompt> open = new List<Prompt>();
 
