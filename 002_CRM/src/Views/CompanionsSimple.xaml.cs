@@ -1,4 +1,3 @@
-using CRM.Constant;
 using CRM.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
