@@ -560,6 +560,9 @@ namespace CRM.Helpers
             public string ProductPack { get; set; }
             public string CompanyName { get; set; }
             public string GenericName { get; set; }
+            // The lowercased name, which the order screen's contains search looks in.
+            [JsonIgnore]
+            public string NormalizedDesc => (ProductName ?? string.Empty).ToLower();
 
             public double? PTS { get; set; }
             public double? PTR { get; set; }

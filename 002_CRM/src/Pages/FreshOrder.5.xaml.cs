@@ -16,7 +16,7 @@ namespace CRM.Pages
 		/// Builds one order-line row. Its BindingContext is the order line, so plain paths bind to
 		/// the line and paths with source root reach the page's view model.
 		/// </summary>
-		private object LoadDataTemplate ()
+		private object LoadOrderItemTemplate ()
 		{
 			// Row 0 holds the thumbnail, name and delete icon; row 1 holds quantity, free, price,
 			// amount and save. The star columns split what the Auto column leaves in the ratio
@@ -41,6 +41,7 @@ namespace CRM.Pages
 			// A long press passes the whole order line to the page's edit command.
 			grid.SetBinding(LongPressedEffect.CommandProperty, new Binding("BindingContext.EditOrderItemCommand", source: root));
 			grid.SetBinding(LongPressedEffect.CommandParameterProperty, new Binding("."));
+			grid.Effects.Add(new LongPressedEffect());
 
 			//Image
 			{

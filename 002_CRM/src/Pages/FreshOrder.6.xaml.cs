@@ -7,8 +7,21 @@ namespace CRM.Pages
 {
     public partial class FreshOrder : global::Xamarin.Forms.ContentPage
     {
+        /// <summary>
+        /// The rows of the availability list.
+        /// </summary>
+        DataTemplate LoadAvailabilityTemplate()
+        {
+            var template = new DataTemplate();
+            var loader = new anr { parentValues = new object[] { template, this } };
+            ((IDataTemplate)template).LoadTemplate = loader.LoadDataTemplate;
+            return template;
+        }
+
         private sealed partial class anr
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var viewCell = new ViewCell();

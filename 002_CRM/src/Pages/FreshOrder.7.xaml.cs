@@ -1,22 +1,23 @@
-using CRM.Core;
-using CRM.Core.Rules;
-using CRM.Methods;
 using CRM.Models;
 using Newtonsoft.Json;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FreshOrder : ContentPage
     {
-        public FreshOrder()
+        /// <summary>
+        /// The lines of one draft order, under the header row (FreshOrder.8).
+        /// </summary>
+        private DataTemplate CreateCompanionDetailTemplate()
         {
-            InitializeComponent();
+            var template = new DataTemplate();
+            var loader = new ans.ant { parentValues = new object[] { template, this }, root = root };
+            ((Xamarin.Forms.Internals.IDataTemplate)template).LoadTemplate = loader.LoadDataTemplate;
+            return template;
         }
 
         private DataTemplate CreateCompanionTemplate()

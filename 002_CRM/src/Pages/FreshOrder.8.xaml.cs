@@ -13,6 +13,9 @@ namespace CRM.Pages
         {
             internal sealed partial class ant
             {
+                internal object[] parentValues;
+                internal ContentPage root;
+
                 /// <summary>
                 /// Builds one order-lines section: a six-row grid with a header in row 2 and the
                 /// item list in the Star row 3, so the list takes whatever height the Auto rows
@@ -142,6 +145,20 @@ namespace CRM.Pages
                     }
                     return null;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Loads one line of a draft order: the draft line row of FreshOrder.cs.
+        /// </summary>
+        private sealed class anu
+        {
+            internal object[] parentValues;
+            internal ContentPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return new OrderTemplate.OrderItemsTemplate.OrderItemTemplate { parentValues = parentValues }.LoadDataTemplate();
             }
         }
     }

@@ -15,6 +15,8 @@ public partial class FreshOrder : ContentPage
 			/// </summary>
 			internal sealed partial class OrderItemTemplate
 			{
+				internal object[] parentValues;
+
 				internal object LoadDataTemplate()
 				{
 					var root = FindRoot();

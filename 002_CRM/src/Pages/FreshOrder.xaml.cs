@@ -2,6 +2,7 @@ using CRM.Helpers;
 using CRM.Helpers.Models;
 using CRM.ViewModels;
 using System;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -31,6 +32,13 @@ namespace CRM.Pages
             Quantity = quantity;
             Preview = preview;
 
+            // The rows of the lists are built in code, by the template pieces of this page.
+            companyList.ItemTemplate = CreateCompanyTemplate();
+            productList.ItemTemplate = LoadDataTemplate();
+            orderItemList.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)LoadOrderItemTemplate() });
+            draftList.ItemTemplate = CreateCompanionTemplate();
+            availabilityList.ItemTemplate = LoadAvailabilityTemplate();
+
             BindingContext = new FreshOrderViewModel(this, companion);
 
             // Checks the current network state once after construction, so the banner is right
@@ -39,6 +47,15 @@ namespace CRM.Pages
             {
                 NetworkConnectivityChanged(Connectivity.NetworkAccess);
             });
+        }
+
+        /// <summary>
+        /// Leaves the screen for the page below it, when there is one.
+        /// </summary>
+        internal async Task GoBackAsync()
+        {
+            if (Navigation.NavigationStack.Count > 1)
+                await Navigation.PopAsync();
         }
 
         void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)

@@ -6,6 +6,31 @@ using Xamarin.Forms;
 namespace CRM.Pages{
 	public partial class OrderPreview : global::Xamarin.Forms.ContentPage
 	{
+		private OrderPreview root;
+		private ToolbarItem save;
+		private ToolbarItem secondarySave;
+		private ToolbarItem draft;
+		private Grid OrderDetails;
+
+		/// <summary>
+		/// Previews the order of the screen that opened it: that screen's view model
+		/// (FreshOrderViewModel or CatalogViewModel) is this page's binding context.
+		/// </summary>
+		public OrderPreview(object viewModel)
+		{
+			InitializeComponent();
+			BindingContext = viewModel;
+		}
+
+		private void __InitComponentRuntime()
+		{
+			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(OrderPreview));
+			root = this;
+			save = this.FindByName<ToolbarItem>("save");
+			secondarySave = this.FindByName<ToolbarItem>("secondarySave");
+			draft = this.FindByName<ToolbarItem>("draft");
+			OrderDetails = this.FindByName<Grid>("OrderDetails");
+		}
 
 		/// <summary>
 		/// Builds the page from runtime XAML when a loader supplies it; otherwise constructs

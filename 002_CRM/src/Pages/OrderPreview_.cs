@@ -9,6 +9,9 @@ namespace CRM.Pages
     {
         private sealed partial class OrderItemTemplate
         {
+            internal object[] parentValues;
+            internal OrderPreview root;
+
             /// <summary>
             /// Builds one ViewCell per order line; thumbnail visibility and both commands read the
             /// page's view model through root, the other bindings read the line itself.

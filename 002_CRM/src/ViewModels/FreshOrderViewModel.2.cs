@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using CameraXamarin;
 using CRM.Helpers.Models;
 using CRM.Pages;
 using CRM.Repositories;
@@ -14,8 +13,6 @@ using CRM.Services.Api;
 using CRM.Services.Database;
 using Microcharts;
 using Newtonsoft.Json;
-using Plugin.InputKit.Infrastructure.Collections;
-using Plugin.Media;
 using SkiaSharp;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -24,11 +21,11 @@ using CRM.Extensions;
 using System.Threading;
 using Rg.Plugins.Popup.Extensions;
 using SignaturePad.Forms;
-using Plugin.Location;
-using CRM.Core.Module;
 using Newtonsoft.Json.Serialization;
-using PricingEngine;
 using FFImageLoading;
+using Companion = CRM.Helpers.Models.Companion;
+using Outstanding = CRM.Helpers.Models.Outstanding;
+using Product = CRM.Helpers.Models.Product;
 
 namespace CRM.ViewModels
 {

@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Companion = CRM.Helpers.Models.Companion;
 
 namespace CRM.ViewModels
 {

@@ -10,7 +10,6 @@ using Xamarin.Forms.Internals;
 
 using CRM.Extensions;
 using CRM.Helpers.Models;
-using CRM.Interfaces;
 using CRM.Pages;
 using CRM.Services;
 using CRM.Models;

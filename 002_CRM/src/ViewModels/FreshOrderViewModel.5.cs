@@ -7,7 +7,6 @@ using CRM.Extensions;
 using CRM.Helpers.Models;
 using CRM.Services.Api;
 using Microcharts;
-using Mvvm;
 using Newtonsoft.Json;
 using Plugin.Badge.Abstractions;
 using Xamarin.Essentials;
@@ -30,96 +29,17 @@ namespace CRM.ViewModels
             }
         }
 
-        public ObservableCollection<Companion> Companions { get; set; } = new ObservableCollection<Companion>();
-        public ObservableCollection<Companion> CompanionsUnfiltered { get; set; } = new ObservableCollection<Companion>();
-
-        public object lockCompanion { get; set; } = new object();
-        public bool cleanSearch = false;
-        string _companionSearh { get; set; } = string.Empty;
-        public string SearchCompanion
-        {
-            get => _companionSearh;
-            set
-            {
-                // The search runs on a background task so the setter returns at once. The backing
-                // field changes only when that task finishes, so the getter keeps the old term
-                // until then.
-                Task.Run(async () =>
-                {
-                    // The short delay lets the setter return before the loading state is raised.
-                    await Task.Delay(10);
-
-                    IsLoadingCompanions = true;
-
-                    if (!string.IsNullOrWhiteSpace(value))
-                    {
-                        string startsWithTerm = value.Trim().ToLower();
-
-                        ObservableCollection<Companion> filterSource = null;
-
-                        bool checkFromStart = false;
-
-                        // A leading '*' or '%' marks a wildcard search. Here it only strips the
-                        // marker; the visible list and the stored term are left unchanged.
-                        if (startsWithTerm.StartsWith('*') || startsWithTerm.StartsWith('%'))
-                        {
-                            startsWithTerm = startsWithTerm
-                                                    .TrimStart('*', '%', ' ');
-                            checkFromStart = true;
-                        }
-
-                        if (checkFromStart)
-                        {
-                            filterSource = CompanionsUnfiltered;
-                        }
-                        else
-                        {
-                            // Local search matches the name anywhere in it, but user id and code
-                            // only from their start. A null result from the database throws, which
-                            // ends the task silently because nothing awaits it.
-                            Companions = new ObservableCollection<Companion>((await CRMApp.db.Companions.GetAsync(x => x.Name.ToLower().Contains(startsWithTerm) || x.UserId.ToLower().StartsWith(startsWithTerm) || x.CompanionCode.ToLower().StartsWith(startsWithTerm)) ?? throw new InvalidOperationException()).Select(UtilExtentions.ToCompanionModel).ToList());
-                            _companionSearh = value;
-                        }
-                    }
-                    else
-                    {
-                        // A blank or whitespace-only term clears the results instead of listing
-                        // every companion.
-                        Companions = new ObservableCollection<Companion>();
-                        _companionSearh = string.Empty;
-                    }
-
-                    IsLoadingCompanions = false;
-                });
-
-
-            }
-        }
-
-        private bool CanLoadMoreCompanion = true;
-
-        private bool isLoadingCompanions = false;
-        public bool IsLoadingCompanions
-        {
-            get => isLoadingCompanions;
-            set
-            {
-                isLoadingCompanions = value;
-                OnPropertyChanged(nameof(IsLoadingCompanions));
-            }
-        }
-
         /// <summary>
         /// The short delay lets the current UI update finish before the loading flag is cleared.
         /// </summary>
-        private async void FinishLoadingCompanions()
+        private async void AfterLoadMoreCompanions()
         {
             await Task.Delay(10);
 
             IsLoadingCompanions = false;
         }
 
-        private async Task<IEnumerable<Companion>> LoadMoreProducts()
+        private async Task<IEnumerable<Companion>> LoadMoreCompanionsAsync()
         {
             await Task.Delay(10);
 
@@ -145,7 +65,7 @@ namespace CRM.ViewModels
 
                 bool checkFromStart = false;
 
-                // The wildcard rule matches the setter: without a marker the name must start with
+                // The wildcard rule: without a marker the name must start with
                 // the term, and with it the name may contain the term anywhere.
                 if (term.StartsWith('*') || term.StartsWith('%'))
                 {

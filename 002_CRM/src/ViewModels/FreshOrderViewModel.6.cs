@@ -16,7 +16,7 @@ namespace CRM.ViewModels
         /// Loads one page of distinct company names for the selected companion whose names start
         /// with the search term. Returns null when no companion is selected or loading fails.
         /// </summary>
-        public async Task<IEnumerable<CRM.Helpers.Models.Product>> getCompanies()
+        public async Task<IEnumerable<CRM.Helpers.Models.Product>> LoadMoreCompaniesAsync()
         {
             try
             {

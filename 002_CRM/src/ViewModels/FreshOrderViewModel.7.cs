@@ -11,13 +11,13 @@ using CRM.Repositories;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using CRM.Extensions;
-using Container = CRM.Repositories.Container;
+using Product = CRM.Helpers.Models.Product;
 
 namespace CRM.ViewModels
 {
 public partial class FreshOrderViewModel : BindableObject, IBackButtonSense
 {
-  private async Task<IEnumerable<CRM.Helpers.Models.Product>> OnAppearing()
+  private async Task<IEnumerable<CRM.Helpers.Models.Product>> LoadMoreProductsAvailibilityAsync()
   {
     try
     {
@@ -37,7 +37,7 @@ public partial class FreshOrderViewModel : BindableObject, IBackButtonSense
       {
         // The count of already loaded products is the server offset; after a fresh search it stays
         // 0 so loading restarts from the first page.
-        activeProducts = Products.Count;
+        activeProducts = ProductsAvailibility.Count;
       }
       List<CRM.Helpers.Models.Product> l = null;
 
@@ -141,7 +141,7 @@ public partial class FreshOrderViewModel : BindableObject, IBackButtonSense
     // Runs after receivables are set so the loaded customers already carry their balances.
     await LoadCompanions();
   }
-  private async void OnAppearingClick()
+  private async void SelectInitialCompanion()
   {
     try
     {
@@ -171,7 +171,7 @@ public partial class FreshOrderViewModel : BindableObject, IBackButtonSense
 
 
   }
-  private async Task<IEnumerable<CRM.Helpers.Models.Order>> GetDraftOrders()
+  private async Task<IEnumerable<CRM.Helpers.Models.Order>> LoadMoreDraftOrdersAsync()
   {
     try
     {

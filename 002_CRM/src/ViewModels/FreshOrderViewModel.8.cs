@@ -1,11 +1,10 @@
 using CRM.Helpers;
 using CRM.Helpers.Models;
-using CRM.Pages.Services;
 using CRM.Repositories;
-using CRM.Repositories.UnitOfWork;
 using CRM.Services.Api;
-using Plugin.Media.Abstractions;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -15,6 +14,24 @@ namespace CRM.ViewModels
 {
     public partial class FreshOrderViewModel : BindableObject, IBackButtonSense
     {
+        // What InitVersion rebuilds and reads: the salesperson choices and the earlier choice, the
+        // searches queued meanwhile, the order on screen, and cset, which keeps the screen open
+        // when the statistics are stale.
+        public SaleList Sales { get; } = new SaleList();
+        List<Sale> _selectedSale;
+        readonly Queue<string> searchQueue = new Queue<string>();
+        public Repositories.Order Order { get; set; }
+        bool cset;
+
+        /// <summary>
+        /// Puts a queued search back into the product search; no term leaves it as it is.
+        /// </summary>
+        void SetSearchItems(string term)
+        {
+            if (!string.IsNullOrEmpty(term))
+                SearchProduct = term;
+        }
+
         /// <summary>
         /// Purges synced orders older than a week, rebuilds the salesperson list and search results
         /// on the UI thread, then may leave the screen if the stock statistics are stale.
@@ -101,6 +118,32 @@ namespace CRM.ViewModels
             lock (lockCompanion)
                 cleanSearch = true;
             await Companions.ReplaceAsync();
+        }
+    }
+
+    /// <summary>
+    /// One salesperson choice: its text and, for a known salesperson, the id.
+    /// </summary>
+    public class Sale
+    {
+        public string Text { get; set; }
+        public string SalesId { get; set; }
+    }
+
+    /// <summary>
+    /// The salesperson choices and the selected one.
+    /// </summary>
+    public class SaleList
+    {
+        public ObservableCollection<Sale> Items { get; } = new ObservableCollection<Sale>();
+        public Sale SelectedItem { get; set; }
+
+        public void SetItem(Sale sale) => Items.Add(sale);
+
+        public void CleanItems()
+        {
+            Items.Clear();
+            SelectedItem = null;
         }
     }
 }

@@ -3,23 +3,28 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CRM.Extensions;
-using CRM.Features.Order;
-using CRM.Features.Orders;
 using CRM.Helpers;
-using CRM.Helpers.Bases;
-using CRM.Helpers.Cell;
-using CRM.Helpers.Enums;
 using CRM.Helpers.Models;
 using CRM.Models;
 using CRM.Repositories;
 using CRM.Services.Api;
 using CRM.Services.Database;
-using CRM.Views.Comman;
 
 namespace CRM.ViewModels
 {
     public partial class FreshOrderViewModel : BindableObject, IBackButtonSense
     {
+        /// <summary>
+        /// The preview's Save (false) and Draft (true): the order on screen is stored and the
+        /// placed orders not yet sent are uploaded.
+        /// </summary>
+        public Task<bool> SaveNSync(bool isDraft) => PlaceOrder(isDraft);
+
+        /// <summary>
+        /// PlaceAllOrders: every draft order is stored and the placed orders are uploaded.
+        /// </summary>
+        public Task<bool> SaveAllNSync(bool isDraft) => AddOrder(isDraft);
+
         /// <summary>
         /// Saves every line of each order in DraftOrders under a new Ref, then uploads all unsent
         /// non-draft rows and marks the ones the server confirms as synced. Returns false only when

@@ -19,7 +19,10 @@ namespace CRM.ViewModels
         /// Returns one page of products for the chosen rep and search text; null means nothing to
         /// show or a failure already reported by an alert.
         /// </summary>
-        public async Task<IEnumerable<ProductModel>> GetProductsAsync()
+        // The company the product search is narrowed to.
+        string filter => SelectedCompany?.CompanyName;
+
+        public async Task<IEnumerable<ProductModel>> LoadMoreProductsAsync()
         {
             try 
             {
@@ -98,7 +101,7 @@ namespace CRM.ViewModels
                     if (dbProducts != null && dbProducts.Count() > 0) {
                         // With the company filter on, local matches are narrowed again by filter
                         // before paging.
-                        newProducts = dbProducts.Where(x => x.ProductName.Contains(filter))
+                        newProducts = dbProducts.Where(x => x.CompanyName == filter)
                             .Skip(searchStart).Take(Products.PageSize)
                             .Select(x => x.ToProductModel()).ToList();
                     } else if (ProductsUnfiltered == null || (ProductsUnfiltered.Count == 0 && !useContains)) {

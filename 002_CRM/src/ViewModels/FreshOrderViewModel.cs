@@ -1,12 +1,10 @@
 using CRM.CrossDevice;
-using CRM.CrossDevice.Abstraction;
 using CRM.Extensions;
 using CRM.Pages;
 using CRM.Repositories;
 using CRM.Services.Database;
 using CRM.Services.Api;
 using CRM.Shared.InfiniteScrolling;
-using CRM.Statics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -144,6 +142,87 @@ namespace CRM.ViewModels
 		{
 			if (source != null)
 				source.Dispose();
+		}
+
+		/// <summary>
+		/// An empty list (a first load, or a refresh that cleared it) may always load; otherwise
+		/// loading goes on while the last page came back full.
+		/// </summary>
+		private bool CanLoadMoreCompanions() => Companions.Count == 0 || CanLoadMoreCompanion;
+		private bool CanLoadMoreCompanies() => Companies.Count == 0 || Companies.ShouldLoadMore;
+		private bool CanLoadMoreProducts() => Products.Count == 0 || Products.ShouldLoadMore;
+		private bool CanLoadMoreProductsAvailibility() => ProductsAvailibility.Count == 0 || ProductsAvailibility.ShouldLoadMore;
+		private bool CanLoadMoreDraftOrders() => DraftOrders.Count == 0 || DraftOrders.ShouldLoadMore;
+		// Outstandings come in one call covering every row, so only an empty list loads.
+		private bool CanLoadMoreOutstandings() => Outstandings.Count == 0;
+
+		private void AfterLoadMoreProducts()
+		{
+			IsLoadingProducts = false;
+			HasProducts = Products.Count > 0;
+		}
+
+		private void AfterLoadMoreProductsAvailibility()
+		{
+			Device.BeginInvokeOnMainThread(() => {
+				page.Indic.IsRunning = false;
+				page.Indic.IsVisible = false;
+				HasProductsAvailibility = ProductsAvailibility.Count > 0;
+			});
+		}
+
+		private void AfterLoadMoreDraftOrders()
+		{
+			Device.BeginInvokeOnMainThread(() => HasDrafts = DraftOrders.Count > 0);
+		}
+
+		/// <summary>
+		/// Runs first on the main thread. A Retailer's By Product tab opens on the draft list, so
+		/// the drafts load here.
+		/// </summary>
+		private async void InitializePage()
+		{
+			if (ByProductEnabled)
+				await DraftOrders.LoadMoreAsync();
+		}
+
+		/// <summary>
+		/// The initial load (companions, receivables, the companion download) runs on the main
+		/// thread, because it fills bound lists.
+		/// </summary>
+		private Task StartInitialLoadAsync(Task delay)
+		{
+			Device.BeginInvokeOnMainThread(OnAppearingAsync);
+			return Task.CompletedTask;
+		}
+
+		// The search timers repeat until stopped: each tick stops its timer, so one pause in
+		// typing runs one search from the first page.
+		private void LoadCompaniesTick()
+		{
+			loadCompaniesTimer.Stop();
+			UpdateCompanies();
+		}
+
+		private void LoadProductsTick()
+		{
+			loadProductsTimer.Stop();
+			UpdateProducts();
+		}
+
+		private void LoadCompanionsTick()
+		{
+			loadCompanionsTimer.Stop();
+			IsLoadingCompanions = true;
+			UpdateCompanions();
+		}
+
+		private async void LoadProductsAvailibilityTick()
+		{
+			loadProductsAvailibilityTimer.Stop();
+			lock (lockProduct)
+				cleanSearch = true;
+			await ProductsAvailibility.ReplaceAsync();
 		}
 
 		private async Task LoadCompanions()
@@ -614,8 +693,6 @@ namespace CRM.ViewModels
 		public const string ToggleDetailCommandPropertyName = "ToggleDetailCommand";
 
 		#endregion
-		string searchCompanion;
-
 		string searchCompany;
 
 		string searchProduct;

@@ -1,9 +1,7 @@
 using CRM.CrossDevice;
-using CRM.CrossDevice.CrossRemoteConfig;
 using CRM.Extensions;
 using CRM.Helpers;
 using CRM.Helpers.Models;
-using CRM.Helpers.Models.EDetailing;
 using CRM.Pages;
 using CRM.Repositories;
 using CRM.Services.Database;
@@ -18,6 +16,8 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Companion = CRM.Helpers.Models.Companion;
+using Product = CRM.Helpers.Models.Product;
 
 namespace CRM.ViewModels
 {
