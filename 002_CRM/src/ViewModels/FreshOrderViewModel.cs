@@ -217,9 +217,11 @@ namespace CRM.ViewModels
 			UpdateCompanions();
 		}
 
+		// A search shows its results in place of the draft list.
 		private async void LoadProductsAvailibilityTick()
 		{
 			loadProductsAvailibilityTimer.Stop();
+			DraftOrderVisible = false;
 			lock (lockProduct)
 				cleanSearch = true;
 			await ProductsAvailibility.ReplaceAsync();
