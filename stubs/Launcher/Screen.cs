@@ -51,11 +51,13 @@ namespace Launcher
         public Page Page => Pages.LastOrDefault();
         public string Title { get; private set; }
         public IReadOnlyList<StandIn.Prompt> Prompts { get; private set; }
+        /// <summary>The busy indicator's message while the app shows one, else null.</summary>
+        public string Hud { get; private set; }
         public IReadOnlyList<Item> Items => items;
 
         public static Screen Capture()
         {
-            var screen = new Screen { Prompts = StandIn.Phone.OpenPrompts, Pages = Shown() };
+            var screen = new Screen { Prompts = StandIn.Phone.OpenPrompts, Pages = Shown(), Hud = CRM.CrossDevice.CrossHUD.Current.Status };
             var page = screen.Page;
             screen.Title = page == null ? null : string.IsNullOrEmpty(page.Title) ? "[" + page.GetType().Name + "]" : page.Title;
             foreach (var tabs in screen.Pages.OfType<TabbedPage>())
@@ -323,6 +325,7 @@ namespace Launcher
         {
             var sb = new StringBuilder();
             sb.Append("== ").Append(Title ?? "(the app is not on the screen)").AppendLine(" ==");
+            if (Hud != null) sb.Append("(busy) ").AppendLine(Hud);
             foreach (var prompt in Prompts)
                 sb.Append("? ").Append(string.Join(": ", new[] { prompt.Title, prompt.Message }.Where(t => !string.IsNullOrEmpty(t))))
                   .Append("  ").Append(string.Join(" ", prompt.Buttons.Where(b => b != null).Select(b => "[" + b + "]")))

@@ -58,8 +58,6 @@ public sealed class Api(WebApplication app, Store store)
 {
     public void Get(string path, Func<Ctx, object> handler, bool auth = true) => Map(["GET"], path, handler, auth);
     public void Post(string path, Func<Ctx, object> handler, bool auth = true) => Map(["POST"], path, handler, auth);
-    /// <summary>GET or POST: for UserApi, whose verbs the app's code does not fix.</summary>
-    public void Any(string path, Func<Ctx, object> handler, bool auth = true) => Map(["GET", "POST"], path, handler, auth);
 
     void Map(string[] verbs, string path, Func<Ctx, object> handler, bool auth) =>
         app.MapMethods(path.StartsWith('/') ? path : "/api/v2/" + path, verbs, async (HttpContext http) =>

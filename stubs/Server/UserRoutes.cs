@@ -1,6 +1,6 @@
 // Stand-in for the back-end's api/v2/User methods (the app's Services/Api/UserApi): login, push token,
 // password reset by OTP, password change, distributor preferences, sign-up, profile and location.
-// The app's code does not fix their verbs, so each answers GET and POST.
+// Login and Preferences answer GET, the rest POST, as UserApi sends them.
 using System.Text.Json.Nodes;
 
 namespace StandIn.Server;
@@ -12,16 +12,16 @@ public static class UserRoutes
 
     public static void Map(Api api)
     {
-        api.Any("User/Login", c =>
+        api.Get("User/Login", c =>
         {
             var kind = c.Q("UserKind");
             if (!kind.Empty() && !c.User.Is("UserKind", kind)) throw new Refused(401, $"You are not registered as a {kind}!");
             return UserView(c);
         });
 
-        api.Any("User/UpdateRegistration", c => { c.User.Set("Token", c.Q("Token")); return true; });
+        api.Post("User/UpdateRegistration", c => { c.User.Set("Token", c.Q("Token")); return true; });
 
-        api.Any("User/ForgetPassword", c =>
+        api.Post("User/ForgetPassword", c =>
         {
             var u = c.S.FindUser(c.Q("Workspace"), c.Q("Username")) ?? throw new Refused(404, "No such Workspace / Username!");
             var key = $"{c.Q("Workspace")}/{c.Q("Username")}";
@@ -37,11 +37,11 @@ public static class UserRoutes
             return SetPassword(u, c.Q("NewPassword"));
         }, auth: false);
 
-        api.Any("User/ChangePassword", c => SetPassword(c.User, c.Q("NewPassword")));
+        api.Post("User/ChangePassword", c => SetPassword(c.User, c.Q("NewPassword")));
 
-        api.Any("User/Preferences", c => c.S.Settings(c.Ws).Copy().Set("Workspace", c.Ws));
+        api.Get("User/Preferences", c => c.S.Settings(c.Ws).Copy().Set("Workspace", c.Ws));
 
-        api.Any("User/UpdatePreferences", c =>
+        api.Post("User/UpdatePreferences", c =>
         {
             if (!c.User.Is("UserKind", "Distributor")) throw new Refused(403, "Only the Distributor changes the Settings!");
             if (c.User["Settings"] is not JsonObject settings) c.User["Settings"] = settings = new JsonObject();
@@ -49,7 +49,7 @@ public static class UserRoutes
             return true;
         });
 
-        api.Any("User/SignUp", c =>
+        api.Post("User/SignUp", c =>
         {
             var u = c.BodyObject;
             var mobile = u.S("Mobile");
@@ -67,14 +67,14 @@ public static class UserRoutes
             return new JsonObject().Set("Status", "success").Set("UserId", username).Set("Message", "Signed up");
         }, auth: false);
 
-        api.Any("User/UpdateProfile", c =>
+        api.Post("User/UpdateProfile", c =>
         {
             var u = c.BodyObject;
             foreach (var k in Profile) if (u[k] != null) c.User.Set(k, u[k]);
             return true;
         });
 
-        api.Any("User/UpdateMyLocation", c => { c.User.Set("Longitude", c.Num("Longitude")).Set("Latitude", c.Num("Latitude")); return true; });
+        api.Post("User/UpdateMyLocation", c => { c.User.Set("Longitude", c.Num("Longitude")).Set("Latitude", c.Num("Latitude")); return true; });
     }
 
     static JsonObject SetPassword(JsonObject u, string password)
