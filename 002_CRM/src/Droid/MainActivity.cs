@@ -12,7 +12,6 @@ using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
-using Plugin.InputKit.Platforms.Droid;
 using Rg.Plugins.Popup;
 using System;
 using System.Diagnostics;
@@ -123,12 +122,13 @@ namespace CRM.Droid
 
                     var appLocation = global::Android.App.Application.Context.FilesDir.AbsolutePath; ;
 
-                    // A restore is offered only when the main database is missing and a backup
-                    // file exists. Any answer other than YES leaves the main database absent.
-                    if (!System.IO.File.Exists(CRMApp.dbPath) && System.IO.File.Exists(fileSystem.GetFilePath("LorbeZa.db")))
+                    // A restore is offered only when the main database is missing and the backup
+                    // that BackupDatabase writes exists. Any answer other than YES leaves the main
+                    // database absent.
+                    if (!System.IO.File.Exists(CRMApp.dbPath) && System.IO.File.Exists(fileSystem.GetFilePath("LiveCommerce.db")))
                     {
                         //Restore Database
-                        var confirm = await new DialogAlert(this).Show("Restore Database", "Would you like to Restore Backup Database ?");
+                        var confirm = await new DialogAlert(this).Show("Restore Database", "Would you like to Restore Backup Database ?", PositiveButton: DialogAlert.MessageResult.YES, NegativeButton: DialogAlert.MessageResult.NO);
                         if (confirm == DialogAlert.MessageResult.YES)
                             fileSystem.RestoreDatabase();
                     }
@@ -161,6 +161,13 @@ namespace CRM.Droid
                 // never loads without it.
                 this.Finish();
             }
+        }
+
+        // Results of activities started for a result (the UPI app) go to ActivityResult's listeners.
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            ActivityResult?.Invoke(requestCode, resultCode, data);
         }
 
         protected override void OnDestroy()

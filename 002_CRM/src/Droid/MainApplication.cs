@@ -16,10 +16,10 @@ using Plugin.FirebasePushNotification;
 using Plugin.CurrentActivity;
 
 using Xamarin.Essentials;
-using CRM.EventArguments;
 using CRM.Services;
 using CRM.Droid.Services;
 using System.Collections.Generic;
+using Application = Android.App.Application;
 
 namespace CRM.Droid
 {

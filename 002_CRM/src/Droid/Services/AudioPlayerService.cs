@@ -3,8 +3,8 @@ using Android.Media;
 using Plugin.CurrentActivity;
 using CRM.Services;
 using CRM.Services.Api;
-using Plugin.Media.Abstractions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CRM.Droid.Services.AudioPlayerService))]
 namespace CRM.Droid.Services
 {
     public class AudioPlayerService : IAudioPlayerService

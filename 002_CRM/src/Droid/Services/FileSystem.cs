@@ -13,6 +13,7 @@ using Path = System.IO.Path;
 using Plugin.CurrentActivity;
 using System.Text;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CRM.Droid.Services.FileSystem))]
 namespace CRM.Droid.Services
 {
     /// <summary>

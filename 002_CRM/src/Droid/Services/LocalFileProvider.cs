@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using CRM.Services;
+using Path = System.IO.Path;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CRM.Droid.Services.LocalFileProvider))]
 namespace CRM.Droid.Services
 {
     public class LocalFileProvider : ILocalFileProvider

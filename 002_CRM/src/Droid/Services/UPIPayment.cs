@@ -3,6 +3,7 @@ using Android.Content;
 using CRM.Services;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CRM.Droid.Services.UPIPayment))]
 namespace CRM.Droid.Services
 {
     public class UPIPayment : IUPIPayment

@@ -10,6 +10,8 @@ using CRM.Services.Api;
 using static Android.Provider.Settings;
 using System.Threading.Tasks;
 using CRM.Helpers.Models;
+using View = Android.Views.View;
+using Button = Android.Widget.Button;
 
 namespace CRM.Droid.Services
 {
