@@ -1,5 +1,6 @@
 using Android.App.Job;
 using Android.Content;
+using Com.Google.Android.Play.Core.Appupdate;
 using CRM.Droid;
 using CRM.Droid.Services;
 using CRM.Repositories;
@@ -103,6 +104,24 @@ namespace CRM.Tests
             var outside = Path.Combine(storage, "outside.pdf");
             File.WriteAllBytes(outside, new byte[] { 1 });
             Assert.False(fs.SendEmail(outside, null, null, null));
+        }
+
+        [Fact]
+        public void ThePlayCoreListenerStartsTheUpdateFlowOnlyWhenTheStoreHasAnUpdate()
+        {
+            void Check()
+            {
+                var manager = AppUpdateManagerFactory.Create(Application.Context);
+                manager.AppUpdateInfo.AddOnSuccessListener(new AppUpdateSuccessListener(manager, new Android.App.Activity(), 4711, null));
+                MainLoop.RunDue();
+            }
+            var shown = StandIn.Phone.Outside.Count;
+            Check();
+            Assert.Equal(shown, StandIn.Phone.Outside.Count);
+            AppStore.AvailableVersionCode = 7;
+            try { Check(); }
+            finally { AppStore.AvailableVersionCode = null; }
+            Assert.Equal($"store: update {StandIn.Phone.PackageName} to version 7 (immediate)", StandIn.Phone.Outside.Last());
         }
 
         [Fact]
