@@ -9,6 +9,7 @@ using CRM.Models;
 using CRM.Repositories;
 using CRM.Services.Api;
 using CRM.Services.Database;
+using Xamarin.Forms;
 
 namespace CRM.ViewModels
 {

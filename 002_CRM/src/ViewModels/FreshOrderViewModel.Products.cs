@@ -117,10 +117,10 @@ namespace CRM.ViewModels
                              SelectedCompany.CompanyName,
                              "", "*" + term, searchStart,Products.PageSize);
                     } else if (useContains) {
-                        newProducts = ProductsUnfiltered.Where(x => x.NormalizedDesc.Contains(term))
+                        newProducts = ProductsUnfiltered.Where(x => x.CompanyName == filter && x.NormalizedDesc.Contains(term))
                             .Skip(searchStart).Take(Products.PageSize).ToList(); 
                     } else {
-                        newProducts = ProductsUnfiltered.Where(x => x.ProductName.Contains(term, StringComparison.InvariantCultureIgnoreCase)).Skip(searchStart).Take(Products.PageSize).ToList();
+                        newProducts = ProductsUnfiltered.Where(x => x.CompanyName == filter && x.ProductName.Contains(term, StringComparison.InvariantCultureIgnoreCase)).Skip(searchStart).Take(Products.PageSize).ToList();
                     }
                 }
                 
