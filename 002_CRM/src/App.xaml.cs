@@ -189,7 +189,7 @@ namespace CRM
                 if (paymentLink.IsMatch(lowerUrl))
                 {
                     string uniqueId = paymentLink.Match(lowerUrl).Groups[1].Value;
-                    Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new ViewModels.PaymentOutOptionItem { Params = new object[] { uniqueId } }));
+                    Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new PaymentOutOptionItem { Params = new object[] { uniqueId } }));
                     return true;
                 }
                 else
@@ -197,23 +197,23 @@ namespace CRM
                     switch (lowerUrl)
                     {
                         case "freshorder":
-                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new ViewModels.FreshOrderOptionItem()));
+                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new FreshOrderOptionItem()));
                             return true;
 
                         case "orders":
-                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new ViewModels.OrdersOptionItem()));
+                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new OrdersOptionItem()));
                             return true;
 
                         case "invoices":
-                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new ViewModels.InvoicesOptionItem()));
+                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new InvoicesOptionItem()));
                             return true;
 
                         case "payments":
-                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new ViewModels.PaymentOptionItem()));
+                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new PaymentOptionItem()));
                             return true;
 
                         case "alvotor":
-                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new ViewModels.AlvoTorOptionItem ()));
+                            Device.BeginInvokeOnMainThread(() => application.MainPage = new RootPage(new AlvoTorOptionItem ()));
                             return true;
                     }
                 }

@@ -17,6 +17,7 @@ using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
 using User = CRM.Repositories.User;
+using Path = System.IO.Path;
 
 namespace CRM
 {

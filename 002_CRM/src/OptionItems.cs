@@ -1,9 +1,7 @@
-using CRM.Helpers.Enums;
 using CRM.Helpers.Models;
 using CRM.Pages;
 using CRM.ViewModels;
 using System;
-using Xamarin.CommunityToolkit.Behaviors.Internals;
 
 
 namespace CRM
@@ -255,7 +253,7 @@ namespace CRM
 
         public override Type TargetType
         {
-            get { return typeof(Outstanding); }
+            get { return typeof(Pages.Outstanding); }
         }
     }
 
@@ -279,7 +277,7 @@ namespace CRM
 
         public override Type TargetType
         {
-            get { return typeof(Ledger); }
+            get { return typeof(Pages.Ledger); }
         }
     }
 
@@ -739,7 +737,7 @@ namespace CRM
 
         public override Type TargetType
         {
-            get { return typeof(Settings); }
+            get { return typeof(Pages.Settings); }
         }
     }
 

@@ -1,6 +1,7 @@
 using Android.App;
 using Android.OS;
 using Android.Provider;
+using Application = Android.App.Application;
 
 namespace CRM.CrossDevice
 {

@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Locations;
 using Plugin.Geolocator.Abstractions;
+using Application = Android.App.Application;
 
 namespace CRM.CrossDevice
 {

@@ -1,5 +1,6 @@
 using Android.App;
 using Android.Content;
+using Application = Android.App.Application;
 
 namespace CRM.CrossDevice
 {

@@ -4,7 +4,6 @@ using Microcharts;
 using Xamarin.Forms;
 
 using CRM.ViewModels;
-using CRM.Repository;
 using CRM.Views;
 
 using CRM.Helpers;

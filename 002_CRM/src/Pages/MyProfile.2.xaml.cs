@@ -8,17 +8,13 @@ namespace CRM.Pages
 {
     public partial class MyProfile : ContentPage
     {
-        /// <summary>
-        /// Builds the whole page in code; the bindings resolve against the BindingContext set
-        /// elsewhere.
-        /// </summary>
-        public MyProfile()
-        {
-            InitializeComponent();
-        }
+        private MyProfile root;
+        private CustomMap map;
 
         /// <summary>
-        /// The three tab panels all share row 2 and are shown or hidden by their visibility flags.
+        /// Builds the whole page in code; the bindings resolve against the BindingContext set
+        /// in the constructor. The three tab panels all share row 2 and are shown or hidden by
+        /// their visibility flags.
         /// </summary>
         private void InitializeComponent()
         {

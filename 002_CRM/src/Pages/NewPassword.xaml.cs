@@ -1,7 +1,5 @@
 using CRM.Helpers;
-using CRM.Interfaces;
 using CRM.Repositories;
-using CRM.Resources;
 using CRM.ViewModels;
 using Plugin.CurrentActivity;
 using System.Net.Http;

@@ -38,7 +38,7 @@ namespace CRM.Pages
 
             if (CRMApp.db == null)
             {
-                CRMApp.db = new CRM.Services.Database.DatabaseContext(dbPath: CRMApp.dbPath);
+                CRMApp.db = new CRM.Services.Database.DatabaseContext(databasePath: CRMApp.dbPath);
             }
 
             try

@@ -9,7 +9,6 @@ using CRM.CrossDevice;
 using CRM.Services.Api;
 using CRM.Repositories;
 using System.Linq.Expressions;
-using CRM.Services.Exceptions;
 using CRM.Extensions;
 using Plugin.FirebasePushNotification;
 

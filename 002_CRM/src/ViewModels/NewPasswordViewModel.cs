@@ -1,7 +1,5 @@
 using CRM.Helpers;
-using CRM.Helpers.Enums;
 using CRM.Helpers.Models;
-using CRM.Helpers.Services;
 using CRM.Pages;
 using CRM.Repositories;
 using CRM.Services.Api;
@@ -13,6 +11,8 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Companion = CRM.Helpers.Models.Companion;
+using User = CRM.Repositories.User;
 
 namespace CRM.ViewModels
 {

@@ -4,10 +4,8 @@ using Xamarin.Forms;
 using CRM.Helpers.Models;
 using CRM.Helpers;
 using CRM.CrossDevice;
-using CRM.Helpers.Utils;
 using CRM.Services.Api;
 using CRM.Pages;
-using CRM.Helpers.Common;
 
 namespace CRM.ViewModels
 {
