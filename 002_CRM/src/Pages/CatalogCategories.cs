@@ -8,11 +8,6 @@ global using System.Threading;
 global using System.Threading.Tasks;
 global using System.Windows.Input;
 global using Xamarin.CommunityToolkit;
-global using Xamarin.CommunityToolkit.Converters;
-global using Xamarin.CommunityToolkit.Effects;
-global using Xamarin.CommunityToolkit.Extensions;
-global using Xamarin.CommunityToolkit.Helpers;
-global using Xamarin.CommunityToolkit.ObjectModel;
 global using Xamarin.CommunityToolkit.UI.Views;
 global using Xamarin.Essentials;
 global using Xamarin.Forms;
@@ -20,11 +15,6 @@ global using Xamarin.Forms.Shapes;
 global using Xamarin.Forms.Xaml;
 using System.Net.Http;
 using Xamarin.CommunityToolkit;
-using Xamarin.CommunityToolkit.Converters;
-using Xamarin.CommunityToolkit.Effects;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.Helpers;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -34,6 +24,7 @@ using Xamarin.Forms.Xaml;
 namespace CRM.Pages {
 	public partial class CatalogCategories : global::Xamarin.Forms.ContentPage {
 		private sealed partial class amv {
+			internal object[] parentValues;
 			/// <summary>
 			/// Builds one row: an auto-width thumbnail column, then product, quantity, free
 			/// quantity and delete in star columns weighted 12:3:3:2, e.g. 18 of 20 remaining units

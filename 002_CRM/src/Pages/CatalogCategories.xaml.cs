@@ -14,11 +14,16 @@ namespace CRM.Pages
         public CatalogCategories ()
 		{
 			InitializeComponent ();
+			categories.ItemTemplate = CreateCategoryItemTemplate();
+			products.ItemTemplate = CreateProductTemplate();
+			cart.ItemTemplate = new DataTemplate(() => new amv { parentValues = new object[] { this } }.LoadDataTemplate());
 			
 			// The page binds to a new CatalogCategoriesAmt instance built here, once per page.
 			var catalogCategoriesAmt = new CatalogCategoriesAmt();
 			BindingContext = catalogCategoriesAmt;
         }
+
+        internal Controls.SelectAllEntry Quantity => quantity;
 
         /// <summary>
         /// Builds each row as a one-row grid whose first column, sized 8*, takes the remaining

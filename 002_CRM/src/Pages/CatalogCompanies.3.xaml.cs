@@ -9,6 +9,8 @@ namespace CRM.Pages
     {
         private sealed partial class OrderItemTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one order-item row as a ViewCell for a list's item template. Each call
             /// returns a new cell, so the row's views are never shared between items.

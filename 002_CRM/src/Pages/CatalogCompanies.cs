@@ -3,6 +3,10 @@ using CRM.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+// CatalogCompanies.xaml has no x:Class, since the fields XamlG would write for it are below; so the id
+// XamlG would give it is written here, and LoadFromXaml finds the XAML through it.
+[assembly: XamlResourceId ("CRM.src.Pages.CatalogCompanies.xaml", "src/Pages/CatalogCompanies.xaml", typeof (CRM.Pages.CatalogCompanies))]
+
 namespace CRM.Pages {
 	public partial class CatalogCompanies : ContentPage {
 		[GeneratedCode ("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")] private ContentPage root;

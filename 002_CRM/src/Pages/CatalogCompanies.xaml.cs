@@ -9,6 +9,16 @@ namespace CRM.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CatalogCompanies : ContentPage
     {
+        public CatalogCompanies()
+        {
+            __InitComponentRuntime();
+            this.FindByName<ListView>("companies").ItemTemplate = new DataTemplate(() => new amw { root = this }.LoadDataTemplate());
+            this.FindByName<ListView>("products").ItemTemplate = new DataTemplate(CreateCompanyCell);
+            this.FindByName<ListView>("cart").ItemTemplate = new DataTemplate(() => new OrderItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
+        }
+
+        internal Controls.SelectAllEntry Quantity => quantity;
+
         /// <summary>
         /// Builds one list row in code; each cell's BindingContext is a product item, while
         /// page-level values bind through the page itself.

@@ -1,19 +1,6 @@
-using CRM.ModelClasses;
-using CRM.Services.AppConfigService;
-using CRM.Services.AppServices;
-using CRM.Services.LoadAppService;
-using CRM.Services.LoadRedirectService;
-using CRM.Services.Signature;
-using CRM.Services.TrackerServices;
-using CRM.Services.TrackerServices.Alert;
-using CRM.Services.TrackerServices.Timer;
 using CRM.Views;
-using CRM.Views.Checkin;
-using CRM.Views.Tasks;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static CRM.StaticData.StaticData;
 
 namespace CRM.Pages
 {

@@ -1,25 +1,16 @@
 using CRM.Shared.InfiniteScrolling;
-using CRM.Shared.Models;
-using CRM.Shared.Services;
 using CRM.ViewModels;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using CRM.Constants;
 using FFImageLoading;
 using FFImageLoading.Forms;
 
 namespace CRM.Pages
 {
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class Dashboard : ContentPage
     {
-        public Dashboard()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateAccountSummaryTemplate()
         {
             // The factory runs once per created cell, so every row gets its own grid and labels.

@@ -4,7 +4,6 @@ using CRM.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CRM.Tables;
 using CRM.Views;
 using System.Diagnostics;
 using Plugin.FirebasePushNotification;
@@ -18,6 +17,9 @@ namespace CRM.Pages
         public Dashboard()
         {
             InitializeComponent();
+            topStats.ItemTemplate = CreateAccountSummaryTemplate();
+            prescriptions.ItemTemplate = OrderItemTemplate;
+            promotions.ItemTemplate = CreatePromotionTemplate();
             this.BindingContext = new DashboardViewModel(this);
 
             Task.Delay(100).ContinueWith(t =>

@@ -1,9 +1,5 @@
-using CRM.Assets;
-using CRM.DataModels;
-using CRM.Interface;
 using CRM.ViewModels;
 using Newtonsoft.Json;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -5,6 +5,7 @@ using CRM.Helpers;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Timer = CRM.Helpers.Timer;
 
 namespace CRM.ViewModels
 {

@@ -16,6 +16,9 @@ using Xamarin.Forms;
 using System.Text;
 using CRM.Models;
 using Product = CRM.Helpers.Models.Product;
+using Companion = CRM.Helpers.Models.Companion;
+using User = CRM.Helpers.Models.User;
+using Timer = CRM.Helpers.Timer;
 
 namespace CRM.ViewModels
 {

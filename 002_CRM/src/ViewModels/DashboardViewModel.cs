@@ -7,7 +7,6 @@ namespace CRM.ViewModels
     using System.Threading.Tasks;
 
     using Xamarin.Forms;
-    using Plugin.Media;
     using Microcharts;
     using Android.Text;
     using SkiaSharp;
@@ -18,7 +17,6 @@ namespace CRM.ViewModels
     using CRM.Services.Api;
     using CRM.Pages;
     using CRM.Services;
-    using Microcharts.Droid;
     using CRM.Shared.InfiniteScrolling;
 
     public class DashboardViewModel : BindableObject

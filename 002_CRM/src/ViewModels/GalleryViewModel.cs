@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using CRM.Extensions;
 using CRM.Shared.InfiniteScrolling;
-using CRM.Models.Enums;
 
 namespace CRM.ViewModels
 {

@@ -13,6 +13,7 @@ using static CRM.CRMApp;
 using CRM.Models;
 using Xam.Plugin;
 using Order = CRM.Helpers.Models.Order;
+using Product = CRM.Helpers.Models.Product;
 
 namespace CRM.ViewModels
 {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Timer = CRM.Helpers.Timer;
 
 namespace CRM.ViewModels
 {
@@ -143,7 +144,7 @@ namespace CRM.ViewModels
         protected async Task ExecuteDialCommand(object o) {
             var p = (o as Product);
             if (p != null) {
-                await Utils.DialCall(page, p.Supplier, p.CellPhone);
+                await Utils.DialCall(page, p.Supplier, p.CellPhone, null);
             }
         }
 

@@ -5,12 +5,12 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using CRM.Models;
 using CRM.Helpers;
-using CRM.Helpers.Helpers;
 using CRM.Helpers.Models;
 using Rg.Plugins.Popup.Extensions;
 using CRM.Pages;
 using Microcharts;
 using CRM.Shared.InfiniteScrolling;
+using Timer = CRM.Helpers.Timer;
 
 namespace CRM.ViewModels
 {
