@@ -4,18 +4,16 @@ using Xamarin.Forms;
 namespace CRM.Controls
 {
     /// <summary>
-    /// A banner that shows Message while IsOpen is true (the pages' x:Name SnackB); with AutoClose
-    /// on it closes itself a few seconds after it was last set.
+    /// A bar at the foot of a page that shows Message while IsOpen. With AutoClose set it closes
+    /// itself three seconds after it opens, or after AutoClose is set while it is open.
     /// </summary>
     public class SnackBar : ContentView
     {
         public static readonly BindableProperty MessageProperty = BindableProperty.Create(nameof(Message), typeof(string), typeof(SnackBar), null, propertyChanged: (b, o, n) => ((SnackBar)b).label.Text = (string)n);
-        public static readonly BindableProperty IsOpenProperty = BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(SnackBar), false, propertyChanged: (b, o, n) => ((SnackBar)b).Update());
-        public static readonly BindableProperty AutoCloseProperty = BindableProperty.Create(nameof(AutoClose), typeof(bool), typeof(SnackBar), false, propertyChanged: (b, o, n) => ((SnackBar)b).Update());
+        public static readonly BindableProperty IsOpenProperty = BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(SnackBar), false, propertyChanged: (b, o, n) => ((SnackBar)b).OnOpenChanged());
+        public static readonly BindableProperty AutoCloseProperty = BindableProperty.Create(nameof(AutoClose), typeof(bool), typeof(SnackBar), false, propertyChanged: (b, o, n) => ((SnackBar)b).OnOpenChanged());
 
         readonly Label label = new Label { TextColor = Color.White, Margin = new Thickness(10) };
-        // Each change counts up, so a close timer started before a later change does nothing.
-        int version;
 
         public SnackBar()
         {
@@ -41,17 +39,19 @@ namespace CRM.Controls
             set => SetValue(AutoCloseProperty, value);
         }
 
-        void Update()
+        void OnOpenChanged()
         {
-            var current = ++version;
             IsVisible = IsOpen;
             if (IsOpen && AutoClose)
+            {
+                // AutoClose is read again when the time is up, so a bar made to stay meanwhile stays.
                 Device.StartTimer(TimeSpan.FromSeconds(3), () =>
                 {
-                    if (current == version)
+                    if (AutoClose)
                         IsOpen = false;
                     return false;
                 });
+            }
         }
     }
 }
