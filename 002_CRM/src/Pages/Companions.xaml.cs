@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using CRM.Helpers.Models;
-using CRM.Resx;
 using CRM.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DeliveriesDetail : ContentPage
 	{
         public DeliveriesDetail()

@@ -12,6 +12,9 @@ namespace CRM.Pages
     {
         private sealed partial class anc
         {
+            internal object[] parentValues;
+            internal DeliveriesDetail root;
+
             /// <summary>
             /// Builds one list row: a three-column grid (5*, 8*, 4* of the row width) with bill,
             /// customer and amount on row 0 and the tap icons on row 1.

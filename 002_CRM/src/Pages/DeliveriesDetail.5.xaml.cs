@@ -6,6 +6,9 @@ namespace CRM.Pages {
         
         private sealed partial class ane
         {
+			internal object[] parentValues;
+			internal DeliveriesDetail root;
+
 			internal object LoadDataTemplate() {
 				var grid = new Grid {
 					RowSpacing = 5d,

@@ -1,5 +1,3 @@
-using CRM.Droid.Services;
-using LiveCommerce.Xamarin.Helper;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

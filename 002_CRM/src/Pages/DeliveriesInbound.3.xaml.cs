@@ -4,6 +4,9 @@ using Xamarin.Forms.Internals;
 namespace CRM.Pages {
     public partial class DeliveriesInbound {
         private sealed partial class anf {
+            internal object[] parentValues;
+            internal DeliveriesInbound root;
+
             /// <summary>
             /// Builds one list row; a fresh ViewCell is created per call, so each row gets its own
             /// controls and name scope and nothing is shared between rows.

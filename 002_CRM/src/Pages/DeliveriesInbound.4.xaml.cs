@@ -14,6 +14,7 @@ namespace CRM.Pages
         public DeliveriesInbound()
         {
             InitializeComponent();
+            BindingContext = new DeliveriesInboundViewModel(this);
 
             // Any sender that publishes a string under this message name reloads the list; the
             // payload is ignored. The subscription is tied to this page instance, so each
@@ -28,6 +29,11 @@ namespace CRM.Pages
         /// Delegates to the list control, which owns paging and fetching; this page keeps no data
         /// of its own.
         /// </summary>
+        /// <summary>
+        /// The page's lists, which its view model loads.
+        /// </summary>
+        private DeliveriesInboundViewModel DeliveriesInboundList => (DeliveriesInboundViewModel)BindingContext;
+
         void ReloadDataCommand()
         {
             DeliveriesInboundList.LoadData();

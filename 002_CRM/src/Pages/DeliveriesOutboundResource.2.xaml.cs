@@ -6,9 +6,10 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeliveriesOutboundResource : ContentPage
     {
+        private ContentPage root;
+
         /// <summary>
         /// Builds four tab lists sharing grid row 4; only the bound *TabVisible flag decides which
         /// shows.
@@ -16,6 +17,10 @@ namespace CRM.Pages
         private void InitializeComponent()
         {
             root = this;
+            // The rows find the page's commands through the name "root".
+            Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("root", this);
 
             var mainGrid = new Grid { RowSpacing = 0d };
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });

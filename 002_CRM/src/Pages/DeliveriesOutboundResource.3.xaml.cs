@@ -1,4 +1,3 @@
-using CRM.Shared.Controller;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
@@ -7,8 +6,11 @@ namespace CRM.Pages
 {
     public partial class DeliveriesOutboundResource : ContentPage
     {
-        private sealed partial class DeliveryCellTemplate
+        private sealed partial class PendingDeliveryTemplate
         {
+            internal object[] parentValues;
+            internal DeliveriesOutboundResource root;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();

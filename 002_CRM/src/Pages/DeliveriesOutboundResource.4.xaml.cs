@@ -5,8 +5,11 @@ namespace CRM.Pages
 {
     public partial class DeliveriesOutboundResource : ContentPage
     {
-        private sealed partial class ank
+        private sealed partial class CompletedDeliveryTemplate
         {
+            internal object[] parentValues;
+            internal DeliveriesOutboundResource root;
+
             internal object LoadDataTemplate()
             {
                 // If "Visibility" is not found, or is not an IValueConverter, this is null and the

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeliveriesOutboundResource : ContentPage
     {
         private IValueConverter VisibilityConverter
@@ -16,6 +15,20 @@ namespace CRM.Pages
                 if (Resources != null && Resources.TryGetValue("Visibility", out var value))
                     return (IValueConverter)value;
                 return (IValueConverter)Application.Current.Resources["Visibility"];
+            }
+        }
+
+        /// <summary>
+        /// Row of the pickups list: the delivery cell with its pickup action.
+        /// </summary>
+        private sealed class PickupTemplate
+        {
+            internal object[] parentValues;
+            internal DeliveriesOutboundResource root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateDeliveryCell();
             }
         }
 

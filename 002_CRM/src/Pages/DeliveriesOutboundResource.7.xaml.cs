@@ -3,7 +3,9 @@ namespace CRM.Pages {
     using global::Xamarin.Forms.Xaml;
 
     public partial class DeliveriesOutboundResource : global::Xamarin.Forms.ContentPage {
-        private sealed partial class anm {
+        private sealed partial class MappedDistributorTemplate {
+            internal object[] parentValues;
+            internal DeliveriesOutboundResource root;
 
             internal object LoadDataTemplate() {
                 // Resolved once per template load and shared by every optional label, the phone

@@ -1,5 +1,4 @@
 using CRM.Models;
-using CRM.Net;
 using CRM.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -7,8 +6,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using CRM.ViewModels;
 using CRM.Controls;
 using SkiaSharp;
-using Plugin.Media.Abstractions;
-using Plugin.Media;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
 

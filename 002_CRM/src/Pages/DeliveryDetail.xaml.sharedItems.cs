@@ -6,12 +6,9 @@ using Xamarin.Forms.Xaml;
 using CRM.Extensions;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
-using CRM.Data;
-using CRM.Base;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeliveryDetail : ContentPage
     {
         public SignaturePadView signature;

@@ -10,6 +10,9 @@ namespace CRM.Pages {
 	
 	public partial class MyCompanions : global::Xamarin.Forms.ContentPage {
         private sealed partial class aoc {
+            internal object[] parentValues;
+            internal MyCompanions root;
+
             /// <summary>
             /// Builds one list row: a ViewCell whose Grid holds the companion details in the
             /// star-width column 0 and the tap icons in the auto-width column 1.

@@ -3,19 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyCompanions : ContentPage
     {
-        public MyCompanions()
-        {
-            InitializeComponent();
-        }
-
-        private void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(MyCompanions));
-        }
-
         private IValueConverter VisibilityConverter
         {
             get

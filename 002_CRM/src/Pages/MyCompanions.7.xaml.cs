@@ -1,9 +1,6 @@
-using CRM.ApiHttpService;
 using CRM.Controls;
 using CRM.Models;
 using CRM.Services;
-using CRM.Services.LocalDB;
-using CRM.Shared.AutoComplete;
 using CRM.ViewModels;
 using Xamarin.Forms;
 namespace CRM.Pages

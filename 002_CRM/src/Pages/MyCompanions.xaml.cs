@@ -1,9 +1,8 @@
 using CRM.Controls;
 using CRM.Helpers;
-using CRM.Model;
 using CRM.Shared.EventToCommand;
 using CRM.Shared.InfiniteScrolling;
-using CRM.ViewModel;
+using CRM.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -21,11 +20,17 @@ public partial class MyCompanions : ContentPage
 	public MyCompanions()
 	{
 		InitializeComponent();
+		// Set after InitializeComponent so the tabs, lists and rows bind to this view model.
+		BindingContext = new MyCompanionsViewModel(this);
 	}
 
 	private void InitializeComponent()
 	{
 		root = this;
+		// The rows find the page's commands through the name "root".
+		Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
+		Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+		nameScope.RegisterName("root", this);
 
 		Resources = new ResourceDictionary
 		{
@@ -36,7 +41,7 @@ public partial class MyCompanions : ContentPage
 
 		var mainGrid = new Grid { RowSpacing = 0 };
 		AbsoluteLayout.SetLayoutFlags(mainGrid, AbsoluteLayoutFlags.All);
-		AbsoluteLayout.SetLayoutBounds(mainGrid, new Rectangle(0, 1, 1, 1));
+		AbsoluteLayout.SetLayoutBounds(mainGrid, new Xamarin.Forms.Rectangle(0, 1, 1, 1));
 		mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 		mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
@@ -83,6 +88,38 @@ public partial class MyCompanions : ContentPage
 		var layout = new AbsoluteLayout();
 		layout.Children.Add(mainGrid);
 		Content = layout;
+	}
+
+	/// <summary>
+	/// Row of the FIND tab: a registered user with the request (retailer) or add (others) icon.
+	/// </summary>
+	private object LoadFindCompanionTemplate()
+	{
+		return new aoc { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+	}
+
+	/// <summary>
+	/// Row of the PENDING REQUEST tab: the other party of a request, with the same icons as FIND.
+	/// </summary>
+	private object LoadPendingRequestTemplate()
+	{
+		return new aoc { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+	}
+
+	/// <summary>
+	/// Row of the MY COMPANIONS tab.
+	/// </summary>
+	private object LoadCompanionTemplate()
+	{
+		return CreateCompanionTemplate().CreateContent();
+	}
+
+	/// <summary>
+	/// Row of the CUSTOMERS tab, with the customer's outstanding balance.
+	/// </summary>
+	private object LoadCustomerTemplate()
+	{
+		return new CompanionCellTemplate(this).LoadDataTemplate();
 	}
 
 	/// <summary>

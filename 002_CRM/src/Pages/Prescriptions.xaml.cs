@@ -2,7 +2,6 @@ using CRM.ViewModels;
 using CRM.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CRM.Extentions;
 
 namespace CRM.Pages
 {

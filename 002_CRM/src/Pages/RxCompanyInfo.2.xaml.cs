@@ -7,6 +7,14 @@ namespace CRM.Pages {
     public partial class RxCompanyInfo : global::Xamarin.Forms.ContentPage {
         
         #pragma warning disable 1591
+
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private global::Xamarin.Forms.ContentPage root;
+
+        private void __InitComponentRuntime() {
+            this.LoadFromXaml(typeof(RxCompanyInfo));
+            root = this.FindByName<global::Xamarin.Forms.ContentPage>("root");
+        }
         
         /// <summary>
         /// A runtime resource loader or XAML file provider takes precedence; the code-built layout
@@ -31,6 +39,10 @@ namespace CRM.Pages {
                 }
             }
             this.root = this;
+            // The rows find the page's commands through the name "root".
+            global::Xamarin.Forms.Internals.INameScope nameScope = new global::Xamarin.Forms.Internals.NameScope();
+            global::Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("root", this);
 
             var pageGrid = new Grid { RowSpacing = 0.0 };
             pageGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });

@@ -1,9 +1,6 @@
 using CRM.Helpers;
 using CRM.Models;
-using CRM.Models.Contacts;
-using CRM.Models.Pages;
 using CRM.Services;
-using CRM.Services.Contacts;
 using CRM.Shared.InfiniteScrolling;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -15,6 +12,9 @@ public partial class RxCompanyInfo : ContentPage
 {
 	private sealed partial class apz
 	{
+		internal object[] parentValues;
+		internal RxCompanyInfo root;
+
 		internal object LoadDataTemplate()
 		{
 			// Builds one list row; every call returns a fresh cell, so rows never share views or

@@ -4,7 +4,43 @@ namespace CRM.Pages
 {
 	public partial class RxCompanyInfo : ContentPage
 	{
-		private object LoadProductTemplate ()
+		/// <summary>
+		/// Row of the company list: the company's name and, for a distributor, whether it
+		/// stocks that company.
+		/// </summary>
+		private object LoadCompanyItemTemplate ()
+		{
+			var companyGrid = new Grid { ColumnSpacing = 3, Padding = new Thickness (3, 3, 3, 3) };
+			companyGrid.RowDefinitions.Add (new RowDefinition { Height = GridLength.Auto });
+			companyGrid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (8, GridUnitType.Star) });
+			companyGrid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (3, GridUnitType.Star) });
+
+			var nameLabel = new Label ();
+			nameLabel.SetBinding (Label.TextProperty, "Name");
+			nameLabel.FontSize = Device.GetNamedSize (NamedSize.Medium, typeof (Label));
+			nameLabel.FontAttributes = FontAttributes.Bold | FontAttributes.Italic;
+			Grid.SetColumn (nameLabel, 0);
+			companyGrid.Children.Add (nameLabel);
+
+			// Checking the box tells the server through the company's IamAStockist.
+			var stockistCheck = new CheckBox { HorizontalOptions = LayoutOptions.Center };
+			stockistCheck.SetBinding (CheckBox.IsCheckedProperty, new Binding ("IamAStockist", BindingMode.TwoWay));
+			stockistCheck.SetBinding (VisualElement.IsVisibleProperty, new Binding ("BindingContext.IsDistributor", source: root));
+			Grid.SetColumn (stockistCheck, 1);
+			companyGrid.Children.Add (stockistCheck);
+
+			return new ViewCell { View = companyGrid };
+		}
+
+		/// <summary>
+		/// Row of the company's stockists, with the page as the parent that holds "root".
+		/// </summary>
+		private object LoadStockistItemTemplate ()
+		{
+			return new apz { root = this, parentValues = new object[] { this } }.LoadDataTemplate ();
+		}
+
+		private object LoadProductItemTemplate ()
 		{
 			var productGrid = new Grid { ColumnSpacing = 3, Padding = new Thickness (3, 3, 3, 3) };
 			productGrid.RowDefinitions.Add (new RowDefinition { Height = GridLength.Auto });

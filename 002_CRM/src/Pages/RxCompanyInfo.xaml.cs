@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class RxCompanyInfo : ContentPage
     {
         public RxCompanyInfo ()

@@ -7,13 +7,9 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RxProductInfo : ContentPage
     {	
-		public RxProductInfo ()
-		{
-			InitializeComponent ();
-		}
+        private ContentPage root;
 
         /// <summary>
         /// Builds the layout in code; converters are registered first because the section builders
@@ -80,7 +76,7 @@ namespace CRM.Pages
             stockistGrid.Children.Add(stockistHeader);
 
             stockistGrid.Children.Add(CreateEmptyView("HasStockists"));
-            stockistGrid.Children.Add(CreateItemsList("Stockists", new DataTemplate(new StockistItemTemplate { root = this }.LoadDataTemplate)));
+            stockistGrid.Children.Add(CreateItemsList("Stockists", new DataTemplate(new StockistItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate)));
             mainGrid.Children.Add(stockistGrid);
 
             // Products similar to the selected product
@@ -92,16 +88,6 @@ namespace CRM.Pages
             mainGrid.Children.Add(similarGrid);
 
             Content = mainGrid;
-        }
-
-        private IValueConverter FindConverter(string key)
-        {
-            object converter = null;
-            // Page resources win over application resources; a missing key in both yields null,
-            // and the binding then runs without a converter.
-            if (!Resources.TryGetValue(key, out converter) && Application.Current != null)
-                Application.Current.Resources.TryGetValue(key, out converter);
-            return converter as IValueConverter;
         }
 
         /// <summary>

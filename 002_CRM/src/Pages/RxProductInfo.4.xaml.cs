@@ -1,4 +1,3 @@
-using CRM.Model;
 using CRM.Services;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -6,12 +5,20 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RxProductInfo : ContentPage
     {
-        public RxProductInfo()
+        /// <summary>
+        /// Row of the product search list.
+        /// </summary>
+        private sealed class ProductItemTemplate
         {
-            InitializeComponent();
+            internal object[] parentValues;
+            internal RxProductInfo root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateProductTemplate().CreateContent();
+            }
         }
 
         private DataTemplate CreateProductTemplate()

@@ -5,6 +5,20 @@ namespace CRM.Pages
     public partial class RxProductInfo : ContentPage
     {
         /// <summary>
+        /// Row of the products that share the selected product's generic.
+        /// </summary>
+        private sealed class SimilarProductItemTemplate
+        {
+            internal object[] parentValues;
+            internal RxProductInfo root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.LoadDataTemplate();
+            }
+        }
+
+        /// <summary>
         /// Builds one list row as a ViewCell: a left column of product lines and a right column
         /// with the price. A new cell is built on each call, and the DataTemplate calls it once per
         /// row.

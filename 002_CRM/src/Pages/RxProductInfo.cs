@@ -1,4 +1,3 @@
-using CRM.Helpers.Page;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -7,8 +6,11 @@ namespace CRM.Pages
 {
 	public partial class RxProductInfo : global::Xamarin.Forms.ContentPage
 	{
-		private sealed partial class StockistCellTemplate
+		private sealed partial class StockistItemTemplate
 		{
+			internal object[] parentValues;
+			internal RxProductInfo root;
+
 			internal object LoadDataTemplate()
 			{
 				// Null when no provider or the application defines "Visibility"; the bindings then
@@ -111,11 +113,9 @@ namespace CRM.Pages
 			{
 				// Resource dictionaries are searched in parentValues order, then the
 				// application's; the first match wins.
-				foreach (var provider in parentValues.OfType<IResourcesProvider>())
+				foreach (var element in parentValues.OfType<VisualElement>())
 				{
-					// IsResourcesCreated is checked first so the lookup does not create an empty
-					// dictionary on a provider that has none.
-					if (provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var value))
+					if (element.Resources.TryGetValue(key, out var value))
 						return value;
 				}
 				if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var appValue))

@@ -10,6 +10,7 @@ using CRM.Helpers.Models;
 using CRM.Pages;
 using CRM.Services;
 using CRM.Helpers;
+using Timer = CRM.Helpers.Timer;
 
 namespace CRM.ViewModels
 {

@@ -10,7 +10,6 @@ using CRM.Helpers;
 using CRM.Helpers.Models;
 using CRM.Services.Api;
 using CRM.Services;
-using CRM.Services.Models.Api;
 using CRM.Shared.InfiniteScrolling;
 
 namespace CRM.ViewModels

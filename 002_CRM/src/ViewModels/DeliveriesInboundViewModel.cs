@@ -1,5 +1,4 @@
 using CRM.CrossDevice;
-using CRM.CrossDevice.Services;
 using CRM.Helpers;
 using CRM.Helpers.Models;
 using CRM.Services.Api;
@@ -275,6 +274,14 @@ namespace CRM.ViewModels
 					await CompletedDeliveries.LoadMoreAsync();
 				});
 			}
+		}
+
+		/// <summary>
+		/// Reloads the visible tab, as a pull to refresh does.
+		/// </summary>
+		public void LoadData()
+		{
+			RefreshCommand.Execute(null);
 		}
 
 		#endregion Refresh Command

@@ -4,6 +4,7 @@ using CRM.Pages;
 using CRM.Services;
 using CRM.Services.Api;
 using CRM.Shared.InfiniteScrolling;
+using Invoice = CRM.Helpers.Models.Invoice;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;

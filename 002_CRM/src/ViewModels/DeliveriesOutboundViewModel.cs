@@ -8,6 +8,7 @@ using System.Linq;
 using CRM.Pages;
 using CRM.CrossDevice;
 using CRM.Shared.InfiniteScrolling;
+using Invoice = CRM.Helpers.Models.Invoice;
 
 namespace CRM.ViewModels
 {

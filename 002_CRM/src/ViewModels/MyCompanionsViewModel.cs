@@ -15,6 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using _Companion = CRM.Repositories.Companion;
+using Outstanding = CRM.Helpers.Models.Outstanding;
 
 namespace CRM.ViewModels
 {

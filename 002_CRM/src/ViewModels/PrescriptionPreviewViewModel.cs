@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Text;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using CRM.DataStores;
 using CRM.Extensions;
 using CRM.Helpers;
 using CRM.Helpers.Models;
@@ -15,7 +14,6 @@ using CRM.Models;
 using CRM.Pages;
 using CRM.Services.Api;
 using CRM.Shared.InfiniteScrolling;
-using CRM.Pages.Masters;
 
 namespace CRM.ViewModels
 {
