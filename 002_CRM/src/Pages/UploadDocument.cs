@@ -60,5 +60,11 @@ namespace CRM.Pages
             tcs.TrySetResult(null);
             return base.OnBackButtonPressed();
         }
+
+        protected override bool OnBackgroundClicked()
+        {
+            tcs.TrySetResult(null);
+            return base.OnBackgroundClicked();
+        }
     }
 }
