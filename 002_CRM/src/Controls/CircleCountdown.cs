@@ -39,7 +39,7 @@ namespace CRM.Controls
             set => SetValue(StrokeWidthProperty, value);
         }
 
-        readonly Path ring = new Path();
+        readonly Xamarin.Forms.Shapes.Path ring = new Xamarin.Forms.Shapes.Path();
 
         public CircleCountdown()
         {
