@@ -1,5 +1,4 @@
 using CRM.ViewModels;
-using LiveCommerce.Models.Models;
 using Plugin.Badge;
 using System;
 using Xamarin.Forms;

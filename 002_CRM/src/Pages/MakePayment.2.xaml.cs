@@ -1,19 +1,31 @@
 using System.Linq;
 using CRM.Helpers;
-using CRM.Interface;
-using CRM.Model;
 using CRM.Services;
 using CRM.Shared.EventToCommand;
 using CRM.Shared.InfiniteScrolling;
 using CRM.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static CRM.Model.PayYouCollectResponse;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace CRM.Pages
 {
     public partial class MakePayment : BackSensePage
     {
+        private MakePayment root;
+        private Grid OutstandingDetails;
+
+        /// <summary>
+        /// Builds one outstanding-bill row: the page's document template (MakePayment.3).
+        /// </summary>
+        private sealed class OutstandingItemTemplate
+        {
+            internal object[] parentValues;
+            internal MakePayment Root;
+
+            internal object LoadDataTemplate() => Root.CreateDocumentTemplate().CreateContent();
+        }
+
         /// <summary>
         /// Builds the page in code; companion and outstanding panels share row 0, bank and gateway
         /// panels share row 1, and bindings choose which show.

@@ -1,27 +1,13 @@
 using CRM.Helpers;
 using CRM.Models;
-using CRM.Shared.Model;
-using Xamarin.CommunityToolkit.Helpers;
-using Xamarin.CommunityToolkit.UI.Pages;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MakePayment : BackSensePage
     {
-
-        #region Constructors
-
-        public MakePayment()
-        {
-            InitializeComponent();
-        }
-
-        #endregion Constructors
-
         #region Templates
 
         /// <summary>

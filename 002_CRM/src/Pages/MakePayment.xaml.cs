@@ -2,18 +2,13 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CRM.Controls;
-using CRM.Helper;
 using CRM.Models;
 using Newtonsoft.Json;
-using CRM.DatabaseModel;
 using CRM.Services;
 using CRM.Extensions;
-using Plugin.Media.Abstractions;
 using Plugin.InputKit.Shared.Controls;
 using Plugin.Badge.Abstractions;
 using Plugin.Badge;
-using CRM.CustomAlert;
-using CRM.Resx;
 using CRM.ViewModels;
 
 

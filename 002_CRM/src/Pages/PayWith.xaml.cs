@@ -23,7 +23,7 @@ namespace CRM.Pages
         {
         }
 
-        public PayWith(Companion companion, double ToPay, double DiscountAmount,List<Outstanding> Outstandings = null, TaskCompletionSource<bool> tcs = null)
+        public PayWith(Companion companion, double ToPay, double DiscountAmount,List<Helpers.Models.Outstanding> Outstandings = null, TaskCompletionSource<bool> tcs = null)
         {
             InitializeComponent();
             this.tcs = tcs;

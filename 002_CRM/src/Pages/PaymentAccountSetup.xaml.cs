@@ -5,7 +5,7 @@ using Rg.Plugins.Popup.Services;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Device = Xamarin.Forms.Device;
-using Rg.Plugins.Popup.Events;
+using Rg.Plugins.Popup.Extensions;
 
 namespace CRM.Pages
 {

@@ -3,19 +3,20 @@ using System.Linq;
 using Xamarin.Forms;
 using CRM.Controls;
 using System.Runtime.CompilerServices;
-using CRM.Security.Client;
-using CRM.Security.Client.Extras;
 using CRM.Shared;
 using CRM.Helpers;
 using Xamarin.Forms.Xaml;
 using CRM.Shared.EventToCommand;
 using CRM.Shared.InfiniteScrolling;
+using Xamarin.Forms.Internals;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentIn : ContentPage
     {
+        private PaymentIn root;
+
         /// <summary>
         /// Resources must be filled before the helpers below run, because CreateListView and
         /// CreateEmptyState look up converters by key during construction.
@@ -23,6 +24,10 @@ namespace CRM.Pages
         private void InitializeComponent()
         {
             root = this;
+            // Registered as XAML's x:Name="root" would be, so rows can find the page by name.
+            INameScope nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("root", this);
 
             Resources = new ResourceDictionary();
             Resources.Add("ItemTappedConverter", new ItemTappedEventArgsConverter());

@@ -8,7 +8,7 @@ namespace CRM.Pages
     public partial class PaymentIn : ContentPage
     {
         /// <summary>
-        /// Page content comes from the compiled XAML.
+        /// Page content is built in code (PaymentIn.2).
         /// </summary>
         public PaymentIn()
         {

@@ -3,27 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CRM.Forms;
 using CRM.Models;
 using CRM.Helpers;
-using CRM.Forms.MenuItems;
-using Plugin.Media.Abstractions;
-using Plugin.Media;
 using CRM.Controls;
 using CRM.Shared.EventToCommand;
 using CRM.Shared.InfiniteScrolling;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PaymentOut : ContentPage
 	{
-		public PaymentOut()
-		{
-            InitializeComponent();
-
-		}
-
 		/// <summary>
 		/// The resource dictionary is filled first because the helpers below look up converters by
 		/// key while the tree is being built. The payments list and the add button stay hidden

@@ -1,5 +1,4 @@
 using Plugin.FirebasePushNotification;
-using Plugin.Media;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -20,6 +19,8 @@ namespace CRM.Pages
 		/// Builds the row template for the payments list. The factory runs once per cell the list
 		/// creates, so every row gets its own grid and labels.
 		/// </summary>
+		private object LoadPaymentTemplate () => CreatePaymentTemplate ().CreateContent ();
+
 		private DataTemplate CreatePaymentTemplate ()
 		{
 			return new DataTemplate (() =>

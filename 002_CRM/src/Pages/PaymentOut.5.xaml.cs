@@ -3,19 +3,14 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentOut : ContentPage
     {
-        #region Constructors
-
-        public PaymentOut()
-        {
-            InitializeComponent();
-        }
-
-        #endregion
-
         #region Templates
+
+        /// <summary>
+        /// Builds one payment-link row for the links tab.
+        /// </summary>
+        private object LoadLinkTemplate() => CreatePaymentItemTemplate().CreateContent();
 
         private DataTemplate CreatePaymentItemTemplate()
         {

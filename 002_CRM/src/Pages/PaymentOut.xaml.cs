@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using Microcharts;
 using SkiaSharp;
 using CRM.Models;
-using CRM.States;
 using SignaturePad.Forms;
 
 namespace CRM.Pages
@@ -13,7 +12,7 @@ namespace CRM.Pages
     {
         public PaymentOut()
         {
-            // Must run first so the XAML-defined controls exist.
+            // Must run first so the controls built in PaymentOut.2 exist.
             InitializeComponent();
         }
 

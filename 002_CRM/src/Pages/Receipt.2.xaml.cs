@@ -3,15 +3,13 @@ using CRM.Shared;
 using CRM.Shared.EventToCommand;
 using CRM.Shared.InfiniteScrolling;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace CRM.Pages
 {
     public partial class Receipt : ContentPage
     {
-        public Receipt()
-        {
-            InitializeComponent();
-        }
+        private Receipt root;
 
         /// <summary>
         /// Throws if the key is missing or the resource is not an IValueConverter; the cast has no
@@ -33,6 +31,10 @@ namespace CRM.Pages
                 StyleId = "root";
             }
             root = this;
+            // Registered as XAML's x:Name="root" would be, so the bill rows can find the page by name.
+            INameScope nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("root", this);
 
             var mediumFont = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
 
@@ -41,7 +43,7 @@ namespace CRM.Pages
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
             var formScroll = new ScrollView { VerticalScrollBarVisibility = ScrollBarVisibility.Never };
-            formScroll.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsOutstandingVisible", converter: Converter("Negate")));
+            formScroll.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsOutstandingVisible", converter: Converter("NegateBoolean")));
 
             var form = new Grid { RowSpacing = 0 };
             for (var row = 0; row < 14; row++)
@@ -308,7 +310,7 @@ namespace CRM.Pages
             itemSelectedBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "ItemTapCommand");
             itemSelectedBehavior.EventArgsConverter = Converter("SelectedItemConverter");
             outstandingList.Behaviors.Add(itemSelectedBehavior);
-            outstandingList.ItemTemplate = new DataTemplate(new OutstandingTemplate { root = this }.LoadDataTemplate);
+            outstandingList.ItemTemplate = new DataTemplate(new ReceiptItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
             outstandingGrid.Children.Add(outstandingList);
 
             var totalsPanel = new StackLayout

@@ -5,11 +5,13 @@ using InputKitCheckBox = Plugin.InputKit.Shared.Controls.CheckBox;
 
 namespace CRM.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Receipt : Xamarin.Forms.ContentPage
     {
         private sealed partial class ReceiptItemTemplate
         {
+            internal object[] parentValues;
+            internal Receipt root;
+
             internal object LoadDataTemplate()
             {
                 var layout = new Grid

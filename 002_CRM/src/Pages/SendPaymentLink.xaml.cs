@@ -1,4 +1,3 @@
-using CRM.Shared.Constants;
 using CRM.Views;
 using CRM.ViewModels;
 using Xamarin.Forms;

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using CRM.Extensions;
 using CRM.Shared.InfiniteScrolling;
-using CRM.Models.Enums;
 
 namespace CRM.ViewModels
 {

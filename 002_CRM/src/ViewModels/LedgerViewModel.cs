@@ -1,5 +1,6 @@
 using CRM.Helpers.Models;
 using CRM.Helpers;
+using Timer = CRM.Helpers.Timer;
 using CRM.Models;
 using CRM.Pages;
 using CRM.Services.Api;
@@ -12,7 +13,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using CRM.Extensions;
 using CRM.Shared.InfiniteScrolling;
-using CRM.Models.Enums;
 
 namespace CRM.ViewModels
 {

@@ -3,6 +3,7 @@ using CRM.Extensions;
 using CRM.Shared.InfiniteScrolling;
 using CRM.Helpers;
 using CRM.Helpers.Models;
+using Outstanding = CRM.Helpers.Models.Outstanding;
 using CRM.Pages;
 using CRM.Services.Api;
 using Newtonsoft.Json;

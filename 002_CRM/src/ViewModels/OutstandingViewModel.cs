@@ -4,6 +4,7 @@ using CRM.Services.Api;
 using Xamarin.Forms;
 using CRM.Helpers.Models;
 using CRM.Helpers;
+using Timer = CRM.Helpers.Timer;
 using CRM.Shared.InfiniteScrolling;
 using System;
 using System.Collections.Generic;
@@ -12,7 +13,6 @@ using CRM.Extensions;
 using CRM.Pages;
 using CRM.Services;
 using CRM.Repositories;
-using CRM.Interfaces;
 using Companion = CRM.Helpers.Models.Companion;
 using Outstanding = CRM.Helpers.Models.Outstanding;
 

@@ -9,7 +9,6 @@ using CRM.Repositories;
 using CRM.Services.Api;
 using CRM.Shared;
 using CRM.Shared.InfiniteScrolling;
-using CRM.Shared.InfiniteScrolling.ConnectivityHelpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

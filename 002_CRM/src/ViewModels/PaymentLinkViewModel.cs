@@ -10,6 +10,7 @@ using CRM.Repositories;
 using CRM.Helpers;
 using CRM.Shared.InfiniteScrolling;
 using CRM.Helpers.Models;
+using Outstanding = CRM.Helpers.Models.Outstanding;
 using CRM.Extensions;
 using CRM.Services;
 using CRM.Services.Api;

@@ -1,9 +1,9 @@
 using CRM.CrossDevice;
 using CRM.Helpers;
 using CRM.Helpers.Models;
+using Outstanding = CRM.Helpers.Models.Outstanding;
 using CRM.Pages;
 using CRM.Services.Api;
-using CRM.Shared.Base;
 using CRM.Shared.InfiniteScrolling;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using CRM.Helpers.Models;
 using CRM.Pages;
 using CRM.Services;
 using CRM.Services.Api;
-using CRM.Shared.Base;
 using CRM.Shared.InfiniteScrolling;
 using System;
 using System.Collections.Generic;
