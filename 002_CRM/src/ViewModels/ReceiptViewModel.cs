@@ -502,9 +502,8 @@ namespace CRM.ViewModels
                     };
                     receiptModels.Add(model);
 
-                    // The call is not awaited, so the success alert is shown without waiting for
-                    // the server result, and errors from it are not caught here.
-                    PaymentApi.UpdateManualReceipts(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, receiptModels);
+                    // A refusal from the server throws, so it is shown below instead of success.
+                    await PaymentApi.UpdateManualReceipts(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, receiptModels);
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
