@@ -1,9 +1,9 @@
 using CRM.CrossDevice;
 using CRM.Helpers;
 using CRM.Helpers.Models;
+using Outstanding = CRM.Helpers.Models.Outstanding;
 using CRM.Pages;
 using CRM.Services.Api;
-using CRM.Shared.Base;
 using CRM.Shared.InfiniteScrolling;
 using System;
 using System.Collections.Generic;
@@ -502,9 +502,8 @@ namespace CRM.ViewModels
                     };
                     receiptModels.Add(model);
 
-                    // The call is not awaited, so the success alert is shown without waiting for
-                    // the server result, and errors from it are not caught here.
-                    PaymentApi.UpdateManualReceipts(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, receiptModels);
+                    // A refusal from the server throws, so it is shown below instead of success.
+                    await PaymentApi.UpdateManualReceipts(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, receiptModels);
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
