@@ -11,6 +11,7 @@ namespace CRM.Tests
     public sealed class ServerFixture : IAsyncLifetime
     {
         StandIn.Server.BackEnd server;
+        public StandIn.Server.BackEnd Server => server;
 
         public async Task InitializeAsync()
         {
