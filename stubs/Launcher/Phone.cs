@@ -84,6 +84,13 @@ namespace Launcher
             var verb = space < 0 ? line : line.Substring(0, space);
             var args = space < 0 ? "" : line.Substring(space + 1).Trim();
             if (!MainLoop.IsMainThread) throw new InvalidOperationException("The phone is driven from the thread that started the app (its main thread).");
+            if (focused != null && verb.ToLowerInvariant() != "wait")
+            {
+                // Touching anything else takes the focus from the field typed into last, as on a phone.
+                focused.SetValue(FocusedKey, false);
+                focused = null;
+                Idle();
+            }
             var screen = Screen();
             switch (verb.ToLowerInvariant())
             {
@@ -170,9 +177,15 @@ namespace Launcher
         }
 
         /// <summary>The user types the text into the field and presses the keyboard's done (or search) key.</summary>
+        // The key of VisualElement.IsFocused, which only the platform sets: the field the user touches gets the focus.
+        static readonly BindablePropertyKey FocusedKey = VisualElement.IsFocusedPropertyKey;
+        static VisualElement focused;
+
         static void Type(InputView field, string text)
         {
             if (!field.IsEnabled || field.IsReadOnly) return;
+            field.SetValue(FocusedKey, true);
+            focused = field;
             field.Text = text;
             switch (field)
             {
