@@ -12,11 +12,7 @@ namespace CRM.Tests
         [Fact]
         public void TheAppStartsOnTheLoginScreen()
         {
-            var dir = Directory.CreateTempSubdirectory("crm-phone").FullName;
-            var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dir, null);
-            phone.Do("answer Allow");
-            phone.Do("answer Allow");
-            var screen = phone.Do("wait 3");
+            var screen = Session.Start(fixture).Screen().ToString();
             Assert.Contains("[LoginPage]", screen);
             Assert.Contains("Sign In", screen);
         }
