@@ -357,13 +357,9 @@ namespace CRM.ViewModels
 
 							// A received sheet leaves Delivered and appears in Completed, so both
 							// lists are rebuilt from the server. Pending is left as it is.
-							DeliveredDeliveries.Clear();
+							await DeliveredDeliveries.ReplaceAsync();
 
-							await DeliveredDeliveries.LoadMoreAsync();
-
-							CompletedDeliveries.Clear();
-
-							await CompletedDeliveries.LoadMoreAsync();
+							await CompletedDeliveries.ReplaceAsync();
 						});
 					}
 				}

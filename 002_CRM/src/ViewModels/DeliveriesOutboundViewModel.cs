@@ -48,8 +48,7 @@ namespace CRM.ViewModels
                     // ones, so both must be cleared together.
                     Device.BeginInvokeOnMainThread(async () => {
                         CompletedDeliveries.Clear();
-                        PendingDeliveries.Clear();
-                        await PendingDeliveries.LoadMoreAsync();
+                        await PendingDeliveries.ReplaceAsync();
                     });
 
                 }
@@ -175,8 +174,7 @@ namespace CRM.ViewModels
                         await page.Navigation.PopAsync();
                         Device.BeginInvokeOnMainThread(async () => {
                             CompletedDeliveries.Clear();
-                            PendingDeliveries.Clear();
-                            await PendingDeliveries.LoadMoreAsync();
+                            await PendingDeliveries.ReplaceAsync();
                         });
                     });
                    
