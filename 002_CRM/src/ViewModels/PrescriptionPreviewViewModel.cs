@@ -176,10 +176,10 @@ public class PrescriptionPreviewViewModel: BindableObject
                     catch (Exception) { }
                 }
 
-                // Each collection loads a single page of at most 100 entries. OnCanLoadMore always
-                // returns false, so scrolling never fetches more.
-                await Products.LoadMoreAsync();
-                await OrderImages.LoadMoreAsync();
+                // Each collection loads a single page of at most 100 entries: ReplaceAsync loads it
+                // though OnCanLoadMore always returns false, so scrolling never fetches more.
+                await Products.ReplaceAsync();
+                await OrderImages.ReplaceAsync();
                 OnPropertyChanged("TotalAmount");
             });
         }
@@ -234,11 +234,16 @@ public class PrescriptionPreviewViewModel: BindableObject
             {
                 if (value != selectedStatus)
                 {
-                    // A change is only acted on once a status is already held, so leaving null for
-                    // a first value makes no service call and stores nothing.
-                    if (selectedStatus != null)
+                    // The first value is the order's own status, set when the page opens: it is only
+                    // held. A later choice is sent to the server and held once the server takes it.
+                    if (selectedStatus == null)
                     {
-                        if (CurrentOrder != null && CurrentOrder.Status != selectedStatus)
+                        selectedStatus = value;
+                        OnPropertyChanged("SelectedStatus");
+                    }
+                    else
+                    {
+                        if (CurrentOrder != null && value != null)
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
@@ -247,9 +252,10 @@ public class PrescriptionPreviewViewModel: BindableObject
                                     // The request is sent from the main thread after the setter
                                     // returns, so the status change is asynchronous to whoever
                                     // assigned the property.
-                                    var result = await OrderApi.UpdateRxOrderStatus(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, CurrentOrder.SellerId, CurrentOrder.CustId, CurrentOrder.OrderNumber, selectedStatus);
+                                    var result = await OrderApi.UpdateRxOrderStatus(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, CurrentOrder.SellerId, CurrentOrder.CustId, CurrentOrder.OrderNumber, value);
                                     // if sucessful, then only assign
                                     selectedStatus = value;
+                                    CurrentOrder.Status = value;
                                     OnPropertyChanged("SelectedStatus");
                                 }
                                 catch (Exception e)
