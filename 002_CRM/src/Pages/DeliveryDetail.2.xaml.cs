@@ -17,7 +17,7 @@ namespace CRM.Pages
                 // rather than cropping.
                 var image = new CachedImage { Aspect = Aspect.AspectFit };
                 Grid.SetRow(image, 0);
-                image.SetBinding(CachedImage.SourceProperty, "Image");
+                image.SetBinding(CachedImage.SourceProperty, ".");
 
                 var viewGesture = new TapGestureRecognizer();
                 // Binding through root reaches the page's view model, since the item has no

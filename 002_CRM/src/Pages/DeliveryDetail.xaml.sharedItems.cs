@@ -17,6 +17,8 @@ namespace CRM.Pages
         {
             // Must run first, because map and signaturePad are only set once the XAML has loaded.
             InitializeComponent();
+            // The documents show with the view model's view and remove commands.
+            carousel.ItemTemplate = CreateCarouselItemTemplate();
             Map = map;
             signature = signaturePad;
             // The model may be either view model type; if it is neither, or has no location, the
