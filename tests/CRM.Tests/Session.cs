@@ -8,9 +8,12 @@ namespace CRM.Tests
         /// <summary>Starts the app on a new phone (its own storage), allows the permissions it asks for and waits out the splash screen.</summary>
         public static Launcher.Phone Start(ServerFixture fixture, string deepLink = null, string dataDir = null)
         {
+            // A new phone runs a new process of the app: the signed-in user and database it held start empty.
+            CRM.CRMApp.User = null;
+            CRM.CRMApp.db = null;
             var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dataDir ?? Directory.CreateTempSubdirectory("crm-phone").FullName, deepLink);
-            phone.Do("answer Allow");
-            phone.Do("answer Allow");
+            // Permissions allowed by an earlier phone of this process stay granted (the stand-in keeps them), so it asks only the others.
+            while (phone.Screen().Prompts.Any(p => p.Buttons.Contains("Allow"))) phone.Do("answer Allow");
             phone.Do("wait 3");
             return phone;
         }
