@@ -85,13 +85,31 @@ namespace Xamarin.Forms.Platform.Android
             if (mainPage == null) return;
             Enable(mainPage);
             mainPage.SendAppearing();
+            UpdateShown();
         }
 
         // What the platform shows gets IsPlatformEnabled: only then does a page send its alerts.
-        static void Enable(Element element)
+        void Enable(Element element)
         {
             if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+            if ((element is FlyoutPage || element is IPageContainer<Page>) && watched.Add(element))
+                element.PropertyChanged += (s, e) => { if (e.PropertyName == "Detail" || e.PropertyName == "CurrentPage") MainLoop.Post(UpdateShown); };
             foreach (var child in ((IElementController)element).LogicalChildren) Enable(child);
+        }
+
+        // As Android's renderers do: the pages on screen (the top page, a FlyoutPage's Detail, a NavigationPage's top, the
+        // selected tab) appear when they come on screen after a Detail is replaced, a page pushed or popped, a tab selected,
+        // and those that leave the screen disappear.
+        readonly HashSet<Element> watched = new HashSet<Element>();
+        List<Page> shown = new List<Page>();
+
+        void UpdateShown()
+        {
+            var now = new List<Page>();
+            for (var page = Top; page != null; page = page is FlyoutPage f ? f.Detail : (page as IPageContainer<Page>)?.CurrentPage) now.Add(page);
+            foreach (var gone in shown.Except(now).Reverse()) gone.SendDisappearing();
+            foreach (var page in now) page.SendAppearing();
+            shown = now;
         }
 
         /// <summary>Back goes to the top page; one that does not handle it is closed if modal, else the activity finishes.</summary>
@@ -118,6 +136,7 @@ namespace Xamarin.Forms.Platform.Android
             modals.Add(modal);
             previous?.SendDisappearing();
             modal.SendAppearing();
+            UpdateShown();
             return Task.CompletedTask;
         }
 
@@ -130,6 +149,7 @@ namespace Xamarin.Forms.Platform.Android
             modals.RemoveAt(modals.Count - 1);
             modal.SendDisappearing();
             Top?.SendAppearing();
+            UpdateShown();
             return Task.FromResult(modal);
         }
 
