@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android, headless: the platform services Forms runs on (StandIn.MainLoop is the
 // main thread), the system resources Application wants, the phone's screen, the platform that shows the app's pages
-// (it enables them, sends their appearing, holds the modal stack, handles back) and FormsAppCompatActivity.
+// (it enables them, sends their appearing, holds the modal stack, handles back; WebViews.cs loads its web views) and FormsAppCompatActivity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,6 +70,13 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             application.NavigationProxy.Inner = this;
             application.DescendantAdded += (s, e) => Enable(e.Element);
+            // A page shown beside the platform's own (a popup hung under the application) comes on screen as it appears.
+            application.PageAppearing += (s, page) =>
+            {
+                if (page.Parent != application || page == mainPage || modals.Contains(page) || !popups.Add(page)) return;
+                page.DescendantAdded += (o, e) => Enable(e.Element);
+                Enable(page);
+            };
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) ShowMainPage(); };
             ShowMainPage();
         }
@@ -92,6 +99,7 @@ namespace Xamarin.Forms.Platform.Android
         void Enable(Element element)
         {
             if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+            if (element is WebView web && watched.Add(web)) WebViews.Watch(web);
             if ((element is FlyoutPage || element is IPageContainer<Page>) && watched.Add(element))
                 element.PropertyChanged += (s, e) => { if (e.PropertyName == "Detail" || e.PropertyName == "CurrentPage") MainLoop.Post(UpdateShown); };
             foreach (var child in ((IElementController)element).LogicalChildren) Enable(child);
@@ -100,7 +108,7 @@ namespace Xamarin.Forms.Platform.Android
         // As Android's renderers do: the pages on screen (the top page, a FlyoutPage's Detail, a NavigationPage's top, the
         // selected tab) appear when they come on screen after a Detail is replaced, a page pushed or popped, a tab selected,
         // and those that leave the screen disappear.
-        readonly HashSet<Element> watched = new HashSet<Element>();
+        readonly HashSet<Element> watched = new HashSet<Element>(), popups = new HashSet<Element>();
         List<Page> shown = new List<Page>();
 
         void UpdateShown()

@@ -109,6 +109,8 @@ namespace CRM.ViewModels
                         }
 
                         var items = await InvoiceApi.InvoiceItems(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, SelectedInvoice.SupplierId, SelectedInvoice.BuyerId, SelectedInvoice.BillNumber);
+                        // The picture column, whose tap opens the gallery, shows once a line has pictures.
+                        IsImageVisible = items != null && items.Any(i => i.ImageUrls != null && i.ImageUrls.Count > 0);
                         return items;
                     }
                     catch (Exception ex)
