@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android, headless: the platform services Forms runs on (StandIn.MainLoop is the
 // main thread), the system resources Application wants, the phone's screen, the platform that shows the app's pages
-// (it enables them, sends their appearing, holds the modal stack, handles back) and FormsAppCompatActivity.
+// (it enables them, sends their appearing, holds the modal stack, handles back; WebViews.cs loads its web views) and FormsAppCompatActivity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,6 +70,13 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             application.NavigationProxy.Inner = this;
             application.DescendantAdded += (s, e) => Enable(e.Element);
+            // A page shown beside the platform's own (a popup hung under the application) comes on screen as it appears.
+            application.PageAppearing += (s, page) =>
+            {
+                if (page.Parent != application || page == mainPage || modals.Contains(page) || !popups.Add(page)) return;
+                page.DescendantAdded += (o, e) => Enable(e.Element);
+                Enable(page);
+            };
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) ShowMainPage(); };
             ShowMainPage();
         }
@@ -85,13 +92,32 @@ namespace Xamarin.Forms.Platform.Android
             if (mainPage == null) return;
             Enable(mainPage);
             mainPage.SendAppearing();
+            UpdateShown();
         }
 
         // What the platform shows gets IsPlatformEnabled: only then does a page send its alerts.
-        static void Enable(Element element)
+        void Enable(Element element)
         {
             if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+            if (element is WebView web && watched.Add(web)) WebViews.Watch(web);
+            if ((element is FlyoutPage || element is IPageContainer<Page>) && watched.Add(element))
+                element.PropertyChanged += (s, e) => { if (e.PropertyName == "Detail" || e.PropertyName == "CurrentPage") MainLoop.Post(UpdateShown); };
             foreach (var child in ((IElementController)element).LogicalChildren) Enable(child);
+        }
+
+        // As Android's renderers do: the pages on screen (the top page, a FlyoutPage's Detail, a NavigationPage's top, the
+        // selected tab) appear when they come on screen after a Detail is replaced, a page pushed or popped, a tab selected,
+        // and those that leave the screen disappear.
+        readonly HashSet<Element> watched = new HashSet<Element>(), popups = new HashSet<Element>();
+        List<Page> shown = new List<Page>();
+
+        void UpdateShown()
+        {
+            var now = new List<Page>();
+            for (var page = Top; page != null; page = page is FlyoutPage f ? f.Detail : (page as IPageContainer<Page>)?.CurrentPage) now.Add(page);
+            foreach (var gone in shown.Except(now).Reverse()) gone.SendDisappearing();
+            foreach (var page in now) page.SendAppearing();
+            shown = now;
         }
 
         /// <summary>Back goes to the top page; one that does not handle it is closed if modal, else the activity finishes.</summary>
@@ -118,6 +144,7 @@ namespace Xamarin.Forms.Platform.Android
             modals.Add(modal);
             previous?.SendDisappearing();
             modal.SendAppearing();
+            UpdateShown();
             return Task.CompletedTask;
         }
 
@@ -130,6 +157,7 @@ namespace Xamarin.Forms.Platform.Android
             modals.RemoveAt(modals.Count - 1);
             modal.SendDisappearing();
             Top?.SendAppearing();
+            UpdateShown();
             return Task.FromResult(modal);
         }
 
