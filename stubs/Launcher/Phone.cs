@@ -11,6 +11,7 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Plugin.FirebasePushNotification;
+using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using SignaturePad.Forms;
 using StandIn;
@@ -49,6 +50,17 @@ namespace Launcher
             if (dataDir != null) StandIn.Phone.StorageDir = Path.GetFullPath(dataDir);
             Directory.CreateDirectory(StandIn.Phone.StorageDir);
             Network.Watch();
+            // The calling thread is the app's main thread, its awaits coming back to the main loop (a test runner may have set another context).
+            MainLoop.Attach();
+            if (started)
+            {
+                // What an earlier start left on the screen goes with its process: open questions, popups, the focus.
+                while (StandIn.Phone.Answer(null)) { }
+                while (PopupNavigation.Instance.PopupStack.Count > 0) NavigationExtension.PopPopupAsync(null);
+                focused = null;
+                NewProcess(application.Assembly);
+            }
+            started = true;
             try
             {
                 typeof(ActivityThread).GetMethod(nameof(ActivityThread.StartApplication)).MakeGenericMethod(application).Invoke(null, null);
@@ -58,6 +70,22 @@ namespace Launcher
             var phone = new Phone { Activity = ActivityThread.StartActivity(activity, intent) };
             phone.Idle();
             return phone;
+        }
+
+        static bool started;
+
+        /// <summary>Android starts the app in a new process: the app's own changeable static state, left by a start before
+        /// in this process, begins afresh (its static initializers run again).</summary>
+        static void NewProcess(Assembly app)
+        {
+            foreach (var type in app.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+            {
+                var fields = type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(f => !f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsPointer && !f.FieldType.IsByRefLike).ToList();
+                if (fields.Count == 0) continue;
+                fields.ForEach(f => f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null));
+                try { type.TypeInitializer?.Invoke(null, null); } catch (TargetInvocationException) { }
+            }
         }
 
         public Screen Screen() => Launcher.Screen.Capture();

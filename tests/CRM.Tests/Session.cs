@@ -9,8 +9,8 @@ namespace CRM.Tests
         public static Launcher.Phone Start(ServerFixture fixture, string deepLink = null, string dataDir = null)
         {
             var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dataDir ?? Directory.CreateTempSubdirectory("crm-phone").FullName, deepLink);
-            phone.Do("answer Allow");
-            phone.Do("answer Allow");
+            // A phone started before in this process has the permissions allowed already.
+            while (phone.Screen().Prompts.Count > 0) phone.Do("answer Allow");
             phone.Do("wait 3");
             return phone;
         }

@@ -64,6 +64,7 @@ namespace CRM.Pages
                 }
 
                 OptionItems.Add(new ProductAvailabilityOptionItem());
+                OptionItems.Add(new SchemeOptionItem());
 
                 if( CRMApp.User.UserKind != null && CRMApp.User.UserKind.Equals( "Distributor", StringComparison.OrdinalIgnoreCase ) )
                 {

@@ -513,6 +513,10 @@ namespace CRM.ViewModels
 				{
 					db = null;
 					selectedCompanion = value;
+					// A Retailer's products and stock go to a database file of the supplier's own, named after
+					// its UserId; it is open before they download. Everyone else uses the shared CRMApp.db.
+					if (value != null && !string.IsNullOrEmpty(value.UserId) && CRMApp.User.UserKind.Equals("Retailer", StringComparison.OrdinalIgnoreCase))
+						db = new DatabaseContext(DependencyService.Resolve<IFileSystem>().GetFilePath(string.Format("{0}.db", value.UserId)));
 
 					OnPropertyChanged(nameof(SelectedCompanion));
 
@@ -654,19 +658,6 @@ namespace CRM.ViewModels
 									if (!page.ToolbarItems.Contains(page.Preview))
 										page.ToolbarItems.Add(page.Preview);
 									OnPropertyChanged(nameof(TotalOrder));
-								}
-
-								// Retailers read products from a per-supplier database file named
-								// after the companion's UserId. Everyone else leaves db null and
-								// uses the shared CRMApp.db.
-								if (CRMApp.User.UserKind.Equals("Retailer", StringComparison.OrdinalIgnoreCase))
-								{
-									var fileSystem = DependencyService.Resolve<IFileSystem>();
-									if (fileSystem != null && SelectedCompanion != null && !string.IsNullOrEmpty(SelectedCompanion.UserId))
-									{
-										string dbFilePath = fileSystem.GetFilePath(string.Format("{0}.db", SelectedCompanion.UserId));
-										db = new DatabaseContext(dbFilePath);
-									}
 								}
 
 								Products.Clear();

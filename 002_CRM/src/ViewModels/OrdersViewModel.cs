@@ -645,9 +645,10 @@ namespace CRM.ViewModels
                         }
 
 
-                        // The new order page is opened for the buyer after all rows are saved, so
-                        // it can pick up the copied drafts.
-                        await page.Navigation.PushAsync(RootPage.PageForOption(new FreshOrderOptionItem() { Params = new object[] { new CRM.Helpers.Models.Companion { UserId = SelectedOrder.BuyerId } } }));
+                        // The new order page is opened for the counterparty (a retailer's supplier,
+                        // else the buyer) after all rows are saved, so it can pick up the copied drafts.
+                        var counterparty = CRMApp.User.UserKind.Equals("Retailer", StringComparison.OrdinalIgnoreCase) ? SelectedOrder.SupplierId : SelectedOrder.BuyerId;
+                        await page.Navigation.PushAsync(RootPage.PageForOption(new FreshOrderOptionItem() { Params = new object[] { new CRM.Helpers.Models.Companion { UserId = counterparty } } }));
                     }
                     catch (Exception ex)
                     {
