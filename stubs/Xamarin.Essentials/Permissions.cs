@@ -20,18 +20,19 @@ namespace Xamarin.Essentials
         public class Phone : BasePermission { protected internal override string AndroidPermission => "android.permission.CALL_PHONE"; }
         public class LocationWhenInUse : BasePermission { protected internal override string AndroidPermission => "android.permission.ACCESS_FINE_LOCATION"; }
 
-        static readonly HashSet<Type> granted = new HashSet<Type>();
+        // Grants belong to the install: each phone (its own storage) keeps its own.
+        static readonly HashSet<(string, Type)> granted = new HashSet<(string, Type)>();
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
         {
-            lock (granted) return Task.FromResult(granted.Contains(typeof(TPermission)) ? PermissionStatus.Granted : PermissionStatus.Denied);
+            lock (granted) return Task.FromResult(granted.Contains((StandIn.Phone.StorageDir, typeof(TPermission))) ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
 
         public static async Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
             if (await CheckStatusAsync<TPermission>() == PermissionStatus.Granted) return PermissionStatus.Granted;
             if (!await Platform.RequestPermission(new TPermission().AndroidPermission)) return PermissionStatus.Denied;
-            lock (granted) granted.Add(typeof(TPermission));
+            lock (granted) granted.Add((StandIn.Phone.StorageDir, typeof(TPermission)));
             return PermissionStatus.Granted;
         }
     }

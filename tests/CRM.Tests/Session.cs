@@ -8,6 +8,10 @@ namespace CRM.Tests
         /// <summary>Starts the app on a new phone (its own storage), allows the permissions it asks for and waits out the splash screen.</summary>
         public static Launcher.Phone Start(ServerFixture fixture, string deepLink = null, string dataDir = null)
         {
+            // A new phone is a new process: the app's statics (its open database, the signed-in user) start empty.
+            CRMApp.db = null;
+            CRMApp.User = null;
+            CRMApp.dbPath = null;
             var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dataDir ?? Directory.CreateTempSubdirectory("crm-phone").FullName, deepLink);
             phone.Do("answer Allow");
             phone.Do("answer Allow");

@@ -47,6 +47,13 @@ namespace CRM.Pages
             return true;
         }
 
+        protected override void OnDisappearing()
+        {
+            // The view model closes the popup itself once the account is verified: the caller then reloads its list too.
+            base.OnDisappearing();
+            tcs?.TrySetResult(true);
+        }
+
         protected override bool OnBackgroundClicked()
         {
             Device.BeginInvokeOnMainThread(async () =>
