@@ -28,6 +28,7 @@ namespace StandIn
             // A new process: nothing of an earlier one is left queued, scheduled or running.
             if (!MainLoop.IsMainThread) MainLoop.Attach();
             MainLoop.Clear();
+            Phone.ClearPrompts();
             ContextImpl.Instance.NewProcess();
             PendingIntent.NewProcess();
             lock (activities) activities.Clear();

@@ -106,6 +106,12 @@ namespace StandIn
             Changed?.Invoke();
         }
 
+        /// <summary>The app's process ends: the questions it put go with it.</summary>
+        internal static void ClearPrompts()
+        {
+            lock (open) open.Clear();
+        }
+
         /// <summary>Raised when a question is put to the user or taken back.</summary>
         public static event Action Changed;
 

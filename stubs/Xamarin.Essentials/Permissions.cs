@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials' Permissions: a request goes through the activity given to Platform.Init, whose
-// phone asks the user; an allowed permission stays granted, as Android keeps it.
+// phone asks the user; an allowed permission stays granted to the app on that phone, as Android keeps it.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -20,18 +20,18 @@ namespace Xamarin.Essentials
         public class Phone : BasePermission { protected internal override string AndroidPermission => "android.permission.CALL_PHONE"; }
         public class LocationWhenInUse : BasePermission { protected internal override string AndroidPermission => "android.permission.ACCESS_FINE_LOCATION"; }
 
-        static readonly HashSet<Type> granted = new HashSet<Type>();
+        static readonly HashSet<(string, Type)> granted = new HashSet<(string, Type)>();
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
         {
-            lock (granted) return Task.FromResult(granted.Contains(typeof(TPermission)) ? PermissionStatus.Granted : PermissionStatus.Denied);
+            lock (granted) return Task.FromResult(granted.Contains((StandIn.Phone.StorageDir, typeof(TPermission))) ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
 
         public static async Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
             if (await CheckStatusAsync<TPermission>() == PermissionStatus.Granted) return PermissionStatus.Granted;
             if (!await Platform.RequestPermission(new TPermission().AndroidPermission)) return PermissionStatus.Denied;
-            lock (granted) granted.Add(typeof(TPermission));
+            lock (granted) granted.Add((StandIn.Phone.StorageDir, typeof(TPermission)));
             return PermissionStatus.Granted;
         }
     }

@@ -5,12 +5,15 @@ namespace CRM.Tests
     /// <summary>The phone with the app started against the fixture's server, as a user starts it, and signed in.</summary>
     static class Session
     {
-        /// <summary>Starts the app on a new phone (its own storage), allows the permissions it asks for and waits out the splash screen.</summary>
+        /// <summary>Starts the app on a new phone (its own storage) or again on the phone whose storage is given, allows the
+        /// permissions it asks for and waits out the splash screen.</summary>
         public static Launcher.Phone Start(ServerFixture fixture, string deepLink = null, string dataDir = null)
         {
+            // A new process of the app: nothing the earlier one held in memory is left.
+            _ = CRMApp.db?.CloseAsync();
+            (CRMApp.db, CRMApp.User) = (null, null);
             var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dataDir ?? Directory.CreateTempSubdirectory("crm-phone").FullName, deepLink);
-            phone.Do("answer Allow");
-            phone.Do("answer Allow");
+            while (phone.Screen().Prompts.LastOrDefault()?.Title == "Permission") phone.Do("answer Allow");
             phone.Do("wait 3");
             return phone;
         }

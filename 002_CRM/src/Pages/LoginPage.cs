@@ -69,6 +69,7 @@ namespace CRM.Pages
             var signUpButton = new Button { Text = "Sign Up", TextColor = Color.White, BackgroundColor = Color.LightSeaGreen };
             signUpButton.SetBinding(Button.CommandProperty, nameof(LoginViewModel.SignupCommand));
             stackLayout.Children.Add(new Grid { ColumnDefinitions = new ColumnDefinitionCollection { new ColumnDefinition(), }, Children = { signInButton } });
+            stackLayout.Children.Add(signUpButton);
 
             Content = new ScrollView { Content = stackLayout, VerticalOptions = LayoutOptions.CenterAndExpand };
         }

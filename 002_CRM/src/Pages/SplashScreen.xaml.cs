@@ -95,6 +95,8 @@ namespace CRM.Pages
                             Application.Current.MainPage = new RootPage();
                         }
 
+                        // The refreshed user is saved over this row, whatever Id the server gives it.
+                        var localId = user.Id;
                         // Heavy work...
                         var ignored = Task.Run(async () => { 
                             try
@@ -124,6 +126,7 @@ namespace CRM.Pages
                                                         CRMApp.User.Password = null;
 
                                                         user = responseUser.ToUserEntity(user);
+                                                        user.Id = localId;
                                                         await repo.UpdateAsync(user);
                                                         passwordChangeRequired = true;
                                                     }
@@ -135,6 +138,7 @@ namespace CRM.Pages
                                             if (!passwordChangeRequired)
                                             {
                                                 user = responseUser.ToUserEntity(user);
+                                                user.Id = localId;
                                                 await repo.UpdateAsync(user);
                                                 CRMApp.User = user;
                                             }

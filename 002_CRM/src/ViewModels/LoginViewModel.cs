@@ -123,6 +123,7 @@ namespace CRM.ViewModels
 						}
 						oldUser.UserKind = whoami;
 						oldUser.Password = Password;
+						var localId = oldUser.Id;
 						oldUser = response.ToUserEntity(oldUser);
 						if(IsNewCustomer)
 						{
@@ -131,6 +132,8 @@ namespace CRM.ViewModels
 						}
 						else
 						{
+							// The stored row is overwritten, not the row of the server's Id.
+							oldUser.Id = localId;
 							await usersRepo.UpdateAsync(oldUser);
 						}
 						CRMApp.User = oldUser;
