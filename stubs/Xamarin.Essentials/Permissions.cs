@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials' Permissions: a request goes through the activity given to Platform.Init, whose
-// phone asks the user; an allowed permission stays granted, as Android keeps it.
+// phone asks the user; an allowed permission stays granted to the app on that phone, as Android keeps it.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

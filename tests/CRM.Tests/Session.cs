@@ -5,16 +5,15 @@ namespace CRM.Tests
     /// <summary>The phone with the app started against the fixture's server, as a user starts it, and signed in.</summary>
     static class Session
     {
-        /// <summary>Starts the app on a new phone (its own storage), allows the permissions it asks for and waits out the splash screen.</summary>
+        /// <summary>Starts the app on a new phone (its own storage) or again on the phone whose storage is given, allows the
+        /// permissions it asks for and waits out the splash screen.</summary>
         public static Launcher.Phone Start(ServerFixture fixture, string deepLink = null, string dataDir = null)
         {
-            // A new phone is a new process: the app's statics (its open database, the signed-in user) start empty.
-            CRMApp.db = null;
-            CRMApp.User = null;
-            CRMApp.dbPath = null;
+            // A new process of the app: nothing the earlier one held in memory is left.
+            _ = CRMApp.db?.CloseAsync();
+            (CRMApp.db, CRMApp.User, CRMApp.dbPath) = (null, null, null);
             var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dataDir ?? Directory.CreateTempSubdirectory("crm-phone").FullName, deepLink);
-            // Permissions allowed by an earlier phone of this process stay granted (the stand-in keeps them), so it asks only the others.
-            while (phone.Screen().Prompts.Any(p => p.Buttons.Contains("Allow"))) phone.Do("answer Allow");
+            while (phone.Screen().Prompts.LastOrDefault()?.Title == "Permission") phone.Do("answer Allow");
             phone.Do("wait 3");
             return phone;
         }
