@@ -26,7 +26,8 @@ namespace StandIn
         public static T StartApplication<T>() where T : Application
         {
             // A new process: nothing of an earlier one is left queued, scheduled or running.
-            if (!MainLoop.IsMainThread) MainLoop.Attach();
+            // The calling thread becomes (again) the main thread, and its awaits return to the loop.
+            MainLoop.Attach();
             MainLoop.Clear();
             ContextImpl.Instance.NewProcess();
             PendingIntent.NewProcess();

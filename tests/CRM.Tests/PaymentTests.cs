@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CRM.Tests
 {
-    /// <summary>The retailer's jobs: invoices, paying supplier bills (a link, NACH, the gateway, the UPI app) and its bank accounts.</summary>
+    /// <summary>The retailer's jobs: invoices and paying supplier bills (a link, NACH, the gateway, the UPI app).</summary>
     [Collection("Phone")]
     public class PaymentTests : IClassFixture<ServerFixture>
     {
@@ -93,12 +93,24 @@ namespace CRM.Tests
             Assert.False(paid.IsCompleted);
             StandIn.ActivityThread.DeliverResult(phone.Activity, Result.Ok, new Intent().PutExtra("response", "Status=SUCCESS&txnId=txn1"));
             phone.Idle();
+            Assert.True(paid.IsCompleted);
             Assert.Equal("Status=SUCCESS&txnId=txn1", paid.Result);
             var cancelled = upi.RequestUPIPayment("medsupply@upi", "Med Supply", "", 100, "txn2");
             StandIn.ActivityThread.DeliverResult(phone.Activity, Result.Canceled, null);
             phone.Idle();
+            Assert.True(cancelled.IsCompleted);
             Assert.Null(cancelled.Result);
         }
+    }
+
+    /// <summary>The retailer's bank accounts (their own server: a reset password must not reach the payments above).</summary>
+    [Collection("Phone")]
+    public class BankAccountTests : IClassFixture<ServerFixture>
+    {
+        readonly ServerFixture fixture;
+        public BankAccountTests(ServerFixture fixture) { this.fixture = fixture; }
+
+        Launcher.Phone Retailer() => Session.SignIn(fixture, "Retailer", "citypharmacy", "ret@123");
 
         [Fact]
         public void PaymentAndReceiptAccountsAreAddedWithTheirChecks()
@@ -161,6 +173,7 @@ namespace CRM.Tests
             phone.Do("answer Ok");
             phone.Do("type \"One time password\" " + otp);
             Assert.Contains("Password Reset Successful! Now you can make payment with new Password!", phone.Do("tap UPDATE BANK ACCOUNT"));
+            Assert.Contains("== Bank Accounts ==", phone.Do("answer Got It!"));
             Assert.Equal("new@123", fixture.Server.Store.All("PaymentAccounts").First(a => a.L("Id") == 1).S("BankPassword"));
         }
     }
