@@ -8,9 +8,14 @@ namespace CRM.Tests
         /// <summary>Starts the app on a new phone (its own storage), allows the permissions it asks for and waits out the splash screen.</summary>
         public static Launcher.Phone Start(ServerFixture fixture, string deepLink = null, string dataDir = null)
         {
-            // A new phone runs a new process of the app: the signed-in user and database it held start empty.
+            // A new phone runs a new process of the app: the signed-in user and database it held start empty, and no question
+            // an earlier phone left open stays on the screen.
             CRM.CRMApp.User = null;
             CRM.CRMApp.db = null;
+            while (StandIn.Phone.Answer(null)) { }
+            // This test's thread becomes the new process's main thread, even where an earlier test's phone ran on it
+            // (the activity thread attaches only another thread): the app's awaits return to this phone's loop, not to xunit.
+            StandIn.MainLoop.Attach();
             var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dataDir ?? Directory.CreateTempSubdirectory("crm-phone").FullName, deepLink);
             // Permissions allowed by an earlier phone of this process stay granted (the stand-in keeps them), so it asks only the others.
             while (phone.Screen().Prompts.Any(p => p.Buttons.Contains("Allow"))) phone.Do("answer Allow");
