@@ -139,7 +139,7 @@ namespace StandIn
         public static void Attach()
         {
             Thread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(new Context());
+            SynchronizationContext.SetSynchronizationContext(current = new Context());
         }
 
         /// <summary>Drops everything queued: the app's process ends.</summary>
@@ -205,9 +205,12 @@ namespace StandIn
             return true;
         }
 
+        static Context current;
+
+        /// <summary>The main thread's context; one of an ended process no longer posts: its late awaits are dropped.</summary>
         sealed class Context : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => MainLoop.Post(() => d(state));
+            public override void Post(SendOrPostCallback d, object state) { if (this == current) MainLoop.Post(() => d(state)); }
             public override void Send(SendOrPostCallback d, object state)
             {
                 if (IsMainThread) { d(state); return; }
