@@ -26,7 +26,8 @@ namespace StandIn
         public static T StartApplication<T>() where T : Application
         {
             // A new process: nothing of an earlier one is left queued, scheduled or running.
-            if (!MainLoop.IsMainThread) MainLoop.Attach();
+            // The calling thread runs the new process's loop, and its awaits come back to it (a test runner may have set another context since).
+            MainLoop.Attach();
             MainLoop.Clear();
             Phone.ClearPrompts();
             ContextImpl.Instance.NewProcess();

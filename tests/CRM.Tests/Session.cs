@@ -11,7 +11,8 @@ namespace CRM.Tests
         {
             // A new process of the app: nothing the earlier one held in memory is left.
             _ = CRMApp.db?.CloseAsync();
-            (CRMApp.db, CRMApp.User) = (null, null);
+            (CRMApp.db, CRMApp.User, Xamarin.Forms.Application.Current) = (null, null, null);
+            _ = CRM.CrossDevice.CrossGeolocator.Current.StopListeningAsync();
             var phone = Launcher.Phone.Start(fixture.Server.Url + "/", dataDir ?? Directory.CreateTempSubdirectory("crm-phone").FullName, deepLink);
             while (phone.Screen().Prompts.LastOrDefault()?.Title == "Permission") phone.Do("answer Allow");
             phone.Do("wait 3");

@@ -44,9 +44,10 @@ namespace CRM.Pages
             try
             {
                 var repo = CRMApp.db.Users;
-                // Blocks on the task; an exception here is caught below and leads to the login
-                // screen.
-                var users = repo.GetAsync().Result;
+                // Awaited, not blocked on: the read finishes on this (main) thread, which a
+                // blocking wait would hold. An exception here is caught below and leads to the
+                // login screen.
+                var users = await repo.GetAsync();
 
                 // An empty table or a user without a saved password ends at the login screen.
                 if (users != null && users.Count() > 0)
