@@ -54,9 +54,10 @@ namespace Launcher
             MainLoop.Attach();
             if (started)
             {
-                // What an earlier start left on the screen goes with its process: open questions, popups, the focus.
+                // What an earlier start left on the screen goes with its process: open questions, popups, its pages, the focus.
                 while (StandIn.Phone.Answer(null)) { }
                 while (PopupNavigation.Instance.PopupStack.Count > 0) NavigationExtension.PopPopupAsync(null);
+                Xamarin.Forms.Application.Current = null;
                 focused = null;
                 NewProcess(application.Assembly);
             }

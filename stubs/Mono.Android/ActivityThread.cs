@@ -26,7 +26,7 @@ namespace StandIn
         public static T StartApplication<T>() where T : Application
         {
             // A new process: nothing of an earlier one is left queued, scheduled or running.
-            // The calling thread becomes (again) the main thread, and its awaits return to the loop.
+            // The calling thread runs the new process's loop, and its awaits come back to it (a test runner may have set another context since).
             MainLoop.Attach();
             MainLoop.Clear();
             Phone.ClearPrompts();
