@@ -85,7 +85,13 @@ namespace Launcher
                     .Where(f => !f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsPointer && !f.FieldType.IsByRefLike).ToList();
                 if (fields.Count == 0) continue;
                 fields.ForEach(f => f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null));
-                try { type.TypeInitializer?.Invoke(null, null); } catch (TargetInvocationException) { }
+                if (type.TypeInitializer == null) continue;
+                // Called as a method: ConstructorInfo.Invoke would only check that the type is initialized, and leave the fields null.
+                var rerun = new System.Reflection.Emit.DynamicMethod("cctor", null, System.Type.EmptyTypes, type.Module, true);
+                var il = rerun.GetILGenerator();
+                il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+                il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                try { rerun.CreateDelegate<Action>()(); } catch (Exception) { }
             }
         }
 
