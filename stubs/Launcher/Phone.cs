@@ -54,9 +54,10 @@ namespace Launcher
             MainLoop.Attach();
             if (started)
             {
-                // What an earlier start left on the screen goes with its process: open questions, popups, the focus.
+                // What an earlier start left on the screen goes with its process: open questions, popups, its pages, the focus.
                 while (StandIn.Phone.Answer(null)) { }
                 while (PopupNavigation.Instance.PopupStack.Count > 0) NavigationExtension.PopPopupAsync(null);
+                Xamarin.Forms.Application.Current = null;
                 focused = null;
                 NewProcess(application.Assembly);
             }
@@ -84,7 +85,13 @@ namespace Launcher
                     .Where(f => !f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsPointer && !f.FieldType.IsByRefLike).ToList();
                 if (fields.Count == 0) continue;
                 fields.ForEach(f => f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null));
-                try { type.TypeInitializer?.Invoke(null, null); } catch (TargetInvocationException) { }
+                if (type.TypeInitializer == null) continue;
+                // Called as a method: ConstructorInfo.Invoke would only check that the type is initialized, and leave the fields null.
+                var rerun = new System.Reflection.Emit.DynamicMethod("cctor", null, System.Type.EmptyTypes, type.Module, true);
+                var il = rerun.GetILGenerator();
+                il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+                il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                try { rerun.CreateDelegate<Action>()(); } catch (Exception) { }
             }
         }
 

@@ -106,6 +106,12 @@ namespace StandIn
             Changed?.Invoke();
         }
 
+        /// <summary>The app's process ends: the questions it put go with it.</summary>
+        internal static void ClearPrompts()
+        {
+            lock (open) open.Clear();
+        }
+
         /// <summary>Raised when a question is put to the user or taken back.</summary>
         public static event Action Changed;
 
@@ -133,7 +139,7 @@ namespace StandIn
         public static void Attach()
         {
             Thread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(new Context());
+            SynchronizationContext.SetSynchronizationContext(current = new Context());
         }
 
         /// <summary>Drops everything queued: the app's process ends.</summary>
@@ -199,9 +205,12 @@ namespace StandIn
             return true;
         }
 
+        static Context current;
+
+        /// <summary>The main thread's context; one of an ended process no longer posts: its late awaits are dropped.</summary>
         sealed class Context : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => MainLoop.Post(() => d(state));
+            public override void Post(SendOrPostCallback d, object state) { if (this == current) MainLoop.Post(() => d(state)); }
             public override void Send(SendOrPostCallback d, object state)
             {
                 if (IsMainThread) { d(state); return; }

@@ -44,9 +44,10 @@ namespace CRM.Pages
             try
             {
                 var repo = CRMApp.db.Users;
-                // Blocks on the task; an exception here is caught below and leads to the login
-                // screen.
-                var users = repo.GetAsync().Result;
+                // Awaited, not blocked on: the read finishes on this (main) thread, which a
+                // blocking wait would hold. An exception here is caught below and leads to the
+                // login screen.
+                var users = await repo.GetAsync();
 
                 // An empty table or a user without a saved password ends at the login screen.
                 if (users != null && users.Count() > 0)
@@ -95,6 +96,8 @@ namespace CRM.Pages
                             Application.Current.MainPage = new RootPage();
                         }
 
+                        // The refreshed user is saved over this row, whatever Id the server gives it.
+                        var localId = user.Id;
                         // Heavy work...
                         var ignored = Task.Run(async () => { 
                             try
@@ -124,6 +127,7 @@ namespace CRM.Pages
                                                         CRMApp.User.Password = null;
 
                                                         user = responseUser.ToUserEntity(user);
+                                                        user.Id = localId;
                                                         await repo.UpdateAsync(user);
                                                         passwordChangeRequired = true;
                                                     }
@@ -135,6 +139,7 @@ namespace CRM.Pages
                                             if (!passwordChangeRequired)
                                             {
                                                 user = responseUser.ToUserEntity(user);
+                                                user.Id = localId;
                                                 await repo.UpdateAsync(user);
                                                 CRMApp.User = user;
                                             }
