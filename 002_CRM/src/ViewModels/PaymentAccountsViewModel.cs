@@ -216,7 +216,7 @@ namespace CRM.ViewModels
 
         /// <summary>
         /// Only the visible tab is cleared and reloaded, and the reload starts again from offset
-        /// zero because the offset is the row count; a short page that ended the paging no longer stops it.
+        /// zero because the offset is the row count, even after a short page ended the paging.
         /// </summary>
         protected async Task ExecuteRefreshCommand()
         {
@@ -226,9 +226,7 @@ namespace CRM.ViewModels
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    PaymentAccounts.ShouldLoadMore = true;
-                    PaymentAccounts.Clear();
-                    await PaymentAccounts.LoadMoreAsync();
+                    await PaymentAccounts.ReplaceAsync();
                 });
             }
 
@@ -236,9 +234,7 @@ namespace CRM.ViewModels
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    ReceiptAccounts.ShouldLoadMore = true;
-                    ReceiptAccounts.Clear();
-                    await ReceiptAccounts.LoadMoreAsync();
+                    await ReceiptAccounts.ReplaceAsync();
                 });
             }
         }
