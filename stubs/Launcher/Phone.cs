@@ -50,12 +50,10 @@ namespace Launcher
             if (dataDir != null) StandIn.Phone.StorageDir = Path.GetFullPath(dataDir);
             Directory.CreateDirectory(StandIn.Phone.StorageDir);
             Network.Watch();
-            // The calling thread is the app's main thread, its awaits coming back to the main loop (a test runner may have set another context).
-            MainLoop.Attach();
             if (started)
             {
-                // What an earlier start left on the screen goes with its process: open questions, popups, its pages, the focus.
-                while (StandIn.Phone.Answer(null)) { }
+                // What an earlier start left on the screen goes with its process: popups, its pages, the focus (its open
+                // questions, queued work and main-thread context go in ActivityThread.StartApplication).
                 while (PopupNavigation.Instance.PopupStack.Count > 0) NavigationExtension.PopPopupAsync(null);
                 Xamarin.Forms.Application.Current = null;
                 focused = null;
