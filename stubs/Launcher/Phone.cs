@@ -67,8 +67,19 @@ namespace Launcher
             catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             var intent = deepLink == null ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, Android.Net.Uri.Parse(deepLink));
             var phone = new Phone { Activity = ActivityThread.StartActivity(activity, intent) };
-            phone.Idle();
-            return phone;
+            return Crashes(() => { phone.Idle(); return phone; });
+        }
+
+        /// <summary>An exception that the app leaves unhandled on its main thread ends its process, as on Android: the runtime
+        /// raises AppDomain.UnhandledException (where the app logs crashes), and the exception goes on to whoever drives the phone.</summary>
+        static T Crashes<T>(Func<T> run)
+        {
+            try { return run(); }
+            catch (Exception e) when (!(e is CommandException))
+            {
+                System.Runtime.ExceptionServices.ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(e);
+                throw;
+            }
         }
 
         static bool started;
@@ -110,7 +121,9 @@ namespace Launcher
         static TimeSpan Left(DateTime end) => end > DateTime.UtcNow ? end - DateTime.UtcNow : TimeSpan.Zero;
 
         /// <summary>Carries out one command of the user, waits until the app is idle and gives the screen as text.</summary>
-        public string Do(string command)
+        public string Do(string command) => Crashes(() => Act(command));
+
+        string Act(string command)
         {
             var line = command.Trim();
             var space = line.IndexOf(' ');
@@ -144,6 +157,13 @@ namespace Launcher
                     var listName = Unquote(string.Join(" ", words.Take(words.Length - 1)));
                     var list = listName.Length == 0 ? screen.Items.FirstOrDefault(i => i.Kind == "list") : screen.Find(listName, "list");
                     (screen.Items.FirstOrDefault(i => i.Kind == "row" && i.List == list && i.Row == number) ?? throw Missing(command)).Tap();
+                    break;
+                case "scroll":
+                    // The user scrolls the list to its end: its last row comes on screen.
+                    var scrolled = args.Length == 0 ? screen.Items.FirstOrDefault(i => i.Kind == "list") : screen.Find(Unquote(args), "list");
+                    var last = screen.Items.LastOrDefault(i => i.Kind == "row" && i.List == scrolled);
+                    if (!(scrolled?.Element is ListView view) || !(last?.Element is Cell cell)) throw Missing(command);
+                    view.SendCellAppearing(cell);
                     break;
                 case "answer":
                     var prompt = screen.Prompts.LastOrDefault() ?? throw new CommandException("answer: nothing is asked");
@@ -179,7 +199,7 @@ namespace Launcher
                     MainLoop.RunUntil(() => false, TimeSpan.FromSeconds(double.TryParse(args, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) ? seconds : throw new CommandException("wait SECONDS")));
                     break;
                 default:
-                    throw new CommandException($"{verb}: not a command (tap, type, pick, row, answer, back, menu, notify, gps, sign, wait, quit)");
+                    throw new CommandException($"{verb}: not a command (tap, type, pick, row, scroll, answer, back, menu, notify, gps, sign, wait, quit)");
             }
             Idle();
             return Screen().ToString();

@@ -15,6 +15,8 @@ namespace Launcher
                 else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
                 else link = args[i];
             }
+            // The back-end where README starts it, on this machine.
+            if (server == null && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CRM_SERVER"))) server = "http://127.0.0.1:5080/";
             Phone phone;
             try
             {
@@ -43,9 +45,9 @@ namespace Launcher
                 }
                 catch (Exception e)
                 {
-                    // An exception the app left unhandled on its main thread.
-                    Console.WriteLine("! the app failed: " + e);
-                    Console.WriteLine(phone.Screen());
+                    // An exception the app left unhandled on its main thread ended it (its crash handlers have logged it).
+                    Console.WriteLine("! the app stopped: " + e.Message);
+                    return 1;
                 }
             }
             return 0;

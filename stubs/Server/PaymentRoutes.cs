@@ -56,9 +56,9 @@ public static class PaymentRoutes
                 c.S.Add("Payments", new JsonObject().Set("Id", c.S.NextId("Payments")).Set("UniqueId", Guid.NewGuid()).Set("SupplierId", m.S("SupplierId")).Set("Code", m.S("Code"))
                     .Set("Date", DateTime.Now).Set("PaymentDate", p["PaymentDate"]).Set("Amount", p.N("PaymentAmount")).Set("Status", status).Set("Source", source)
                     .Set("TransactionId", txn).Set("InboundStatus", "Pending").Set("OutboundStatus", status).Set("Items", p["Items"]));
-                // A link whose bills are all in this payment is paid.
+                // A link whose bills are all in this payment is paid, once the payment is scheduled: a gateway's is only initiated.
                 var docs = p.Items("Items").Select(i => i.S("DocumentNumber")).ToHashSet(StringComparer.OrdinalIgnoreCase);
-                foreach (var link in c.S.All("PaymentLinks").Where(l => l.Is("SupplierId", m.S("SupplierId")) && l.Is("Code", m.S("Code"))
+                foreach (var link in c.S.All("PaymentLinks").Where(l => status != "Initiated" && l.Is("SupplierId", m.S("SupplierId")) && l.Is("Code", m.S("Code"))
                     && (l.S("Status").Empty() || l.Is("Status", "LinkOpened")) && Bills(l).All(docs.Contains)))
                     link.Set("Status", "Paid").Set("TransationId", txn).Set("ReceivedAmount", p.N("PaymentAmount"));
             }

@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Essentials' Permissions: a request goes through the activity given to Platform.Init, whose
-// phone asks the user; an allowed permission stays granted to the app on that phone, as Android keeps it.
-using System;
-using System.Collections.Generic;
+// phone asks the user; an allowed permission stays granted to the app on that phone, kept in its storage as Android keeps it.
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -20,19 +20,19 @@ namespace Xamarin.Essentials
         public class Phone : BasePermission { protected internal override string AndroidPermission => "android.permission.CALL_PHONE"; }
         public class LocationWhenInUse : BasePermission { protected internal override string AndroidPermission => "android.permission.ACCESS_FINE_LOCATION"; }
 
-        // Grants belong to the install: each phone (its own storage) keeps its own.
-        static readonly HashSet<(string, Type)> granted = new HashSet<(string, Type)>();
+        // Grants belong to the install: each phone keeps its own in its storage, one permission a line.
+        static string Granted => Path.Combine(StandIn.Phone.StorageDir, "granted-permissions");
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
         {
-            lock (granted) return Task.FromResult(granted.Contains((StandIn.Phone.StorageDir, typeof(TPermission))) ? PermissionStatus.Granted : PermissionStatus.Denied);
+            return Task.FromResult(File.Exists(Granted) && File.ReadLines(Granted).Contains(new TPermission().AndroidPermission) ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
 
         public static async Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
             if (await CheckStatusAsync<TPermission>() == PermissionStatus.Granted) return PermissionStatus.Granted;
             if (!await Platform.RequestPermission(new TPermission().AndroidPermission)) return PermissionStatus.Denied;
-            lock (granted) granted.Add((StandIn.Phone.StorageDir, typeof(TPermission)));
+            File.AppendAllLines(Granted, new[] { new TPermission().AndroidPermission });
             return PermissionStatus.Granted;
         }
     }

@@ -1,4 +1,5 @@
 using CRM.Services.Api;
+using StandIn.Server;
 using Xunit;
 
 namespace CRM.Tests
@@ -150,6 +151,25 @@ namespace CRM.Tests
             Assert.Contains("Feverin 500mg Tab, 10x10 | Acme Pharma | 10 | + | 1", offers);
             Assert.DoesNotContain("Azitrex", offers);
             Assert.Contains("Gastrosafe 40mg Tab", phone.Do("tap SCHEME OFFERS"));
+        }
+    }
+
+    /// <summary>A list longer than one page, on its own server: the orders added here must not reach the tests above.</summary>
+    [Collection("Phone")]
+    public class OrdersPagingTests : IClassFixture<ServerFixture>
+    {
+        readonly ServerFixture fixture;
+        public OrdersPagingTests(ServerFixture fixture) { this.fixture = fixture; }
+
+        [Fact]
+        public void ScrollingToTheLastOrderLoadsTheNextPage()
+        {
+            var store = fixture.Server.Store;
+            var order = store.All("Orders").First(o => o.Is("OrderNumber", "SO1001"));
+            for (var i = 0; i < 60; i++) store.Add("Orders", order.Copy().Set("OrderNumber", $"SO{2000 + i}").Set("OrderDate", DateTime.Today.AddDays(-30 - i)));
+            var phone = Session.SignIn(fixture, "Retailer", "citypharmacy", "ret@123");
+            Assert.DoesNotContain("SO2059", phone.Do("tap Orders"));
+            Assert.Contains("SO2059", phone.Do("scroll"));
         }
     }
 }

@@ -32,6 +32,41 @@ namespace CRM.Tests
             Assert.DoesNotContain("[LoginPage]", phone.Screen().ToString());
         }
 
+        /// <summary>The launcher run by hand on the phone's storage, as README starts it: a new process each time.</summary>
+        string Launch(string data, string commands)
+        {
+            var launcher = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet",
+                $"\"{typeof(Launcher.Phone).Assembly.Location}\" --server {fixture.Server.Url}/ --data {data}") { RedirectStandardInput = true, RedirectStandardOutput = true });
+            launcher.StandardInput.Write(commands);
+            launcher.StandardInput.Close();
+            var output = launcher.StandardOutput.ReadToEnd();
+            launcher.WaitForExit();
+            return output;
+        }
+
+        [Fact]
+        public void PermissionsAllowedOnAPhoneAreNotAskedAgainAtItsNextStart()
+        {
+            var data = Directory.CreateTempSubdirectory("crm-phone").FullName;
+            Assert.Contains("? Permission:", Launch(data, "answer Allow\nanswer Allow\nquit\n"));
+            var again = Launch(data, "wait 3\nquit\n");
+            Assert.DoesNotContain("? Permission", again);
+            Assert.Contains("[LoginPage]", again);
+        }
+
+        [Fact]
+        public void ACrashEndsTheAppAndItsHandlersWriteTheCrashLog()
+        {
+            var data = Directory.CreateTempSubdirectory("crm-phone").FullName;
+            Launch(data, "answer Allow\nanswer Allow\nwait 3\nquit\n");
+            var db = Directory.GetFiles(data, "Prompt.db", SearchOption.AllDirectories).Single();
+            File.WriteAllText(db, "not a database");
+            var crashed = Launch(data, "wait 3\ntap Sign In\n");
+            Assert.Contains("! the app stopped", crashed);
+            Assert.DoesNotContain("> tap Sign In", crashed);
+            Assert.Contains("file is not a database", File.ReadAllText(Path.Combine(Path.GetDirectoryName(db), "Fatal.log")));
+        }
+
         [Theory]
         [InlineData("Retailer", "newlife", "ret@789", null, "New Life Medicals", "Bounced Products|Prescriptions|My Profile", "Receipts|Settings")]
         [InlineData("Distributor", "pharmalink", "dist@456", null, "Pharma Link Agencies", "Receipts|Payments|Settings|My Profile", "Bounced Products|Prescriptions")]
