@@ -17,10 +17,6 @@ namespace CRM.Pages
 			categories.ItemTemplate = CreateCategoryItemTemplate();
 			products.ItemTemplate = CreateProductTemplate();
 			cart.ItemTemplate = new DataTemplate(() => new amv { parentValues = new object[] { this } }.LoadDataTemplate());
-			
-			// The page binds to a new CatalogCategoriesAmt instance built here, once per page.
-			var catalogCategoriesAmt = new CatalogCategoriesAmt();
-			BindingContext = catalogCategoriesAmt;
         }
 
         internal Controls.SelectAllEntry Quantity => quantity;

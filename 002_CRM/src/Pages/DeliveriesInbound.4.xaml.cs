@@ -14,9 +14,9 @@ namespace CRM.Pages
         public DeliveriesInbound()
         {
             InitializeComponent();
-            // The rows: pending ones with who delivers them, delivered and completed ones with MARK AS RECEIVED.
-            pendingList.ItemTemplate = new DataTemplate(() => new anf { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
-            deliveredList.ItemTemplate = completedList.ItemTemplate = new DataTemplate(() => new DeliveryItemTemplate().LoadDataTemplate());
+            // The rows: pending and completed ones with who delivers them, delivered ones with MARK AS RECEIVED.
+            pendingList.ItemTemplate = completedList.ItemTemplate = new DataTemplate(() => new anf { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
+            deliveredList.ItemTemplate = new DataTemplate(() => new DeliveryItemTemplate().LoadDataTemplate());
             BindingContext = new DeliveriesInboundViewModel(this);
 
             // Any sender that publishes a string under this message name reloads the list; the

@@ -58,10 +58,10 @@ namespace CRM.Pages
             {
                 NavigateTo(navigateTo);
             }
-            else
+            if (Detail == null)
             {
-                // With no target given, the first menu entry is opened; First() throws if the menu
-                // has no items.
+                // With no target given, or one that set no Detail (a locked Fresh Order), the first
+                // menu entry is opened; First() throws if the menu has no items.
                 var opt = optionsPage.Menu.ItemsSource.Cast<OptionItem>().First();
 
                 NavigateTo(opt);

@@ -357,9 +357,13 @@ namespace CRM.ViewModels
 
 							// A received sheet leaves Delivered and appears in Completed, so both
 							// lists are rebuilt from the server. Pending is left as it is.
-							await DeliveredDeliveries.ReplaceAsync();
+							DeliveredDeliveries.Clear();
 
-							await CompletedDeliveries.ReplaceAsync();
+							await DeliveredDeliveries.LoadMoreAsync();
+
+							CompletedDeliveries.Clear();
+
+							await CompletedDeliveries.LoadMoreAsync();
 						});
 					}
 				}

@@ -48,7 +48,8 @@ namespace CRM.ViewModels
                     // ones, so both must be cleared together.
                     Device.BeginInvokeOnMainThread(async () => {
                         CompletedDeliveries.Clear();
-                        await PendingDeliveries.ReplaceAsync();
+                        PendingDeliveries.Clear();
+                        await PendingDeliveries.LoadMoreAsync();
                     });
 
                 }
@@ -174,7 +175,8 @@ namespace CRM.ViewModels
                         await page.Navigation.PopAsync();
                         Device.BeginInvokeOnMainThread(async () => {
                             CompletedDeliveries.Clear();
-                            await PendingDeliveries.ReplaceAsync();
+                            PendingDeliveries.Clear();
+                            await PendingDeliveries.LoadMoreAsync();
                         });
                     });
                    

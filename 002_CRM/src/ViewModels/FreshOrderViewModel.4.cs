@@ -52,7 +52,7 @@ namespace CRM.ViewModels
                         {
                             SelectedCompanion = company;
                             // New company new customer
-                            foreach(var item in OrderItems)
+                            foreach(var item in new List<Helpers.Models.OrderItem>(OrderItems))
                             {
                                 item.BuyerId    = SelectedCompanion.Code;
                                 item.Buyer      = SelectedCompanion.Name;

@@ -768,6 +768,7 @@ namespace CRM.ViewModels
                                     // while currentLocation is null.
                                     await CrossGeolocator.Current.StartListeningAsync(TimeSpan.FromSeconds(60), 25, false);
                                 }
+                                currentLocation = null;
                                 // A stored coordinate counts as set only when both latitude and
                                 // longitude are non-zero, so a point that has exactly 0 on either
                                 // axis is treated as unset.
@@ -781,7 +782,6 @@ namespace CRM.ViewModels
                                 else if (CrossGeolocator.Current.IsGeolocationEnabled)
                                 {
                                     CompanionDetailPage?.Map.ClearPins();
-                                    currentLocation = null;
                                     // The fix runs without being awaited, so navigation is not
                                     // blocked. Until it resolves currentLocation stays null and a
                                     // save reports "Nothing to update!".

@@ -136,7 +136,7 @@ namespace CRM.ViewModels
                     // prices are hidden.
                     productAmount = 0;
                     if (SelectedProduct != null && CRMApp.ShowPrices)
-                        productAmount = value * (SelectedProduct.PTR ?? 0);
+                        productAmount = quantityE * (SelectedProduct.PTR ?? 0);
                     OnPropertyChanged("ProductAmount");
                 }
             }

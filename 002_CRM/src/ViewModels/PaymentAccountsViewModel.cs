@@ -216,7 +216,7 @@ namespace CRM.ViewModels
 
         /// <summary>
         /// Only the visible tab is cleared and reloaded, and the reload starts again from offset
-        /// zero because the offset is the row count, even after a short page ended the paging.
+        /// zero because the offset is the row count.
         /// </summary>
         protected async Task ExecuteRefreshCommand()
         {
@@ -226,7 +226,8 @@ namespace CRM.ViewModels
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await PaymentAccounts.ReplaceAsync();
+                    PaymentAccounts.Clear();
+                    await PaymentAccounts.LoadMoreAsync();
                 });
             }
 
@@ -234,7 +235,8 @@ namespace CRM.ViewModels
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await ReceiptAccounts.ReplaceAsync();
+                    ReceiptAccounts.Clear();
+                    await ReceiptAccounts.LoadMoreAsync();
                 });
             }
         }

@@ -176,10 +176,10 @@ public class PrescriptionPreviewViewModel: BindableObject
                     catch (Exception) { }
                 }
 
-                // Each collection loads a single page of at most 100 entries: ReplaceAsync loads it
-                // though OnCanLoadMore always returns false, so scrolling never fetches more.
-                await Products.ReplaceAsync();
-                await OrderImages.ReplaceAsync();
+                // Each collection loads a single page of at most 100 entries. OnCanLoadMore always
+                // returns false, so scrolling never fetches more.
+                await Products.LoadMoreAsync();
+                await OrderImages.LoadMoreAsync();
                 OnPropertyChanged("TotalAmount");
             });
         }

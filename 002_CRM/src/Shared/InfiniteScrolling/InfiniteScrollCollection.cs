@@ -39,12 +39,12 @@ namespace CRM.Shared.InfiniteScrolling
         public Action OnAfterLoadMore { get; set; }
 
         /// <summary>
-        /// Rows asked for in one load; a page that comes back shorter ends the paging.
+        /// Rows the view models ask for in one load.
         /// </summary>
         public int PageSize { get; set; } = 20;
 
         /// <summary>
-        /// True until a short page arrives; the view models read it in OnCanLoadMore and set it on each reply.
+        /// The view models set it on each reply and read it in OnCanLoadMore.
         /// </summary>
         public bool ShouldLoadMore { get; set; } = true;
 
@@ -62,16 +62,16 @@ namespace CRM.Shared.InfiniteScrolling
         }
 
         /// <summary>
-        /// OnCanLoadMore decides when it is set; without it, ShouldLoadMore does.
+        /// What InfiniteScrollBehavior asks before scrolling loads more: OnCanLoadMore decides when it is set; without it, ShouldLoadMore does.
         /// </summary>
         public bool CanLoadMore => OnCanLoadMore?.Invoke() ?? ShouldLoadMore;
 
         /// <summary>
-        /// Appends the next page, unless a load is running or no more may be loaded.
+        /// Appends the next page, unless a load is running.
         /// </summary>
         public async Task LoadMoreAsync()
         {
-            if (IsLoadingMore || !CanLoadMore)
+            if (IsLoadingMore)
             {
                 return;
             }
@@ -79,14 +79,13 @@ namespace CRM.Shared.InfiniteScrolling
         }
 
         /// <summary>
-        /// Starts the list again: empties it and loads its first page, even after a short page ended the paging.
+        /// Starts the list again: empties it and loads its first page.
         /// </summary>
         public async Task ReplaceAsync()
         {
             // A load still running was asked for the old list: its page is dropped.
             replaces++;
             Clear();
-            ShouldLoadMore = true;
             await LoadPageAsync();
         }
 
@@ -111,15 +110,10 @@ namespace CRM.Shared.InfiniteScrolling
             {
                 return;
             }
-            // A null page is a failed load: the list and ShouldLoadMore stay as they were.
+            // A null page is a failed load: the list stays as it was.
             if (items != null)
             {
-                var count = Count;
                 AddRange(items);
-                if (Count - count < PageSize)
-                {
-                    ShouldLoadMore = false;
-                }
             }
             OnAfterLoadMore?.Invoke();
         }
