@@ -69,6 +69,9 @@ namespace CRM.Tests
             var phone = Companions("Distributor", "medsupply", "dist@123");
             phone.Do("gps off");
             phone.Do("tap CUSTOMERS");
+            // Care Chemist's stored point is not taken for the customer opened next.
+            phone.Do("row 1");
+            phone.Do("back");
             Assert.Contains("Fresh Start Pharmacy", phone.Do("row 3"));
             phone.Do("tap LOCATION");
             Assert.Contains("Nothing to update!", phone.Do("tap \"MARK LOCATION\""));

@@ -152,9 +152,10 @@ namespace CRM.Tests
             Assert.Contains("list deliveredList: (empty)", phone.Do("answer Ok"));
             Assert.Equal("Completed", Deliveries.Row(fixture, "INV-108").S("Stage"));
 
-            // A completed delivery cannot be received again.
-            Assert.Contains("INV-108", Assert.Single(Deliveries.Rows(phone.Do("tap COMPLETED"))));
-            Assert.Contains("Unable to update!", phone.Do("tap \"MARK AS RECEIVED\""));
+            // A completed delivery offers no action.
+            var completed = phone.Do("tap COMPLETED");
+            Assert.Contains("INV-108", Assert.Single(Deliveries.Rows(completed)));
+            Assert.DoesNotContain("MARK AS RECEIVED", completed);
         }
     }
 }

@@ -63,6 +63,10 @@ namespace CRM.Tests
                 phone.Do("answer Ok");
                 phone.Do("answer Update");
                 Assert.Contains($"data=market://details?id={StandIn.Phone.PackageName}", StandIn.Phone.Outside.Last());
+                // The deep link to Fresh Order is locked as well, over the Dashboard.
+                var link = StartAndAccountTests.Restart(fixture, "applinks://store-links.example/freshorder").Screen().ToString();
+                Assert.Contains("== Dashboard ==", link);
+                Assert.Contains("? Locked: You need to Update this App to Proceed for Ordering!", link);
 
                 // At the minimum version the order page opens; with no newer version there is no overlay.
                 version.Set("LatestVersion", "1.0").Set("MinVersion", "1.0");

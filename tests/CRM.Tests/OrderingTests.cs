@@ -1,4 +1,5 @@
 using CRM.Services.Api;
+using StandIn.Server;
 using Xunit;
 
 namespace CRM.Tests
@@ -43,6 +44,16 @@ namespace CRM.Tests
             var line = Assert.Single(Lines(Asked(phone).Split('\n').Last()));
             Assert.Equal((20d, 2d, "call first", "Delivery to Store"), (line.Quantity, line.FreeQuantity, line.Remarks, line.DeliveryOption));
             Assert.Contains("== Dashboard ==", phone.Do("answer Ok"));
+        }
+
+        [Fact]
+        public void ChangeMovesTheWholeOrderToTheCustomerChosen()
+        {
+            var phone = Session.SignIn(fixture, "Distributor", "medsupply", "dist@123");
+            Do(phone, "tap Fresh Order", "type \"Search Companion\" Care", "row 1", "type product fever", "row productList 1", "type quantity 5", "tap Add",
+                "type product cough", "row productList 1", "type quantity 3", "tap Add", "tap Change", "type searchCompanion Sunrise", "row 1", "tap Preview", "tap PLACE ORDER");
+            var order = fixture.Server.Store.All("Orders").Single(o => o.S("OrderNumber") == Asked(phone).Split('\n').Last());
+            Assert.Equal(("C003", 2), (order.S("Code"), order.Items("Items").Count()));
         }
 
         [Fact]
@@ -103,7 +114,9 @@ namespace CRM.Tests
             var phone = Retailer();
             Do(phone, "tap Fresh Order", "tap By Product", "type availabilitySearch fever", "row 1", "tap Draft Order");
             Assert.Equal("Quantity Required!", Asked(phone));
-            Assert.Contains("Med Supply Distributors (medsupply) | #1 | 70.00", Do(phone, "answer Ok", "type quantity 5", "tap Draft Order"));
+            // 11 under the scheme 10+1: 10 paid at 14.00.
+            Assert.Contains("label: 140.00", Do(phone, "answer Ok", "type quantity 11"));
+            Assert.Contains("Med Supply Distributors (medsupply) | #1 | 70.00", Do(phone, "type quantity 5", "tap Draft Order"));
             phone.Do("tap Place All Orders");
             Assert.Equal(5d, Assert.Single(Lines(Asked(phone).Split('\n').Last())).Quantity);
         }
@@ -137,9 +150,12 @@ namespace CRM.Tests
             var products = Do(phone, "row companies 1");
             Assert.Contains("Rehydra ORS 21g", products);
             Assert.DoesNotContain("Amoxa", products);
-            var preview = Do(phone, "row products 2", "type quantity 12", "tap Add", "tap Preview");
+            Do(phone, "row products 2", "type quantity 12", "tap Add", "tap Categories", "type Category syr", "wait 1");
+            Assert.Contains("Coughex Syrup 100ml", Do(phone, "row categories 1"));
+            var preview = Do(phone, "row products 1", "type quantity 3", "tap Add", "tap Preview");
             Assert.Contains("Feverin 500mg Tab, 10x10 | 11 | 1", preview);
-            Assert.Contains("label: 154.00", preview);
+            Assert.Contains("Coughex Syrup 100ml, 1x100ml | 3 | 0", preview);
+            Assert.Contains("label: 340.00", preview);
         }
 
         [Fact]

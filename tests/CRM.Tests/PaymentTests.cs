@@ -26,6 +26,10 @@ namespace CRM.Tests
             Assert.Contains("Feverin 500mg Tab, 10x10 | 100 | 0", detail);
             Assert.Contains("Amoxa 250mg Cap, 10x10 | 10 | 0", detail);
             Assert.Contains("images/P001.png (1/1)", phone.Do("tap \"http://images.example/images/P001.png?w=60&h=60\""));
+            // Another invoice opened afterwards shows its own lines.
+            phone.Do("back");
+            phone.Do("back");
+            Assert.Contains("Glarzen 100IU Inj, 1x3ml | 10 | 0", phone.Do("row 3"));
         }
 
         [Fact]
@@ -61,6 +65,9 @@ namespace CRM.Tests
             phone.Do("menu");
             phone.Do("tap Payments");
             phone.Do("tap add.png");
+            // The bills of the supplier chosen after another one are listed.
+            phone.Do("row 2");
+            phone.Do("back");
             phone.Do("row 1");
             Assert.Contains("? Information: You need to select some bills to pay!", phone.Do("tap PAY WITH ...."));
             phone.Do("answer Got it!");

@@ -52,6 +52,10 @@ namespace CRM.Tests
             phone.Do("tap dial.png");
             phone.Do("answer 9822000001");
             Assert.Contains(StandIn.Phone.Outside, line => line.Contains("tel:9822000001"));
+            phone.Do("tap PRODUCTS");
+            phone.Do("type \"Search Product\" Pyrex");
+            Assert.Contains("Pharma Link Agencies", phone.Do("row 1"));
+            Assert.Contains("Feverin 500, 10 Tab | Paracetamol", phone.Do("tap SIMILAR"));
 
             phone.Do("tap Company");
             phone.Do("type \"Search Company\" Orion");

@@ -28,6 +28,8 @@ namespace CRM.Tests
             phone.Do("tap Payments");
             Assert.Contains("City Pharmacy | 4000.00 | NACH | Received | TxnId: | TXN1002", phone.Do("tap Receipts"));
             phone.Do("tap add.png");
+            phone.Do("row 1");
+            phone.Do("back");
             phone.Do("row 2");
             Assert.Contains("? Information: You need to select some bills for Link!", phone.Do("tap SEND LINK"));
             phone.Do("answer Got it!");
@@ -55,7 +57,11 @@ namespace CRM.Tests
             phone.Do("type \"Amount Received\" 500");
             Assert.Contains("Error Updating Receipt. Exception: Select Customer!", phone.Do("tap UPDATE RECEIPT"));
             phone.Do("answer Ok");
+            // A customer chosen again, after another, shows its own bills.
             phone.Do("tap Select Customer");
+            phone.Do("row 2");
+            phone.Do("tap CONTINUE RECEIPT");
+            phone.Do("tap \"City Pharmacy\"");
             Assert.Contains("1. INV-104 |", phone.Do("row 1"));
             phone.Do("tap [ ]");
             Assert.Contains("entry Amount Received: 3200", phone.Do("tap CONTINUE RECEIPT"));
