@@ -91,12 +91,6 @@ namespace StandIn
             service.OnStartCommand(intent, 0, ++lastStartId);
         });
 
-        internal static void StopService(Service service) => MainLoop.Post(() =>
-        {
-            lock (services) if (!services.Remove(service.GetType())) return;
-            service.OnDestroy();
-        });
-
         /// <summary>A broadcast to a receiver of the app: a new receiver gets it on the main thread.</summary>
         internal static void SendBroadcast(Intent intent)
         {

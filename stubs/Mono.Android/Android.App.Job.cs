@@ -37,7 +37,6 @@ namespace Android.App.Job
         internal JobParameters(JobInfo job) { Job = job; }
         internal JobInfo Job { get; }
         internal bool Finished { get; set; }
-        public int JobId => Job.Id;
     }
 
     public class JobScheduler : Java.Lang.Object

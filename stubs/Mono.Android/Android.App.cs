@@ -177,7 +177,6 @@ namespace Android.App
         public virtual void OnDestroy() { }
         [return: GeneratedEnum]
         public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
-        public void StopSelf() => ActivityThread.StopService(this);
     }
 
     public class Dialog : Java.Lang.Object

@@ -17,7 +17,6 @@ namespace Android.Content
         public const string JobSchedulerService = "jobscheduler";
         public const string LocationService = "location";
         public const string BatteryService = "batterymanager";
-        public const string TelephonyService = "phone";
         public const string WindowService = "window";
 
         protected Context() { }
@@ -175,7 +174,6 @@ namespace Android.Content
         public Intent PutExtra(string name, string[] value) { extras[name] = value; return this; }
         public Intent PutExtra(string name, Android.OS.IParcelable value) { extras[name] = value; return this; }
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
-        public string[] GetStringArrayExtra(string name) => extras.TryGetValue(name, out var v) ? v as string[] : null;
         public Java.Lang.Object GetParcelableExtra(string name) => extras.TryGetValue(name, out var v) ? v as Java.Lang.Object : null;
 
         internal Intent Copy()

@@ -23,7 +23,6 @@ namespace Android.OS
 
         public Java.Lang.Object Get(string key) => Values.TryGetValue(key, out var v) ? v as Java.Lang.Object : null;
         public string GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
-        public void PutString(string key, string value) => Values[key] = value;
         public ICollection<string> KeySet() => Values.Keys;
     }
 

@@ -15,8 +15,6 @@ namespace Android.Widget
         {
             BufferType() { }
             public static BufferType Normal { get; } = new BufferType();
-            public static BufferType Spannable { get; } = new BufferType();
-            public static BufferType Editable { get; } = new BufferType();
         }
     }
 

@@ -68,7 +68,6 @@ namespace Java.Lang
     {
         readonly int value;
         public Integer(int value) { this.value = value; }
-        public int IntValue() => value;
         public override string ToString() => value.ToString();
     }
 }

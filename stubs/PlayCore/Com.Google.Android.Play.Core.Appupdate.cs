@@ -25,7 +25,6 @@ namespace Com.Google.Android.Play.Core.Appupdate
     {
         readonly int appUpdateType;
         AppUpdateOptions(int appUpdateType) { this.appUpdateType = appUpdateType; }
-        public static AppUpdateOptions DefaultOptions(int appUpdateType) => new AppUpdateOptions(appUpdateType);
         public int AppUpdateType() => appUpdateType;
     }
 

@@ -12,6 +12,5 @@ namespace Com.Google.Android.Play.Core.Install.Model
         public const int Unknown = 0;
         public const int UpdateNotAvailable = 1;
         public const int UpdateAvailable = 2;
-        public const int DeveloperTriggeredUpdateInProgress = 3;
     }
 }

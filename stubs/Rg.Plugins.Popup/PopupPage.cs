@@ -1,5 +1,5 @@
 // Stand-in for Rg.Plugins.Popup's PopupPage: a content page shown above the app's pages while it is on
-// PopupNavigation's stack. Back and a tap outside its content close it unless the page says otherwise.
+// PopupNavigation's stack. Back closes it.
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
@@ -7,13 +7,6 @@ namespace Rg.Plugins.Popup.Pages
 {
     public class PopupPage : ContentPage
     {
-        /// <summary>The user taps outside the popup's content: it closes when OnBackgroundClicked returns true.</summary>
-        public void SendBackgroundClicked()
-        {
-            if (OnBackgroundClicked())
-                PopupNavigation.Instance.Remove(this);
-        }
-
         /// <summary>Whether a tap outside the content closes the popup.</summary>
         protected virtual bool OnBackgroundClicked()
         {

@@ -10,7 +10,6 @@ public static class CompanionRoutes
     {
         api.Get("Companion/MyCompanions", c => c.Page(Companions(c, c.Mappings().Where(m =>
             c.Q("CompanionWorkspace").Empty() || m.Is(c.IsRetailer ? "SupplierId" : "BuyerId", c.Q("CompanionWorkspace"))))));
-        api.Get("Companion/MyCustomers", c => c.Page(Companions(c, c.Mappings())));
         api.Get("Companion/MyMappings", c => c.Page(Companions(c, c.Mappings().Where(m => !m.S("BuyerId").Empty()))));
 
         // Registered users one can connect with: distributors for a retailer, retailers for the others.

@@ -1,5 +1,5 @@
 // Stand-in for the back-end's host request (Services/Api/ApiCommon.GetUrl), api/v2/Misc methods (the app's
-// Services/Api/MiscApi: cities, states, users, receipts, promotions, the dns welcome), api/v2/App/LatestVersion
+// Services/Api/MiscApi: cities and promotions), api/v2/App/LatestVersion
 // (Services/Api/AppApi) and the images the answers point to.
 using System.Text.Json.Nodes;
 
@@ -14,22 +14,11 @@ public static class MiscRoutes
     {
         // The host:port the app is to call, as a JSON string: this server's own.
         api.Get("/api/HostRequest", c => c.Http.Request.Host.Value, auth: false);
-        api.Get("/api/dns/Welcome", c => Results.Text($"Welcome to {c.Http.Request.Host.Value}"), auth: false);
         api.Get("/images/{*path}", c => Results.Bytes(Png, "image/png"), auth: false);
 
         api.Get("Misc/Cities", c => c.Page(c.S.All("Cities").Where(x => c.Match(x, "Name")).OrderBy(x => x.S("Name")).Select(x => City(c, x))), auth: false);
         api.Get("Misc/CityById", c => c.S.All("Cities").Where(x => x.L("Id") == c.Long("CityId")).Select(x => City(c, x)).FirstOrDefault()
             ?? throw new Refused(404, "No such city!"), auth: false);
-        api.Get("Misc/States", c => c.Page(c.S.All("States").Where(x => c.Match(x, "Name")).OrderBy(x => x.S("Name")).Select(x => x.Copy())), auth: false);
-        api.Get("Misc/StateById", c => c.S.All("States").FirstOrDefault(x => x.L("Id") == c.Long("StateId"))?.Copy() ?? throw new Refused(404, "No such state!"), auth: false);
-        api.Get("Misc/Users", c => c.Page(c.S.All("Users").Where(u => u.Is("Workspace", u.S("Username")) && (c.Long("CityId") == 0 || u.L("CityId") == c.Long("CityId"))
-            && c.Match(u, "Name", "City")).OrderBy(u => u.S("Name"))
-            .Select(u => new JsonObject().From(u, "Id", "Name", "Address1", "Address2", "Address3", "City", "CityId", "StateId", "Mobile", "Phone", "Email").Set("UserId", u.S("Username")))), auth: false);
-
-        // The caller's online receipts as Models.Payment.
-        api.Get("Misc/Receipts", c => c.Page(c.IsRetailer ? [] : c.Rows("Payments").OrderByDescending(x => x.Row.D("Date")).Select(x => new JsonObject()
-            .From(x.Row, "Date", "Amount", "Status", "Remarks").Set("TranNumber", x.Row.S("TransactionId")).Set("PayerName", x.M.S("Name"))
-            .Set("PayeeName", c.S.NameOf(x.M.S("SupplierId"))).Set("TranType", x.Row.S("Source")))));
         api.Get("Misc/Promotions", c => c.S.All("Promotions").Select(p => p.Copy().Set("ImageUrl", Absolute(c, p.S("ImageUrl")))).ToList());
 
         api.Get("App/LatestVersion", c => (c.S.Root["AppVersion"] as JsonObject ?? new JsonObject()).Copy().Set("Package", c.Q("Package")), auth: false);

@@ -51,16 +51,6 @@ public static class OrderRoutes
         api.Get("Order/BouncedProducts", c => c.Page(c.Rows("Orders").Where(x => x.Row["TakenOn"] != null).OrderByDescending(x => x.Row.D("OrderDate"))
             .SelectMany(x => x.Row.Items("Items").Where(i => i.N("SuppliedQty") < i.N("Quantity") && c.Match(i, "ProductName")).Select(i => Line(c, x.Row, x.M, i)))));
 
-        api.Get("Order/OrderHistory", c =>
-        {
-            var supplier = c.Supplier(c.Q("SupplierId"));
-            return c.Page(c.Rows("Orders").Where(x => x.Row.Is("SupplierId", supplier)).SelectMany(x => x.Row.Items("Items").Select(i => (o: x.Row, i)))
-                .GroupBy(x => x.i.S("ProductCode")).Select(g => g.MaxBy(x => x.o.D("OrderDate"))).Where(x => c.Match(x.i, "ProductName"))
-                .Select(x => (c.S.All("Products").FirstOrDefault(p => p.Is("SupplierId", supplier) && p.Is("ProductCode", x.i.S("ProductCode")))?.Copy()
-                        ?? new JsonObject().From(x.i, "ProductCode", "ProductName", "ProductPack", "PTR", "MRP"))
-                    .Set("LastOrderNumber", x.o.S("OrderNumber")).Set("LastOrderDate", x.o.S("OrderDate")).Set("LastOrderQty", x.i.N("Quantity"))));
-        });
-
         api.Get("Order/OrderSummary", c => c.Page(InRange(c).GroupBy(x => x.Row.D("OrderDate").Value.Date).OrderBy(g => g.Key)
             .Select(g => new JsonObject().Set("Date", g.Key).Set("OrderCount", g.Count()).Set("TakenCount", g.Count(x => x.Row["TakenOn"] != null)))));
 

@@ -156,16 +156,6 @@ public static class PaymentRoutes
         api.Get("Payment/LinksForMe", c => c.Page(Links(c, c.IsRetailer).Where(l => c.Q("UniqueId").Empty() || l.Is("UniqueId", c.Q("UniqueId")))
             .Select(l => { if (!c.Q("UniqueId").Empty() && l.S("Status").Empty()) l.Set("Status", "LinkOpened"); return LinkView(c, l); })));
         api.Get("Payment/LinksSent", c => c.Page(Links(c, !c.IsRetailer).Select(l => LinkView(c, l))));
-        api.Get("Payment/LinksPaymentDetails", c =>
-        {
-            var (l, m) = c.Rows("PaymentLinks").FirstOrDefault(x => x.Row.Is("UniqueId", c.Q("UniqueId")));
-            if (l == null) throw new Refused(404, "No such link!");
-            var paid = c.S.All("Payments").Where(p => p.Is("SupplierId", m.S("SupplierId")) && p.Is("Code", m.S("Code"))).SelectMany(p => p.Items("Items").Select(i => (p, i))).ToList();
-            return c.Page(Bills(l).Select(doc => (doc, bill: c.S.All("Outstanding").FirstOrDefault(b => b.Is("SupplierId", m.S("SupplierId")) && b.Is("DocumentNumber", doc)),
-                    pays: paid.Where(x => x.i.Is("DocumentNumber", doc)).ToList()))
-                .Select(x => new JsonObject().Set("DocumentNumber", x.doc).Set("DocumentDate", x.bill?.S("DocumentDate")).Set("DocumentAmount", x.bill?.N("Amount"))
-                    .Set("PaymentAmount", x.pays.Sum(y => y.i.N("PaymentAmount"))).Set("PaymentDate", x.pays.Select(y => y.p.S("PaymentDate")).LastOrDefault())));
-        });
     }
 
     /// <summary>Records money received from a customer: the bills named in againstOf (or the oldest) are paid down and the ledger credited.</summary>

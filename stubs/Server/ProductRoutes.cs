@@ -15,8 +15,6 @@ public static class ProductRoutes
         api.Get("Product/Products", c => c.Page(Catalogue(c)
             .Where(p => (c.Q("Company").Empty() || p.Is("CompanyName", c.Q("Company"))) && (c.Q("Category").Empty() || p.Is("Category", c.Q("Category"))) && c.Match(p, "ProductName", "ProductCode"))
             .OrderBy(p => p.S("ProductName")).Select(p => View(c, p))));
-        api.Get("Product/ProductByCode", c => Catalogue(c).Where(p => p.Is("ProductCode", c.Q("ProductCode"))).Select(p => View(c, p)).FirstOrDefault()
-            ?? throw new Refused(404, $"No product '{c.Q("ProductCode")}'!"));
         api.Get("Product/Stocks", c => c.Page(Catalogue(c).Where(p => c.Match(p, "ProductName", "ProductCode"))
             .Select(p => new JsonObject().From(p, "ProductCode", "Closing", "ClosingUpdated"))));
         api.Get("Product/LastUpdated", c => Catalogue(c).Select(p => p.D("LastUpdated")).Max() is DateTime d ? J.Dt(d) : null);

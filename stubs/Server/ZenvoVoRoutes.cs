@@ -46,17 +46,6 @@ public static class ZenvoVoRoutes
             return true;
         });
 
-        // Called with the device id as workspace and username and its SHA-256 as password: one widget per company.
-        api.Get("ZenvoVo/Dashboard", c =>
-        {
-            if (c.Q("Workspace").Empty() || !c.Q("Workspace").Equals(c.Q("Username")) || !Store.Sha(c.Q("Workspace")).Equals(c.Q("Password"), StringComparison.OrdinalIgnoreCase))
-                throw new Refused(401, "Invalid device!");
-            return c.Page(c.S.All("AlvoCompanies").Select(co => new JsonObject().Set("Title", co.S("Name")).Set("ShortDescription", co.S("Remarks"))
-                    .Set("WidgetType", "Company").Set("ContentType", "Company").Set("ContentId", co.L("CompanyId"))
-                    .Set("Items", new JsonArray(c.S.All("AlvoProducts").Where(p => p.L("CompanyId") == co.L("CompanyId")).Select(p => (JsonNode)new JsonObject()
-                        .Set("Title", p.S("ProductName")).Set("WidgetType", "Product").Set("ContentType", "Product").Set("ContentId", p.L("Id")).Set("MRP", p.N("MRP"))).ToArray())))
-                .Where(w => c.Match(w, "Title")));
-        }, auth: false);
     }
 
     static bool Stocks(Ctx c, string username, long companyId) =>

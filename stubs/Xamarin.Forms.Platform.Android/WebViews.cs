@@ -79,16 +79,12 @@ namespace StandIn
         /// <summary>False (the payment fails) unless a test sets it.</summary>
         public static bool Succeed { get; set; }
 
-        /// <summary>The last form posted to the gateway, by field (txnid, amount, hash, ...).</summary>
-        public static IReadOnlyDictionary<string, string> LastForm { get; private set; } = new Dictionary<string, string>();
-
         /// <summary>The page the gateway sends the browser to after the form; null where no form came with the request.</summary>
         internal static string Answer(string postData)
         {
             if (string.IsNullOrEmpty(postData)) return null;
             var form = postData.Split('&').Select(p => p.Split(new[] { '=' }, 2))
                 .GroupBy(p => WebUtility.UrlDecode(p[0])).ToDictionary(g => g.Key, g => g.Last().Length > 1 ? g.Last()[1] : "");
-            LastForm = form;
             return form.TryGetValue(Succeed ? "surl" : "furl", out var next) && !string.IsNullOrEmpty(next) ? next : null;
         }
     }

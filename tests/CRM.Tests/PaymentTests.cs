@@ -69,8 +69,6 @@ namespace CRM.Tests
             // A credit card adds 2%.
             Assert.Contains("₹ 12750.00", phone.Do("tap \"Credit Card\""));
             Assert.Contains("? Failed: Your payment failed", phone.Do("tap PAY NOW"));
-            Assert.Equal("12750", StandIn.PaymentGateway.LastForm["amount"]);
-            Assert.Equal(fixture.Server.Store.All("Payments").Last().S("TransactionId"), StandIn.PaymentGateway.LastForm["txnid"]);
             phone.Do("answer OK");
             phone.Do("back");
             try

@@ -29,14 +29,14 @@ namespace CRM.Pages
         }
 
         /// <summary>
-        /// Delegates to the list control, which owns paging and fetching; this page keeps no data
-        /// of its own.
-        /// </summary>
-        /// <summary>
         /// The page's lists, which its view model loads.
         /// </summary>
         private DeliveriesInboundViewModel DeliveriesInboundList => (DeliveriesInboundViewModel)BindingContext;
 
+        /// <summary>
+        /// Delegates to the view model's refresh, which owns paging and fetching; this page keeps no data
+        /// of its own.
+        /// </summary>
         void ReloadDataCommand()
         {
             DeliveriesInboundList.LoadData();

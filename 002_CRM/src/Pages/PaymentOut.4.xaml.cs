@@ -15,12 +15,12 @@ namespace CRM.Pages
 {
 	public partial class PaymentOut : ContentPage
 	{
+		private object LoadPaymentTemplate () => CreatePaymentTemplate ().CreateContent ();
+
 		/// <summary>
 		/// Builds the row template for the payments list. The factory runs once per cell the list
 		/// creates, so every row gets its own grid and labels.
 		/// </summary>
-		private object LoadPaymentTemplate () => CreatePaymentTemplate ().CreateContent ();
-
 		private DataTemplate CreatePaymentTemplate ()
 		{
 			return new DataTemplate (() =>

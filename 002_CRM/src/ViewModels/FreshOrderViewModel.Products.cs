@@ -15,13 +15,13 @@ namespace CRM.ViewModels
 {
     public partial class FreshOrderViewModel : BindableObject, IBackButtonSense
     {
+        // The company the product search is narrowed to.
+        string filter => SelectedCompany?.CompanyName;
+
         /// <summary>
         /// Returns one page of products for the chosen rep and search text; null means nothing to
         /// show or a failure already reported by an alert.
         /// </summary>
-        // The company the product search is narrowed to.
-        string filter => SelectedCompany?.CompanyName;
-
         public async Task<IEnumerable<ProductModel>> LoadMoreProductsAsync()
         {
             try 
