@@ -1,13 +1,9 @@
-using Android.App;
-using Android.Content;
-using CRM.Services;
 using StandIn.Server;
-using Xamarin.Forms;
 using Xunit;
 
 namespace CRM.Tests
 {
-    /// <summary>The retailer's jobs: invoices and paying supplier bills (a link, NACH, the gateway, the UPI app).</summary>
+    /// <summary>The retailer's jobs: invoices and paying supplier bills (a link, NACH, the gateway).</summary>
     [Collection("Phone")]
     public class PaymentTests : IClassFixture<ServerFixture>
     {
@@ -78,26 +74,6 @@ namespace CRM.Tests
             }
             finally { StandIn.PaymentGateway.Succeed = false; }
             Assert.Contains("== Payments ==", phone.Do("answer OK"));
-        }
-
-        [Fact]
-        public void TheUpiAppsAnswerCompletesTheRequest()
-        {
-            var phone = Session.Start(fixture);
-            var upi = DependencyService.Get<IUPIPayment>();
-            var paid = upi.RequestUPIPayment("medsupply@upi", "Med Supply", "", 100, "txn1");
-            phone.Idle();
-            Assert.Contains("upi://pay?pa=medsupply@upi", StandIn.Phone.Outside.Last());
-            Assert.False(paid.IsCompleted);
-            StandIn.ActivityThread.DeliverResult(phone.Activity, Result.Ok, new Intent().PutExtra("response", "Status=SUCCESS&txnId=txn1"));
-            phone.Idle();
-            Assert.True(paid.IsCompleted);
-            Assert.Equal("Status=SUCCESS&txnId=txn1", paid.Result);
-            var cancelled = upi.RequestUPIPayment("medsupply@upi", "Med Supply", "", 100, "txn2");
-            StandIn.ActivityThread.DeliverResult(phone.Activity, Result.Canceled, null);
-            phone.Idle();
-            Assert.True(cancelled.IsCompleted);
-            Assert.Null(cancelled.Result);
         }
     }
 

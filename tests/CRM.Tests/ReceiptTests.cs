@@ -10,15 +10,7 @@ namespace CRM.Tests
         readonly ServerFixture fixture;
         public ReceiptTests(ServerFixture fixture) { this.fixture = fixture; }
 
-        Launcher.Phone Distributor(string dataDir = null)
-        {
-            var phone = Session.Start(fixture, dataDir: dataDir);
-            phone.Do("pick whoami Distributor");
-            phone.Do("type username medsupply");
-            phone.Do("type password dist@123");
-            phone.Do("tap Sign In");
-            return phone;
-        }
+        Launcher.Phone Distributor(string dataDir = null) => Session.SignIn(fixture, "Distributor", "medsupply", "dist@123", dataDir: dataDir);
 
         [Fact]
         public void ALinkIsSentForTheTickedBillsAndSharedByEmail()

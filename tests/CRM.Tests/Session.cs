@@ -2,6 +2,25 @@ using Xunit;
 
 namespace CRM.Tests
 {
+    /// <summary>The back-end stand-in, started in-process and named by the app's CRM_SERVER setting, for one test class.</summary>
+    public sealed class ServerFixture : IAsyncLifetime
+    {
+        StandIn.Server.BackEnd server;
+        public StandIn.Server.BackEnd Server => server;
+
+        public async Task InitializeAsync()
+        {
+            server = await StandIn.Server.BackEnd.StartAsync("http://127.0.0.1:0");
+            Environment.SetEnvironmentVariable("CRM_SERVER", server.Url + "/");
+        }
+
+        public async Task DisposeAsync()
+        {
+            Environment.SetEnvironmentVariable("CRM_SERVER", null);
+            await server.DisposeAsync();
+        }
+    }
+
     /// <summary>The phone with the app started against the fixture's server, as a user starts it, and signed in.</summary>
     static class Session
     {
@@ -20,9 +39,9 @@ namespace CRM.Tests
         }
 
         /// <summary>Starts the app and signs in on the login page as a user of the given kind (a Salesman also names his workspace).</summary>
-        public static Launcher.Phone SignIn(ServerFixture fixture, string kind, string username, string password, string workspace = null)
+        public static Launcher.Phone SignIn(ServerFixture fixture, string kind, string username, string password, string workspace = null, string dataDir = null)
         {
-            var phone = Start(fixture);
+            var phone = Start(fixture, dataDir: dataDir);
             phone.Do("pick whoami " + kind);
             if (workspace != null) phone.Do("type workspace " + workspace);
             phone.Do("type username " + username);
