@@ -13,7 +13,7 @@ namespace CRM.Controls
     /// </summary>
     public class PromptComboBox : PromptEntry
     {
-        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(PromptComboBox), null, propertyChanged: OnItemsSourceChanged);
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(PromptComboBox), null, propertyChanged: (b, o, n) => RepeaterView.Follow(o, n, ((PromptComboBox)b).OnCollectionChanged));
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(PromptComboBox), null, BindingMode.TwoWay);
 
         public IEnumerable ItemsSource
@@ -31,16 +31,6 @@ namespace CRM.Controls
         public PromptComboBox() : base()
         {
             TextChanged += (s, e) => MatchText(true);
-        }
-
-        static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
-        {
-            var box = (PromptComboBox)bindable;
-            if (oldValue is INotifyCollectionChanged oldItems)
-                oldItems.CollectionChanged -= box.OnCollectionChanged;
-            if (newValue is INotifyCollectionChanged newItems)
-                newItems.CollectionChanged += box.OnCollectionChanged;
-            box.MatchText(false);
         }
 
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => MatchText(false);

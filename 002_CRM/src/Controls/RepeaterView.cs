@@ -10,7 +10,7 @@ namespace CRM.Controls
     /// </summary>
     public class RepeaterView : StackLayout
     {
-        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RepeaterView), null, propertyChanged: OnItemsSourceChanged);
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RepeaterView), null, propertyChanged: (b, o, n) => Follow(o, n, ((RepeaterView)b).OnCollectionChanged));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(RepeaterView), null, propertyChanged: (b, o, n) => ((RepeaterView)b).Populate());
 
         public IEnumerable ItemsSource
@@ -25,14 +25,14 @@ namespace CRM.Controls
             set => SetValue(ItemTemplateProperty, value);
         }
 
-        static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
+        /// <summary>Moves handler from the old source's changes to the new source's, and runs it once for the new source.</summary>
+        internal static void Follow(object oldValue, object newValue, NotifyCollectionChangedEventHandler handler)
         {
-            var repeater = (RepeaterView)bindable;
             if (oldValue is INotifyCollectionChanged oldItems)
-                oldItems.CollectionChanged -= repeater.OnCollectionChanged;
+                oldItems.CollectionChanged -= handler;
             if (newValue is INotifyCollectionChanged newItems)
-                newItems.CollectionChanged += repeater.OnCollectionChanged;
-            repeater.Populate();
+                newItems.CollectionChanged += handler;
+            handler(newValue, null);
         }
 
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -9,7 +9,7 @@ namespace CRM.Shared.EventToCommand
     /// Runs Command when the view raises the event named EventName. The command gets CommandParameter
     /// when set, else the event's args through EventArgsConverter, else the args themselves.
     /// </summary>
-    public class EventToCommandBehavior : Behavior<View>
+    public class EventToCommandBehavior : BindableBehavior<View>
     {
         public static readonly BindableProperty EventNameProperty = BindableProperty.Create("EventName", typeof(string), typeof(EventToCommandBehavior), null, propertyChanged: OnEventNameChanged);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(EventToCommandBehavior), null);
@@ -40,38 +40,25 @@ namespace CRM.Shared.EventToCommand
             get { return (IValueConverter)GetValue(EventArgsConverterProperty); }
         }
 
-        View associatedObject;
         EventInfo eventInfo;
         Delegate eventHandler;
 
         protected override void OnAttachedTo(View bindable)
         {
             base.OnAttachedTo(bindable);
-            associatedObject = bindable;
-            // Bindings on the behavior resolve against the view's view model.
-            BindingContext = bindable.BindingContext;
-            bindable.BindingContextChanged += OnViewBindingContextChanged;
             RegisterEvent(EventName);
         }
 
         protected override void OnDetachingFrom(View bindable)
         {
             DeregisterEvent();
-            bindable.BindingContextChanged -= OnViewBindingContextChanged;
-            associatedObject = null;
-            BindingContext = null;
             base.OnDetachingFrom(bindable);
-        }
-
-        void OnViewBindingContextChanged(object sender, EventArgs e)
-        {
-            BindingContext = associatedObject.BindingContext;
         }
 
         static void OnEventNameChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var behavior = (EventToCommandBehavior)bindable;
-            if (behavior.associatedObject == null)
+            if (behavior.AssociatedObject == null)
             {
                 return;
             }
@@ -85,18 +72,18 @@ namespace CRM.Shared.EventToCommand
             {
                 return;
             }
-            eventInfo = associatedObject.GetType().GetRuntimeEvent(name)
-                ?? throw new ArgumentException($"EventToCommandBehavior: no event '{name}' on {associatedObject.GetType().Name}");
+            eventInfo = AssociatedObject.GetType().GetRuntimeEvent(name)
+                ?? throw new ArgumentException($"EventToCommandBehavior: no event '{name}' on {AssociatedObject.GetType().Name}");
             var invoke = typeof(EventToCommandBehavior).GetTypeInfo().GetDeclaredMethod(nameof(OnEvent));
             eventHandler = invoke.CreateDelegate(eventInfo.EventHandlerType, this);
-            eventInfo.AddEventHandler(associatedObject, eventHandler);
+            eventInfo.AddEventHandler(AssociatedObject, eventHandler);
         }
 
         void DeregisterEvent()
         {
             if (eventInfo != null && eventHandler != null)
             {
-                eventInfo.RemoveEventHandler(associatedObject, eventHandler);
+                eventInfo.RemoveEventHandler(AssociatedObject, eventHandler);
             }
             eventInfo = null;
             eventHandler = null;

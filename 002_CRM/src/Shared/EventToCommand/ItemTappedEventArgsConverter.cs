@@ -5,13 +5,13 @@ using Xamarin.Forms;
 namespace CRM.Shared.EventToCommand
 {
     /// <summary>
-    /// Gives the row a ListView's ItemTapped was raised for.
+    /// Gives the row a ListView's ItemTapped (or ItemSelected) was raised for.
     /// </summary>
     public class ItemTappedEventArgsConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (value as ItemTappedEventArgs)?.Item;
+            return (value as ItemTappedEventArgs)?.Item ?? (value as SelectedItemChangedEventArgs)?.SelectedItem;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

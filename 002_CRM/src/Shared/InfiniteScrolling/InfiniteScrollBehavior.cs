@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using Xamarin.Forms;
 
@@ -8,7 +7,7 @@ namespace CRM.Shared.InfiniteScrolling
     /// Asks the ListView's InfiniteScrollCollection for its next page when the last row appears.
     /// IsLoadingMore tells the bound view model while that load runs.
     /// </summary>
-    public class InfiniteScrollBehavior : Behavior<ListView>
+    public class InfiniteScrollBehavior : BindableBehavior<ListView>
     {
         public static readonly BindableProperty IsLoadingMoreProperty = BindableProperty.Create("IsLoadingMore", typeof(bool), typeof(InfiniteScrollBehavior), false, BindingMode.OneWayToSource);
         public bool IsLoadingMore
@@ -17,35 +16,21 @@ namespace CRM.Shared.InfiniteScrolling
             get { return (bool)GetValue(IsLoadingMoreProperty); }
         }
 
-        ListView associatedListView;
-
         protected override void OnAttachedTo(ListView bindable)
         {
             base.OnAttachedTo(bindable);
-            associatedListView = bindable;
-            // Bindings on the behavior resolve against the list's view model.
-            BindingContext = bindable.BindingContext;
-            bindable.BindingContextChanged += OnListViewBindingContextChanged;
             bindable.ItemAppearing += OnItemAppearing;
         }
 
         protected override void OnDetachingFrom(ListView bindable)
         {
-            bindable.BindingContextChanged -= OnListViewBindingContextChanged;
             bindable.ItemAppearing -= OnItemAppearing;
-            associatedListView = null;
-            BindingContext = null;
             base.OnDetachingFrom(bindable);
-        }
-
-        void OnListViewBindingContextChanged(object sender, EventArgs e)
-        {
-            BindingContext = associatedListView.BindingContext;
         }
 
         async void OnItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            if (IsLoadingMore || !(associatedListView?.ItemsSource is IList items) || !(items is IInfiniteScrollLoader loader))
+            if (IsLoadingMore || !(AssociatedObject?.ItemsSource is IList items) || !(items is IInfiniteScrollLoader loader))
             {
                 return;
             }
