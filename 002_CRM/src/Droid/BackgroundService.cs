@@ -46,13 +46,13 @@ namespace CRM.Droid
     {
         public override void OnReceive(Context context, Intent intent)
         {
-            // OnReceive returns before this task completes, so the permission request and position
+            // OnReceive returns before this task completes, so the permission check and position
             // lookup run after the broadcast is already finished.
             Task.Factory.StartNew(async () =>
             {
                 try
                 {
-                    var status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+                    var status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
 
                     // Without granted location permission no position is read and nothing is
                     // recorded.
