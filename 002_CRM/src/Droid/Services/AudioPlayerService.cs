@@ -13,6 +13,7 @@ namespace CRM.Droid.Services
         public Action<TimeSpan> OnPrepared { get; set; }
 
         MediaPlayer _mediaPlayer;
+        bool _isStopped;
 
 
         public AudioPlayerService()
@@ -30,6 +31,7 @@ namespace CRM.Droid.Services
                 // report that it finished.
                 _mediaPlayer.Completion -= MediaPlayer_Completion;
                 _mediaPlayer.Stop();
+                _isStopped = true;
             }
             var CACHE_PATH = pathToSoundName;
             Android.Net.Uri localUri = null;
@@ -73,6 +75,7 @@ namespace CRM.Droid.Services
                 _mediaPlayer.SetVolume(1f, 1f);
                 _mediaPlayer.SetDataSource(activity, localUri);  
                 _mediaPlayer.PrepareAsync();
+                _isStopped = false;
 
             }
 
@@ -91,12 +94,20 @@ namespace CRM.Droid.Services
         public void Stop()
         {
             _mediaPlayer?.Stop();
+            _isStopped = _mediaPlayer != null;
         }
 
         public void Play()
         {
             // Resumes the current track; if Play(path) was never called there is no player and
             // nothing happens.
+            if (_mediaPlayer != null && _isStopped)
+            {
+                _isStopped = false;
+                _mediaPlayer.Completion -= MediaPlayer_Completion;
+                _mediaPlayer.PrepareAsync();
+                return;
+            }
             _mediaPlayer?.Start();
         }
     }
