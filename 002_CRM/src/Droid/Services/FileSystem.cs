@@ -60,6 +60,13 @@ namespace CRM.Droid.Services
                 }
                 catch (Exception)
                 {
+                    try
+                    {
+                        System.IO.File.Delete(GetFilePath(GetFileName(url)));
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             return await Task.FromResult<string>(null);
@@ -85,8 +92,14 @@ namespace CRM.Droid.Services
         /// </summary>
         private bool SaveBinaryResource(Stream stream, Stream data)
         {
-            data.CopyTo(stream);
-            stream.Close();
+            try
+            {
+                data.CopyTo(stream);
+            }
+            finally
+            {
+                stream.Close();
+            }
             return true;
         }
 
@@ -252,15 +265,31 @@ namespace CRM.Droid.Services
 
                 FileStream fisz = System.IO.File.OpenRead(backupPath);
 
-                FileStream fosz = System.IO.File.Create(sqlitePath);
-                while ((readerz = fisz.Read(bufferr, 0, bufferr.Length)) > 0)
+                FileStream fosz = null;
+                try
                 {
-                    fosz.Write(bufferr, 0, readerz);
+                    fosz = System.IO.File.Create(sqlitePath);
+                    while ((readerz = fisz.Read(bufferr, 0, bufferr.Length)) > 0)
+                    {
+                        fosz.Write(bufferr, 0, readerz);
+                    }
+                    fisz.Close();
+                    fosz.Flush();
+                    fosz.Close();
                 }
-                fisz.Close();
-                fosz.Flush();
-                fosz.Close();
-                fisz.Dispose();
+                catch
+                {
+                    if (fosz != null)
+                    {
+                        fosz.Dispose();
+                        System.IO.File.Delete(sqlitePath);
+                    }
+                    throw;
+                }
+                finally
+                {
+                    fisz.Dispose();
+                }
                 fosz.Dispose();
 
                 return true;
