@@ -39,7 +39,7 @@ namespace CRM.Droid.Services
                     Complete.TrySetResult(null);
                     return;
                 }
-                Complete.TrySetResult(data.GetStringExtra("response"));
+                Complete.TrySetResult(data?.GetStringExtra("response"));
             }
         }
 
