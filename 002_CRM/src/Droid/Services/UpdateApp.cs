@@ -31,7 +31,7 @@ namespace CRM.Droid.Services
         bool hasNewVersion;
         Version latestVersion; 
 
-        public override void OnCreate()
+        public override async void OnCreate()
         {
             // Any failure, such as an unreachable server or a version string that Version cannot
             // parse, is swallowed, and no prompt appears.
@@ -55,9 +55,9 @@ namespace CRM.Droid.Services
                 if (shallAsk2Update)
                 {
                     var currVersion = new Version(CrossDeviceInfo.Current.AppVersion);
-                    // Runs the call on the thread pool and blocks the main thread until it
+                    // Runs the call on the thread pool and resumes on the main thread when it
                     // returns.
-                    var version = Task.Run(() => AppApi.LatestVersion(CrossDeviceInfo.Current.PackageName)).Result;
+                    var version = await Task.Run(() => AppApi.LatestVersion(CrossDeviceInfo.Current.PackageName));
                     if (version != null && !string.IsNullOrEmpty(version.LatestVersion))
                     {
                         latestVersion = new Version(version.LatestVersion);
