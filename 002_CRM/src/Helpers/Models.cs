@@ -11,8 +11,9 @@ namespace CRM.Helpers
 {
     namespace Models
     {
-        public class ZenvovoCompany
+        public class ZenvovoCompany : INotifyPropertyChanged
         {
+            public event PropertyChangedEventHandler PropertyChanged;
             public long CompanyId { get; set; }
             public string Name { get; set; }
             public string Remarks { get; set; }
@@ -28,9 +29,9 @@ namespace CRM.Helpers
                     {
                         if(iamAStockist != null && value != null)
                         {
-                            // This runs fire-and-forget on a worker, and errors are swallowed, so
-                            // the server may never be told while the local value has already
-                            // changed.
+                            // This runs fire-and-forget on a worker. If the call fails, the local
+                            // value goes back to the previous one.
+                            var previous = iamAStockist;
                             Task.Factory.StartNew(async ()=>
                             {
                                 try
@@ -44,6 +45,16 @@ namespace CRM.Helpers
                                 }
                                 catch (Exception)
                                 {
+                                    // The server was not updated, so the local value and the check
+                                    // box go back unless it has been changed again meanwhile.
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        if (iamAStockist == value)
+                                        {
+                                            iamAStockist = previous;
+                                            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IamAStockist)));
+                                        }
+                                    });
         
                                 }
                             });
