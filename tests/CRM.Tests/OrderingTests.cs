@@ -159,6 +159,21 @@ namespace CRM.Tests
         }
 
         [Fact]
+        public void CompanyAndCategorySearchesTypedTogetherBothRun()
+        {
+            var phone = Retailer();
+            Do(phone, "tap Catalog", "row 1");
+            // Both searches are typed within one 750 ms pause: each list's timer runs its own search.
+            phone.Settle = TimeSpan.FromMilliseconds(100);
+            Do(phone, "type Company acme", "tap Categories", "type Category syr");
+            phone.Settle = TimeSpan.FromSeconds(1);
+            Assert.Contains("Coughex Syrup 100ml", Do(phone, "wait 2", "row categories 1"));
+            var companies = Do(phone, "tap Companies");
+            Assert.Contains("Acme Pharma", companies);
+            Assert.DoesNotContain("Zenith Labs", companies);
+        }
+
+        [Fact]
         public void SchemeOffersAreInTheMenu()
         {
             var phone = Retailer();

@@ -13,10 +13,9 @@ namespace CRM.Helpers
         private readonly TimeSpan _timeSpan;  
         private readonly Action _callback;
         /// <summary>
-        /// Static, so every Timer instance shares it. A constructor call or Stop on any instance
-        /// replaces the source seen by later Start calls.
+        /// Per instance. Stop on this instance replaces the source seen by its later Start calls.
         /// </summary>
-        private static CancellationTokenSource _cancellationTokenSource;
+        private CancellationTokenSource _cancellationTokenSource;
   
         public Timer(TimeSpan timeSpan, Action callback)  
         {  
