@@ -153,7 +153,9 @@ namespace CRM.Helpers
             using (var client = new HttpClient())
             {
                 var data = ParseQueryString(client.GetStringAsync(url).Result);
-                var meta = WebUtility.HtmlDecode(data["url_encoded_fmt_stream_map"]);
+                string map;
+                if (!data.TryGetValue("url_encoded_fmt_stream_map", out map)) return Url;
+                var meta = WebUtility.HtmlDecode(map);
                 // Streams are sorted by container first (MP4, then 3GPP, FLV, WebM, then anything
                 // else) and then by quality. A quality not in the list gets index -1 and so sorts
                 // ahead of the listed ones.
@@ -197,8 +199,8 @@ namespace CRM.Helpers
 
         /// <summary>
         /// Splits on '&amp;' and then on the first '=' of each pair, URL-decoding both parts. A
-        /// pair without '=' gets a null name. Dictionary.Add throws on a null name and on a
-        /// repeated name.
+        /// pair without '=' gets a null name and is skipped. A repeated name keeps the last
+        /// value.
         /// </summary>
         private static void ParseQueryString(string query, Encoding encoding, Dictionary<string, string> result)
         {
@@ -259,7 +261,7 @@ namespace CRM.Helpers
                 }
                 string value = WebUtility.UrlDecode(decoded.Substring(valuePos, valueEnd - valuePos));
 
-                result.Add(name, value);
+                if (name != null) result[name] = value;
                 if (namePos == -1)
                     break;
             }
@@ -273,11 +275,11 @@ namespace CRM.Helpers
         /// </summary>
         public static DateTime NthOf(this DateTime CurDate, int Occurrence, DayOfWeek Day)
         {
-            // This comparison uses only the month number, so for January the step back into
-            // December is not caught.
+            // This comparison uses the full date, so a step back into the previous month is
+            // caught in January too.
             DateTime mStartDay = new DateTime(CurDate.Year, CurDate.Month, 1);
             DateTime mFirstWeekDay = ((mStartDay.DayOfWeek == Day) ? mStartDay : mStartDay.AddDays(Day - mStartDay.DayOfWeek));
-            if (mFirstWeekDay.Month < CurDate.Month) { Occurrence++; }
+            if (mFirstWeekDay < mStartDay) { Occurrence++; }
             return mFirstWeekDay.AddDays(7 * (Occurrence - 1));
         }
 
