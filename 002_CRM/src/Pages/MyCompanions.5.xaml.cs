@@ -149,7 +149,7 @@ namespace CRM.Pages
                 var response = await _proxy.GetAsync<RelationShipResponseModel>(url);
                 // IsBusy is cleared before the result is checked, so it goes false on null, failed
                 // and successful responses alike; an exception thrown by GetAsync skips this line
-                // and leaves IsBusy true.
+                // and IsBusy is cleared in the catch instead.
                 IsBusy = false;
 
                 // A null response is treated as a deserialisation failure and logged with the
@@ -185,6 +185,7 @@ namespace CRM.Pages
             }
             catch (Exception exception)
             {
+                IsBusy = false;
                 Companions.BusyStatus = BusyStatus.UnknownErrorOccurred;
                 _logPageTracker.SaveLog(LanguageResource.Oops_something_went_wrong + " 16213", PageNames.MyCompanions, 
                     RequestResult.Exception, MobileRequestType.MyCompanionsList, MySession.CurrentUserId, 
