@@ -19,13 +19,13 @@ namespace CRM.Pages
             NavigationPage.SetHasNavigationBar(this, false);
 
             BindingContext = new PlayerViewModel(this, title, url);
-
-            MessagingCenter.Subscribe<string, bool>("CRMApp", "Play", OnPlay);
         }
 
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+
+            MessagingCenter.Subscribe<string, bool>(this, "Play", OnPlay);
 
             await (BindingContext as PlayerViewModel)?.LoadAsync();
         }
@@ -35,6 +35,8 @@ namespace CRM.Pages
             base.OnDisappearing();
 
             await (BindingContext as PlayerViewModel)?.UnloadAsync();
+
+            MessagingCenter.Unsubscribe<string, bool>(this, "Play");
         }
 
         protected override bool OnBackButtonPressed()
