@@ -63,7 +63,7 @@ namespace CRM.Pages
             if (tcs != null)
                 tcs.TrySetResult(true);
 
-            return base.OnBackgroundClicked();
+            return false;
         }
     }
 }
