@@ -1388,9 +1388,9 @@ namespace CRM.ViewModels
 
 
 
-			// The setters run off the UI thread here. Their own UI work is posted to the main
-			// thread.
-			await Task.Run(() =>
+			// The setters run on the UI thread here. Their own list loads are also posted to the
+			// main thread.
+			await Device.InvokeOnMainThreadAsync(() =>
 			{
 
 				if (o is Product)
