@@ -146,7 +146,9 @@ namespace CRM.Tests
         {
             var phone = Retailer();
             Assert.Contains("== Select Distributor ==", phone.Do("tap Catalog"));
-            Do(phone, "row 1", "type Company acme", "wait 1");
+            // Picking the distributor loads its companies.
+            Assert.Contains("Zenith Labs", phone.Do("row 1"));
+            Do(phone, "type Company acme", "wait 1");
             var products = Do(phone, "row companies 1");
             Assert.Contains("Rehydra ORS 21g", products);
             Assert.DoesNotContain("Amoxa", products);

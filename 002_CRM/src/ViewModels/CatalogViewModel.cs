@@ -319,7 +319,8 @@ namespace CRM.ViewModels
                 },
             };
 
-            // Both lists are loaded once at start. They return nothing until a companion is set.
+            // Both lists are loaded at start and again whenever a companion is set. They return
+            // nothing until a companion is set.
             Device.BeginInvokeOnMainThread(async () => {
                 await Companies.LoadMoreAsync();
                 await Categories.LoadMoreAsync();
@@ -472,6 +473,17 @@ namespace CRM.ViewModels
                     {
                         return;
                     }
+
+                    lock (lockObj)
+                    {
+                        cleanSearch = true;
+                    }
+                    await Companies.ReplaceAsync();
+                    lock (lockObj)
+                    {
+                        cleanSearch = true;
+                    }
+                    await Categories.ReplaceAsync();
 
                     // Same supplier/buyer rule as when saving, so the draft lines found here are
                     // the ones this companion's saves wrote.
