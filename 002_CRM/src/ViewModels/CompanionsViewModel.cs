@@ -87,9 +87,8 @@ namespace CRM.ViewModels
 					SelectedCompanion = s;
 					// When another screen awaits a pick, the tapped contact is handed back before
 					// this page is popped, so the caller resumes with it.
-					if (tcs != null)
+					if (tcs != null && tcs.TrySetResult(s))
 					{
-						tcs.SetResult(s);
 						await page.Navigation.PopAsync();
 					}
 				}
@@ -333,7 +332,7 @@ namespace CRM.ViewModels
 			// A null result lets a waiting caller resume with no contact picked.
 			if (tcs != null)
 			{
-				tcs.SetResult(null);
+				tcs.TrySetResult(null);
 			}
 			// Returning false lets the default back navigation go ahead.
 			return false;
