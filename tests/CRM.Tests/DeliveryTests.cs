@@ -85,6 +85,8 @@ namespace CRM.Tests
             Assert.Equal(2, pending.Length);
             Assert.Contains("INV-112", pending[0]);
             Assert.Contains("INV-115", pending[1]);
+            // The whole distance-sorted set came in one load: scrolling to its end asks for nothing again.
+            Assert.Equal(2, CRM.Tests.Deliveries.Rows(phone.Do("scroll")).Length);
             Assert.Contains("Med Supply Distributors", phone.Do("tap SUMMARY"));
         }
 

@@ -90,10 +90,9 @@ namespace CRM.ViewModels
                         // sent instead and the list is still loaded rather than failing.
                         var sheets = await DeliveryApi.DeliverySheetByDistance(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, new List<string> { "Out-for-delivery" }, "", "", "", lat, lon, true);
 
-                        // Paging stays open while the server returns a list and stops only on
-                        // null. Each further load therefore asks for the same distance-sorted set
-                        // again.
-                        PendingDeliveries.ShouldLoadMore = true;
+                        // With no page offset the whole distance-sorted set arrives in one call,
+                        // so paging stops after each load. Refresh clears and loads it again.
+                        PendingDeliveries.ShouldLoadMore = false;
                         if (sheets == null)
                         {
                             PendingDeliveries.ShouldLoadMore = false;
@@ -160,9 +159,9 @@ namespace CRM.ViewModels
 
                     try
                     {
-                        // Pickups are requested in one fixed request of offset 0 and up to 100
-                        // items, filtered to the "Shipped" stage.
-                        var sheets = await DeliveryApi.DeliverySheetByStageResource(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, new List<string> { "Shipped" }, "", "", "", false, 0, 100);
+                        // Pickups are requested from the current count as offset, up to 100
+                        // items at a time, filtered to the "Shipped" stage.
+                        var sheets = await DeliveryApi.DeliverySheetByStageResource(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, new List<string> { "Shipped" }, "", "", "", false, Pickups.Count, 100);
 
                         Pickups.ShouldLoadMore = true;
                         if (sheets == null || sheets.Count < Pickups.PageSize)
@@ -671,9 +670,10 @@ namespace CRM.ViewModels
                             SelectedDelivery.Stage = "Delivered";
                             // This uses the location chosen in ExecuteDeliveringCommand: the
                             // customer's stored point if it had one, otherwise the device fix
-                            // taken then. It is not a fresh reading taken at submit time.
-                            SelectedDelivery.Latitude = CurrentLocation.Latitude.Value;
-                            SelectedDelivery.Longitude = CurrentLocation.Longitude.Value;
+                            // taken then, or no point when neither was available. It is not a
+                            // fresh reading taken at submit time.
+                            SelectedDelivery.Latitude = CurrentLocation?.Latitude;
+                            SelectedDelivery.Longitude = CurrentLocation?.Longitude;
                             SelectedDelivery.DeliveredOn = DateTime.Now;
 
                             SelectedDelivery.RecipientName = RecipientName;
