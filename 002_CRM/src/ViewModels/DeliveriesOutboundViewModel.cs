@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using CRM.Services.Api;
 using CRM.Helpers.Models;
 using System.Linq;
+using System.Globalization;
 using CRM.Pages;
 using CRM.CrossDevice;
 using CRM.Shared.InfiniteScrolling;
@@ -49,6 +50,7 @@ namespace CRM.ViewModels
                     Device.BeginInvokeOnMainThread(async () => {
                         CompletedDeliveries.Clear();
                         PendingDeliveries.Clear();
+                        PendingDeliveries.ShouldLoadMore = true;
                         await PendingDeliveries.LoadMoreAsync();
                     });
 
@@ -176,6 +178,7 @@ namespace CRM.ViewModels
                         Device.BeginInvokeOnMainThread(async () => {
                             CompletedDeliveries.Clear();
                             PendingDeliveries.Clear();
+                            PendingDeliveries.ShouldLoadMore = true;
                             await PendingDeliveries.LoadMoreAsync();
                         });
                     });
@@ -229,7 +232,7 @@ namespace CRM.ViewModels
                 if (action.Latitude.HasValue && (action.Latitude.Value != 0) &&
                     action.Longitude.HasValue && (action.Longitude.Value != 0))
                 {
-                    uri = string.Format("geo:{0},{1}", action.Latitude.Value, action.Longitude.Value);
+                    uri = string.Format(CultureInfo.InvariantCulture, "geo:{0},{1}", action.Latitude.Value, action.Longitude.Value);
                 }
                 else if (!string.IsNullOrEmpty(action.Address))
                 {
@@ -402,7 +405,7 @@ namespace CRM.ViewModels
                             return null;
                         }
 						var results = await DeliveryApi.DeliverySheetItems(CRMApp.User.Workspace, CRMApp.User.Username,
-							           CRMApp.User.Password, SelectedSheet.Ref, SelectedSheet.DeliverymanCode,0,0, PendingDeliveries.Count, PendingDeliveries.PageSize);
+							           CRMApp.User.Password, SelectedSheet.Ref, SelectedSheet.DeliverymanCode,0,0, PendingDeliveries.Count + CompletedDeliveries.Count, PendingDeliveries.PageSize);
 						
 						// Paging is decided on the raw result count before splitting, so a full
 						// page of mostly completed items still allows another load.
