@@ -27,6 +27,7 @@ namespace CRM.ViewModels
         object lockOutstanding = new object();
         GeoLocation currentLocation;
         bool cleanSearch = true;
+        bool cleanFind = true, cleanPending = true, cleanCustomers = true;
         string locationButtonText = "MARK LOCATION";
         public InfiniteScrollCollection<Companion> Companions { get; private set; }
         
@@ -63,8 +64,8 @@ namespace CRM.ViewModels
             // stops itself so it fires once per pause.
             loadCompanionsTimer = new Helpers.Timer(TimeSpan.FromMilliseconds(600), async () => {
                 loadCompanionsTimer.Stop();
-                // All four lists share lockCompanion and the one cleanSearch flag, so a new search
-                // on any list also resets the start index of whichever list loads next.
+                // All four lists share lockCompanion, but each list has its own flag, so a new
+                // search resets the start index of its own list only.
                 lock (lockCompanion)
                     cleanSearch = true;
                 // An emptied search box does not reload the list; the previous results stay on
@@ -76,7 +77,7 @@ namespace CRM.ViewModels
             loadFindCompanionsTimer = new Helpers.Timer(TimeSpan.FromMilliseconds(600), async () => {
                 loadFindCompanionsTimer.Stop();
                 lock (lockCompanion)
-                    cleanSearch = true;
+                    cleanFind = true;
                 if (!string.IsNullOrEmpty(this.FindCompanion))
                     await FindCompanions.ReplaceAsync();
             });
@@ -84,7 +85,7 @@ namespace CRM.ViewModels
             loadPendingRequestsTimer = new Helpers.Timer(TimeSpan.FromMilliseconds(600), async () => {
                 loadPendingRequestsTimer.Stop();
                 lock (lockCompanion)
-                    cleanSearch = true;
+                    cleanPending = true;
                 if (!string.IsNullOrEmpty(this.PendingRequest))
                     await PendingRequests.ReplaceAsync();
             });
@@ -92,7 +93,7 @@ namespace CRM.ViewModels
             loadCustomersTimer = new Helpers.Timer(TimeSpan.FromMilliseconds(600), async () => {
                 loadCustomersTimer.Stop();
                 lock (lockCompanion)
-                    cleanSearch = true;
+                    cleanCustomers = true;
                 if (!string.IsNullOrEmpty(this.SearchCustomer))
                     await Customers.ReplaceAsync();
             });
@@ -201,7 +202,7 @@ namespace CRM.ViewModels
                         var startIndex = 0;
                         lock (lockCompanion)
                         {
-                            if (!cleanSearch)
+                            if (!cleanFind)
                                 startIndex = FindCompanions.Count;
                         }
 
@@ -210,7 +211,7 @@ namespace CRM.ViewModels
                         var items = await CompanionApi.FindUsers(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, (long)UserTypes.Retailer, term, startIndex, FindCompanions.PageSize);
                         lock (lockCompanion)
                         {
-                            cleanSearch = false;
+                            cleanFind = false;
                         }
                         FindCompanions.ShouldLoadMore = true;
                         if (items == null || items.Count < FindCompanions.PageSize)
@@ -242,7 +243,7 @@ namespace CRM.ViewModels
                         var startIndex = 0;
                         lock (lockCompanion)
                         {
-                            if (!cleanSearch)
+                            if (!cleanPending)
                                 startIndex = PendingRequests.Count;
                         }
 
@@ -251,7 +252,7 @@ namespace CRM.ViewModels
                         var items = await CompanionApi.PendingRequest(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, term, startIndex, PendingRequests.PageSize);
                         lock (lockCompanion)
                         {
-                            cleanSearch = false;
+                            cleanPending = false;
                         }
                         PendingRequests.ShouldLoadMore = true;
                         if (items == null || items.Count < PendingRequests.PageSize)
@@ -283,7 +284,7 @@ namespace CRM.ViewModels
                         var startIndex = 0;
                         lock (lockCompanion)
                         {
-                            if (!cleanSearch)
+                            if (!cleanCustomers)
                                 startIndex = Customers.Count;
                         }
              
@@ -323,7 +324,7 @@ namespace CRM.ViewModels
                         }
                         lock (lockCompanion)
                         {
-                            cleanSearch = false;
+                            cleanCustomers = false;
                         }
                         // Outstanding balances are copied onto only the page just loaded, matched
                         // on Code equal to BuyerId. Rows loaded before the balances arrive keep
@@ -377,21 +378,21 @@ namespace CRM.ViewModels
                     await this.PendingRequests.LoadMoreAsync();
             });
             
-            // Customers and outstandings load for distributors and salesmen only. Customers load
-            // first, so the first customer page is built before any balances exist and shows no
-            // Receivable.
-            Task.Delay(100).ContinueWith(async t => {
+            // Customers and outstandings load for distributors and salesmen only. Outstandings
+            // load first, so the first customer page is built with its balances.
+            Device.BeginInvokeOnMainThread(async () => {
+                await Task.Delay(100);
                 if (CRMApp.User.UserKind != null)
                 {
                     if (CRMApp.User.UserKind.Equals("Distributor", StringComparison.OrdinalIgnoreCase) ||
                         CRMApp.User.UserKind.Equals("Salesman", StringComparison.OrdinalIgnoreCase))
                     {
+                        if (Outstandings != null)
+                            await this.Outstandings.LoadMoreAsync();
                         if (this.Customers != null)
                             this.Customers.Clear();
                         if (this.Customers != null)
                             await this.Customers.LoadMoreAsync();
-                        if (Outstandings != null)
-                            await this.Outstandings.LoadMoreAsync();
                     }
                 }
             });
@@ -785,14 +786,19 @@ namespace CRM.ViewModels
                                     // The fix runs without being awaited, so navigation is not
                                     // blocked. Until it resolves currentLocation stays null and a
                                     // save reports "Nothing to update!".
-                                    Task.Factory.StartNew(async () => {
-
+                                    Device.BeginInvokeOnMainThread(async () => {
+                                        try
+                                        {
                                         var position = await CrossGeolocator.Current.GetPositionAsync(TimeSpan.FromSeconds(30));
                                         if (position != null)
                                         {
                                             CompanionDetailPage?.Map.ClearPins();
                                             CompanionDetailPage?.Map.AddPin(position.Latitude, position.Longitude, "You are here!");
                                             currentLocation = new GeoLocation { Latitude = position.Latitude, Longitude = position.Longitude };
+                                        }
+                                        }
+                                        catch (Exception)
+                                        {
                                         }
                                     });
                                 }
