@@ -360,6 +360,10 @@ namespace CRM.ViewModels
                             OTPVisible = true;
                         });
                     }
+                    else if (response != null)
+                    {
+                        await page.DisplayAlert("Validation", response.Message, "Ok");
+                    }
                 }
                 else if (command.Equals("Update", StringComparison.OrdinalIgnoreCase))
                 {
