@@ -804,10 +804,10 @@ namespace CRM.ViewModels
             postString.Append(productInfo);
             postString.Append("&");
             postString.Append("firstname=");
-            postString.Append(firstName);
+            postString.Append(Uri.EscapeDataString(firstName ?? string.Empty));
             postString.Append("&");
             postString.Append("email=");
-            postString.Append(email);
+            postString.Append(Uri.EscapeDataString(email));
             postString.Append("&");
             postString.Append("phone=");
             postString.Append(phone);
