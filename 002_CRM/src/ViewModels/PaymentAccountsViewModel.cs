@@ -227,6 +227,7 @@ namespace CRM.ViewModels
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     PaymentAccounts.Clear();
+                    PaymentAccounts.ShouldLoadMore = true;
                     await PaymentAccounts.LoadMoreAsync();
                 });
             }
