@@ -29,8 +29,8 @@ namespace CRM.ViewModels
             LinkTabVisible = false;
 
             PaymentTabs = new List<string> { "RECEIPTS", "COLLECTION LINKS" };
-            // CurrentPaymentTab chooses what RefreshCommand reloads; it is set only here, so a
-            // refresh always works on the receipts list.
+            // CurrentPaymentTab chooses what RefreshCommand reloads; it starts on receipts and
+            // follows the tab chosen on the tab strip, whose selection is bound to it.
             CurrentPaymentTab = "RECEIPTS";
 
             Payments = new InfiniteScrollCollection<BankPayment>
