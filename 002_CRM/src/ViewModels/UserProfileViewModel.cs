@@ -165,7 +165,12 @@ namespace CRM.ViewModels
 
                         try
                         {
+                            CrossGeolocator.Current.PositionChanged -= Current_PositionChanged;
                             CrossGeolocator.Current.PositionChanged += Current_PositionChanged;
+                            page.Disappearing -= Page_Disappearing;
+                            page.Disappearing += Page_Disappearing;
+                            page.Appearing -= Page_Appearing;
+                            page.Appearing += Page_Appearing;
 
                             if (!CrossGeolocator.Current.IsListening)
                             {
@@ -182,6 +187,28 @@ namespace CRM.ViewModels
                     { }
                 }
             });
+        }
+
+        private void Page_Disappearing(object sender, EventArgs e)
+        {
+            CrossGeolocator.Current.PositionChanged -= Current_PositionChanged;
+            CrossGeolocator.Current.StopListeningAsync().ConfigureAwait(false);
+        }
+
+        private async void Page_Appearing(object sender, EventArgs e)
+        {
+            try
+            {
+                CrossGeolocator.Current.PositionChanged -= Current_PositionChanged;
+                CrossGeolocator.Current.PositionChanged += Current_PositionChanged;
+                if (!CrossGeolocator.Current.IsListening)
+                {
+                    await CrossGeolocator.Current.StartListeningAsync(TimeSpan.FromSeconds(60), 25, false);
+                }
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
         private void Current_PositionChanged(object sender, PositionEventArgs e)
