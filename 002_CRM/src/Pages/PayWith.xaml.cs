@@ -46,12 +46,10 @@ namespace CRM.Pages
         {
             if (tcs != null)
             {
-                // SetResult throws if the task was already completed, so this assumes no earlier
-                // result was set.
-                tcs.SetResult(false);
+                tcs.TrySetResult(false);
             }
             Device.BeginInvokeOnMainThread(async () => await Navigation.PopPopupAsync());
-            return base.OnBackgroundClicked();
+            return false;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace CRM.Pages
             return true;
         }
         /// <summary>
-        /// Queues an explicit pop, then also returns the base result.
+        /// Queues an explicit pop and returns false, so the popup is not closed twice.
         /// </summary>
         protected override bool OnBackgroundClicked()
         {
@@ -49,7 +49,7 @@ namespace CRM.Pages
                 
                 await Navigation.PopPopupAsync();
             });
-            return base.OnBackgroundClicked();
+            return false;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace CRM.Pages
 
             Device.BeginInvokeOnMainThread(async () => await Navigation.PopPopupAsync());
             if (tcs != null)
-                tcs.SetResult(true);
+                tcs.TrySetResult(true);
             // Returning true stops the platform's default back handling; the popup is popped
             // explicitly above instead.
             return true;
@@ -41,9 +41,9 @@ namespace CRM.Pages
         {
             Device.BeginInvokeOnMainThread(async () => await Navigation.PopPopupAsync());
             if (tcs != null)
-                tcs.SetResult(true);
+                tcs.TrySetResult(true);
 
-            return base.OnBackgroundClicked();
+            return false;
         }
     }
 }

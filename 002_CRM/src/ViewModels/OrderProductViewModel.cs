@@ -683,7 +683,7 @@ namespace CRM.ViewModels
         {
             if (tcs != null)
             {
-                tcs.SetResult(false);
+                tcs.TrySetResult(false);
             }
             return false;
         }

@@ -921,7 +921,7 @@ namespace CRM.ViewModels
         private async Task<bool> MoveBack()
         {
             if (tcs != null)
-                tcs.SetResult(true);
+                tcs.TrySetResult(true);
             Device.BeginInvokeOnMainThread(() =>
             {
                 page.Navigation.PopPopupAsync();
@@ -941,7 +941,7 @@ namespace CRM.ViewModels
                 return true;
             }
             if (tcs != null)
-                tcs.SetResult(false);
+                tcs.TrySetResult(false);
             return false;
         }
 
