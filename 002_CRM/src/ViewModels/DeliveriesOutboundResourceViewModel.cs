@@ -810,7 +810,7 @@ namespace CRM.ViewModels
                 if (!sheet.Latitude.HasValue || (sheet.Latitude.Value == 0 || !sheet.Longitude.HasValue || sheet.Longitude.Value == 0))
                     return;
 
-                Device.OpenUri(new Uri($"http://maps.google.com/maps?daddr={sheet.Latitude.Value},{sheet.Longitude.Value}"));
+                Device.OpenUri(new Uri(FormattableString.Invariant($"http://maps.google.com/maps?daddr={sheet.Latitude.Value},{sheet.Longitude.Value}")));
             }
         }
 
@@ -835,7 +835,7 @@ namespace CRM.ViewModels
                 // well, no map is opened.
                 if (sheet.Latitude.HasValue && sheet.Latitude.Value != 0 && sheet.Longitude.HasValue && sheet.Longitude.Value != 0)
                 {
-                    uri = $"https://www.google.com/maps/search/?api=1&query={sheet.Latitude.Value},{sheet.Longitude.Value}";
+                    uri = FormattableString.Invariant($"https://www.google.com/maps/search/?api=1&query={sheet.Latitude.Value},{sheet.Longitude.Value}");
                 }
                 else if (!String.IsNullOrEmpty(sheet.Address))
                 {

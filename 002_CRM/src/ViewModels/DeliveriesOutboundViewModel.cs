@@ -155,10 +155,10 @@ namespace CRM.ViewModels
                     // The item is changed locally before the server call, so on failure it keeps
                     // the new stage and location until the list is reloaded.
                     SelectedDelivery.Stage = "Delivered";
-                    // CurrentLocation must have been set by the delivering command; if it is null
-                    // or has no values, the exception is caught and reported as an update failure.
-                    SelectedDelivery.Latitude = CurrentLocation.Latitude.Value;
-                    SelectedDelivery.Longitude = CurrentLocation.Longitude.Value;
+                    // CurrentLocation is set by the delivering command, or stays null when no point
+                    // was available; the delivery then carries no point.
+                    SelectedDelivery.Latitude = CurrentLocation?.Latitude;
+                    SelectedDelivery.Longitude = CurrentLocation?.Longitude;
                     SelectedDelivery.DeliveredOn = DateTime.Now;
                     var status = await DeliveryApi.UpdateStatus(
                         CRMApp.User.Workspace, CRMApp.User.Username,
@@ -212,7 +212,7 @@ namespace CRM.ViewModels
                 }
                 else
                 {
-                    Device.OpenUri(new Uri(string.Format("http://maps.google.com/maps?daddr={0},{1}", action.Latitude.Value, action.Longitude.Value)));
+                    Device.OpenUri(new Uri(string.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", action.Latitude.Value, action.Longitude.Value)));
                 }
             }
         }

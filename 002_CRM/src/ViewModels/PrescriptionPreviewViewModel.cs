@@ -894,7 +894,7 @@ public class PrescriptionPreviewViewModel: BindableObject
                 }
                 // Opens a map pin at the seller's coordinates, labelled with the seller's name in
                 // parentheses.
-                Device.OpenUri(new Uri(string.Format("http://maps.google.com/maps?q=loc:{0},{1} ({2})", p.Latitude.Value, p.Longitude.Value, p.Name)));
+                Device.OpenUri(new Uri(string.Format(System.Globalization.CultureInfo.InvariantCulture, "http://maps.google.com/maps?q=loc:{0},{1} ({2})", p.Latitude.Value, p.Longitude.Value, p.Name)));
             }
         }
 
@@ -949,7 +949,7 @@ public class PrescriptionPreviewViewModel: BindableObject
                 }
                 // Opens a directions request with the seller's position as the destination. The
                 // start is left for the maps service to choose.
-                Device.OpenUri(new Uri(string.Format("http://maps.google.com/maps?daddr={0},{1}", p.Latitude.Value, p.Longitude.Value)));
+                Device.OpenUri(new Uri(string.Format(System.Globalization.CultureInfo.InvariantCulture, "http://maps.google.com/maps?daddr={0},{1}", p.Latitude.Value, p.Longitude.Value)));
             }
         }
 
