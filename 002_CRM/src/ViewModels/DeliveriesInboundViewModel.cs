@@ -41,9 +41,10 @@ namespace CRM.ViewModels
 							new List<string> { "Shipped", "Pending" }, PendingDeliveries.Count, PendingDeliveries.PageSize);
 
 						// A short page means the server has nothing further. For example, with a
-						// PageSize of 20, a reply of 13 items stops further loading. An exception
-						// leaves ShouldLoadMore unchanged, so a later scroll or refresh can try
-						// again.
+						// PageSize of 20, a reply of 13 items stops further loading, and a full
+						// page after a refresh starts it again. An exception leaves ShouldLoadMore
+						// unchanged.
+						PendingDeliveries.ShouldLoadMore = true;
 						if (items == null || items.Count < PendingDeliveries.PageSize)
 							// no more data 
 							PendingDeliveries.ShouldLoadMore = false;
@@ -78,6 +79,7 @@ namespace CRM.ViewModels
 						var items = await DeliveryApi.DeliverySheetByStage(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password,
 							new List<string> { "Delivered" }, DeliveredDeliveries.Count, DeliveredDeliveries.PageSize);
 
+						DeliveredDeliveries.ShouldLoadMore = true;
 						if (items == null || items.Count < DeliveredDeliveries.PageSize)
 							// no more data 
 							DeliveredDeliveries.ShouldLoadMore = false;
@@ -110,6 +112,7 @@ namespace CRM.ViewModels
 						var items = await DeliveryApi.DeliverySheetByStage(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password,
 							new List<string> { "Completed" }, CompletedDeliveries.Count, CompletedDeliveries.PageSize);
 
+						CompletedDeliveries.ShouldLoadMore = true;
 						if (items == null || items.Count < CompletedDeliveries.PageSize)
 							// no more data 
 							CompletedDeliveries.ShouldLoadMore = false;
