@@ -224,15 +224,31 @@ namespace CRM.Droid.Services
 
                 FileStream fisz = System.IO.File.OpenRead(sqlitePath);
 
-                FileStream fosz = System.IO.File.Create(backupPath);
-                while ((readerz = fisz.Read(bufferr, 0, bufferr.Length)) > 0)
+                FileStream fosz = null;
+                try
                 {
-                    fosz.Write(bufferr, 0, readerz);
+                    fosz = System.IO.File.Create(backupPath);
+                    while ((readerz = fisz.Read(bufferr, 0, bufferr.Length)) > 0)
+                    {
+                        fosz.Write(bufferr, 0, readerz);
+                    }
+                    fisz.Close();
+                    fosz.Flush();
+                    fosz.Close();
                 }
-                fisz.Close();
-                fosz.Flush();
-                fosz.Close();
-                fisz.Dispose();
+                catch
+                {
+                    if (fosz != null)
+                    {
+                        fosz.Dispose();
+                        System.IO.File.Delete(backupPath);
+                    }
+                    throw;
+                }
+                finally
+                {
+                    fisz.Dispose();
+                }
                 fosz.Dispose();
 
                 return backupPath;
