@@ -23,7 +23,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CRM.Pages {
 	public partial class CatalogCategories : global::Xamarin.Forms.ContentPage {
-		private sealed partial class amv {
+		private sealed partial class OrderItemTemplate {
 			internal object[] parentValues;
 			/// <summary>
 			/// Builds one row: an auto-width thumbnail column, then product, quantity, free

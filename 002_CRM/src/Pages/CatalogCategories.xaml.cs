@@ -16,7 +16,7 @@ namespace CRM.Pages
 			InitializeComponent ();
 			categories.ItemTemplate = CreateCategoryItemTemplate();
 			products.ItemTemplate = CreateProductTemplate();
-			cart.ItemTemplate = new DataTemplate(() => new amv { parentValues = new object[] { this } }.LoadDataTemplate());
+			cart.ItemTemplate = new DataTemplate(() => new OrderItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
         }
 
         internal Controls.SelectAllEntry Quantity => quantity;

@@ -17,11 +17,11 @@ namespace CRM.Pages {
 			root = this.FindByName<ContentPage> ("root");
 			quantity = this.FindByName<SelectAllEntry> ("quantity");
 		}
-		private sealed class amw
+		private sealed class CompanyItemTemplate
 		{
 			internal object[] parentValues;
 			internal CatalogCompanies root;
-			public amw ()
+			public CompanyItemTemplate ()
 			{
 			}
 			internal object LoadDataTemplate ()

@@ -12,8 +12,8 @@ namespace CRM.Pages
         public CatalogCompanies()
         {
             __InitComponentRuntime();
-            this.FindByName<ListView>("companies").ItemTemplate = new DataTemplate(() => new amw { root = this }.LoadDataTemplate());
-            this.FindByName<ListView>("products").ItemTemplate = new DataTemplate(CreateCompanyCell);
+            this.FindByName<ListView>("companies").ItemTemplate = new DataTemplate(() => new CompanyItemTemplate { root = this }.LoadDataTemplate());
+            this.FindByName<ListView>("products").ItemTemplate = new DataTemplate(CreateProductCell);
             this.FindByName<ListView>("cart").ItemTemplate = new DataTemplate(() => new OrderItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
         }
 
@@ -23,7 +23,7 @@ namespace CRM.Pages
         /// Builds one list row in code; each cell's BindingContext is a product item, while
         /// page-level values bind through the page itself.
         /// </summary>
-        private ViewCell CreateCompanyCell()
+        private ViewCell CreateProductCell()
         {
             // Looked up once per cell; the same converter hides the company and scheme labels when
             // their values are empty.

@@ -4,7 +4,7 @@ namespace CRM.Pages {
     
     public partial class DeliveriesDetail : global::Xamarin.Forms.ContentPage {
         
-        private sealed partial class ane
+        private sealed partial class CompletedDeliveryTemplate
         {
 			internal object[] parentValues;
 			internal DeliveriesDetail root;

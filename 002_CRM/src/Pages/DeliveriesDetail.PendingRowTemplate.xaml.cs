@@ -10,7 +10,7 @@ namespace CRM.Pages
 {
     public partial class DeliveriesDetail : ContentPage
     {
-        private sealed partial class anc
+        private sealed partial class PendingDeliveryTemplate
         {
             internal object[] parentValues;
             internal DeliveriesDetail root;
@@ -248,7 +248,7 @@ namespace CRM.Pages
                 namespaces.Add("helper", "clr-namespace:CRM.Helpers");
                 namespaces.Add("c", "clr-namespace:CRM.Controls");
                 serviceProvider.Add(typeof(IXamlTypeResolver),
-                    new XamlTypeResolver(namespaces, typeof(anc).GetTypeInfo().Assembly));
+                    new XamlTypeResolver(namespaces, typeof(PendingDeliveryTemplate).GetTypeInfo().Assembly));
                 // The line and column passed in only feed error positions reported by markup
                 // extensions; they do not change how a value is resolved.
                 serviceProvider.Add(typeof(IXmlLineInfoProvider),

@@ -15,7 +15,7 @@ namespace CRM.Pages
         {
             InitializeComponent();
             // The rows: pending and completed ones with who delivers them, delivered ones with MARK AS RECEIVED.
-            pendingList.ItemTemplate = completedList.ItemTemplate = new DataTemplate(() => new anf { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
+            pendingList.ItemTemplate = completedList.ItemTemplate = new DataTemplate(() => new DeliverymanItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
             deliveredList.ItemTemplate = new DataTemplate(() => new DeliveryItemTemplate().LoadDataTemplate());
             BindingContext = new DeliveriesInboundViewModel(this);
 

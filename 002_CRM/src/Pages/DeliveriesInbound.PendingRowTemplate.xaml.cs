@@ -3,7 +3,7 @@ using Xamarin.Forms.Internals;
 
 namespace CRM.Pages {
     public partial class DeliveriesInbound {
-        private sealed partial class anf {
+        private sealed partial class DeliverymanItemTemplate {
             internal object[] parentValues;
             internal DeliveriesInbound root;
 

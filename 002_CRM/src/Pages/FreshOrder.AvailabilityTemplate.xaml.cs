@@ -13,12 +13,12 @@ namespace CRM.Pages
         DataTemplate LoadAvailabilityTemplate()
         {
             var template = new DataTemplate();
-            var loader = new anr { parentValues = new object[] { template, this } };
+            var loader = new AvailabilityItemTemplate { parentValues = new object[] { template, this } };
             ((IDataTemplate)template).LoadTemplate = loader.LoadDataTemplate;
             return template;
         }
 
-        private sealed partial class anr
+        private sealed partial class AvailabilityItemTemplate
         {
             internal object[] parentValues;
 

@@ -9,9 +9,9 @@ namespace CRM.Pages
     public partial class FreshOrder : 
         global::Xamarin.Forms.ContentPage
     {
-        private sealed partial class ans
+        private sealed partial class DraftOrderTemplate
         {
-            internal sealed partial class ant
+            internal sealed partial class DraftOrderLinesTemplate
             {
                 internal object[] parentValues;
                 internal ContentPage root;
@@ -110,7 +110,7 @@ namespace CRM.Pages
                     orderItems.BackgroundColor = Color.Transparent;
 
                     var itemTemplate = new DataTemplate();
-                    var itemLoader = new anu();
+                    var itemLoader = new DraftOrderLineTemplate();
                     // The item loader receives this template, the list and the grid ahead of the
                     // inherited parent values, so its own lookups search nearest scopes first.
                     itemLoader.parentValues = new object[] { itemTemplate, orderItems, layout }.Concat(parentValues).ToArray();
@@ -151,7 +151,7 @@ namespace CRM.Pages
         /// <summary>
         /// Loads one line of a draft order: the draft line row of FreshOrder.cs.
         /// </summary>
-        private sealed class anu
+        private sealed class DraftOrderLineTemplate
         {
             internal object[] parentValues;
             internal ContentPage root;

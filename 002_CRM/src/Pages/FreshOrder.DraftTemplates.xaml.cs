@@ -15,7 +15,7 @@ namespace CRM.Pages
         private DataTemplate CreateCompanionDetailTemplate()
         {
             var template = new DataTemplate();
-            var loader = new ans.ant { parentValues = new object[] { template, this }, root = root };
+            var loader = new DraftOrderTemplate.DraftOrderLinesTemplate { parentValues = new object[] { template, this }, root = root };
             ((Xamarin.Forms.Internals.IDataTemplate)template).LoadTemplate = loader.LoadDataTemplate;
             return template;
         }

@@ -9,7 +9,7 @@ namespace CRM.Pages {
 	
 	
 	public partial class MyCompanions : global::Xamarin.Forms.ContentPage {
-        private sealed partial class aoc {
+        private sealed partial class FindAndRequestItemTemplate {
             internal object[] parentValues;
             internal MyCompanions root;
 

@@ -95,7 +95,7 @@ public partial class MyCompanions : ContentPage
 	/// </summary>
 	private object LoadFindCompanionTemplate()
 	{
-		return new aoc { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+		return new FindAndRequestItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
 	}
 
 	/// <summary>
@@ -103,7 +103,7 @@ public partial class MyCompanions : ContentPage
 	/// </summary>
 	private object LoadPendingRequestTemplate()
 	{
-		return new aoc { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+		return new FindAndRequestItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
 	}
 
 	/// <summary>

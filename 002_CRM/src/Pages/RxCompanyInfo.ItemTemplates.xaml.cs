@@ -37,7 +37,7 @@ namespace CRM.Pages
 		/// </summary>
 		private object LoadStockistItemTemplate ()
 		{
-			return new apz { root = this, parentValues = new object[] { this } }.LoadDataTemplate ();
+			return new StockistItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate ();
 		}
 
 		private object LoadProductItemTemplate ()

@@ -10,7 +10,7 @@ namespace CRM.Pages;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class RxCompanyInfo : ContentPage
 {
-	private sealed partial class apz
+	private sealed partial class StockistItemTemplate
 	{
 		internal object[] parentValues;
 		internal RxCompanyInfo root;
