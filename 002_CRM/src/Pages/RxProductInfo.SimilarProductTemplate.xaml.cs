@@ -25,70 +25,69 @@ namespace CRM.Pages
         /// </summary>
         private object LoadDataTemplate()
         {
-            var q1 = new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) };
+            var row = new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) };
 
             // The star column takes the width left after the auto-sized price column, so long
             // product text wraps instead of pushing the price off.
-            var q2 = new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) };
+            var detailsColumn = new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) };
 
-            var q3 = new ColumnDefinition { Width = new GridLength(0, GridUnitType.Auto) };
+            var priceColumn = new ColumnDefinition { Width = new GridLength(0, GridUnitType.Auto) };
 
             // A "Visibility" converter in the page resources wins over the application-wide one;
             // if neither defines it, the indexer throws.
             var visibility = (IValueConverter)(Resources.TryGetValue("Visibility", out var pageValue) ? pageValue : Application.Current.Resources["Visibility"]);
 
-            var t17 = new StackLayout { Spacing = 0 };
+            var detailsStack = new StackLayout { Spacing = 0 };
 
-            var t16 = new Label();
+            var productLabel = new Label();
 
-            t16.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Medium, typeof(Label)));
-            t16.SetValue(Label.FontAttributesProperty, new global::Xamarin.Forms.FontAttributesConverter().ConvertFromInvariantString("Bold,Italic"));
-            t16.SetBinding(Label.TextProperty, new Binding("ProductAndPack"));
+            productLabel.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Medium, typeof(Label)));
+            productLabel.SetValue(Label.FontAttributesProperty, new global::Xamarin.Forms.FontAttributesConverter().ConvertFromInvariantString("Bold,Italic"));
+            productLabel.SetBinding(Label.TextProperty, new Binding("ProductAndPack"));
             // Visibility is bound to the same property as the text, so the converter decides from
             // that value whether the line takes up space.
-            t16.SetBinding(Label.IsVisibleProperty, new Binding("ProductAndPack", converter: visibility));
-            t17.Children.Add(t16);
+            productLabel.SetBinding(Label.IsVisibleProperty, new Binding("ProductAndPack", converter: visibility));
+            detailsStack.Children.Add(productLabel);
 
 
-            var t18 = new Label();
+            var genericLabel = new Label();
 
-            t18.SetBinding(Label.TextProperty, new Binding("GenericName"));
-            t18.SetBinding(Label.IsVisibleProperty, new Binding("GenericName", converter: visibility));
-            t17.Children.Add(t18);
-
-
-            var t19 = new Label();
-
-            t19.SetBinding(Label.TextProperty, new Binding("CompanyName"));
-            t19.SetBinding(Label.IsVisibleProperty, new Binding("CompanyName", converter: visibility));
-            t17.Children.Add(t19);
-
-            var t20 = new Grid { ColumnSpacing = 3, Padding = new Thickness(3, 3, 3, 3) };
-            t20.RowDefinitions.Add(q1);
-
-            t20.ColumnDefinitions.Add(q2);
-
-            t20.ColumnDefinitions.Add(q3);
-
-            t17.SetValue(Grid.RowProperty, 0);
-            t17.SetValue(Grid.ColumnProperty, 0);
-            t20.Children.Add(t17);
+            genericLabel.SetBinding(Label.TextProperty, new Binding("GenericName"));
+            genericLabel.SetBinding(Label.IsVisibleProperty, new Binding("GenericName", converter: visibility));
+            detailsStack.Children.Add(genericLabel);
 
 
-            var t21 = new Label();
+            var companyLabel = new Label();
 
-            t21.SetValue(Grid.RowProperty, 0);
-            t21.SetValue(Grid.ColumnProperty, 1);
+            companyLabel.SetBinding(Label.TextProperty, new Binding("CompanyName"));
+            companyLabel.SetBinding(Label.IsVisibleProperty, new Binding("CompanyName", converter: visibility));
+            detailsStack.Children.Add(companyLabel);
+
+            var grid = new Grid { ColumnSpacing = 3, Padding = new Thickness(3, 3, 3, 3) };
+            grid.RowDefinitions.Add(row);
+
+            grid.ColumnDefinitions.Add(detailsColumn);
+
+            grid.ColumnDefinitions.Add(priceColumn);
+
+            detailsStack.SetValue(Grid.RowProperty, 0);
+            detailsStack.SetValue(Grid.ColumnProperty, 0);
+            grid.Children.Add(detailsStack);
+
+
+            var mrpLabel = new Label();
+
+            mrpLabel.SetValue(Grid.RowProperty, 0);
+            mrpLabel.SetValue(Grid.ColumnProperty, 1);
             // "0.00" always shows two decimals, e.g. 12.5 shows as "12.50".
-            t21.SetBinding(Label.TextProperty, new Binding("MRP", stringFormat: "{0:0.00}"));
-            t21.SetValue(Label.FontAttributesProperty, new global::Xamarin.Forms.FontAttributesConverter().ConvertFromInvariantString("Italic"));
-            t21.SetValue(View.HorizontalOptionsProperty, LayoutOptions.EndAndExpand);
-            t20.Children.Add(t21);
+            mrpLabel.SetBinding(Label.TextProperty, new Binding("MRP", stringFormat: "{0:0.00}"));
+            mrpLabel.SetValue(Label.FontAttributesProperty, new global::Xamarin.Forms.FontAttributesConverter().ConvertFromInvariantString("Italic"));
+            mrpLabel.SetValue(View.HorizontalOptionsProperty, LayoutOptions.EndAndExpand);
+            grid.Children.Add(mrpLabel);
 
-            var t15 = new ViewCell { View = t20 };
-            var t22 = t15;
-            global::Xamarin.Forms.Internals.NameScope.SetNameScope(t15, new global::Xamarin.Forms.Internals.NameScope());
-            return t22;
+            var cell = new ViewCell { View = grid };
+            global::Xamarin.Forms.Internals.NameScope.SetNameScope(cell, new global::Xamarin.Forms.Internals.NameScope());
+            return cell;
         }
     }
 }
