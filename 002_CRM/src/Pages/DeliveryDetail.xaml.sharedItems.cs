@@ -23,22 +23,22 @@ namespace CRM.Pages
             signature = signaturePad;
             // The model may be either view model type; if it is neither, or has no location, the
             // map stays without pins.
-            DeliveriesOutboundViewModel m = (model as DeliveriesOutboundViewModel);
-            if (m != null && m.CurrentLocation != null)
+            DeliveriesOutboundViewModel outboundModel = (model as DeliveriesOutboundViewModel);
+            if (outboundModel != null && outboundModel.CurrentLocation != null)
             {
                 Map.ClearPins();
                 // Label is set here as well as passed to the pin. Latitude and Longitude must both
                 // hold values.
-                Map.AddPin(m.CurrentLocation.Latitude.Value, m.CurrentLocation.Longitude.Value, Label = m.CurrentLocation.Marker);
+                Map.AddPin(outboundModel.CurrentLocation.Latitude.Value, outboundModel.CurrentLocation.Longitude.Value, Label = outboundModel.CurrentLocation.Marker);
             }
 
-            DeliveriesOutboundResourceViewModel m1 = (model as DeliveriesOutboundResourceViewModel);
-            if (m1 != null && m1.CurrentLocation != null)
+            DeliveriesOutboundResourceViewModel resourceModel = (model as DeliveriesOutboundResourceViewModel);
+            if (resourceModel != null && resourceModel.CurrentLocation != null)
             { 
                 // Only the resource view model gets a reference back to this page.
-                m1.deliveryPage = this;
+                resourceModel.deliveryPage = this;
                 Map.ClearPins();
-                Map.AddPin(m1.CurrentLocation.Latitude.Value, m1.CurrentLocation.Longitude.Value, Label = m1.CurrentLocation.Marker);
+                Map.AddPin(resourceModel.CurrentLocation.Latitude.Value, resourceModel.CurrentLocation.Longitude.Value, Label = resourceModel.CurrentLocation.Marker);
             }
             BindingContext = model;
         }
