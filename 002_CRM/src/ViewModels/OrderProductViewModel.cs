@@ -83,9 +83,9 @@ namespace CRM.ViewModels
                     {
                         Free = 0;
                     }
-                    // quantityE starts as the entered value and may be reduced by the scheme, so
+                    // paidQuantity starts as the entered value and may be reduced by the scheme, so
                     // the stored quantity can differ from what the user typed.
-                    var quantityE = value;
+                    var paidQuantity = value;
                     if (SelectedProduct != null
                         && !String.IsNullOrEmpty(SelectedProduct.ApplicableScheme))
                     {
@@ -99,44 +99,44 @@ namespace CRM.ViewModels
                             // With a scheme like "10+2", an entry that is an exact multiple of
                             // buy+free is read as paid and free units together: 12 gives Quantity
                             // 10 and Free 2, and 24 gives 20 and 4.
-                            if ((quantityE / (buyQty + freeQty)) == Math.Floor(quantityE / (buyQty + freeQty)))
+                            if ((paidQuantity / (buyQty + freeQty)) == Math.Floor(paidQuantity / (buyQty + freeQty)))
                             {
-                                quantityE = buyQty * Math.Floor(quantityE / (buyQty + freeQty));
-                                Free = value - quantityE;
+                                paidQuantity = buyQty * Math.Floor(paidQuantity / (buyQty + freeQty));
+                                Free = value - paidQuantity;
                             }
-                            else if ((quantityE / buyQty) == Math.Floor(quantityE / buyQty))
+                            else if ((paidQuantity / buyQty) == Math.Floor(paidQuantity / buyQty))
                             {
-                                Free = (quantityE / buyQty) * freeQty;
+                                Free = (paidQuantity / buyQty) * freeQty;
                             }
-                            else if ((quantityE / (buyQty + freeQty)) >= 1)
+                            else if ((paidQuantity / (buyQty + freeQty)) >= 1)
                             {
-                                Free = Math.Floor(quantityE / (buyQty + freeQty)) * freeQty;
+                                Free = Math.Floor(paidQuantity / (buyQty + freeQty)) * freeQty;
                                 // This test is always true at this point, because exact multiples
                                 // of buy+free were handled by the first branch.
-                                if ((quantityE / (buyQty + freeQty)) > Math.Floor(quantityE / (buyQty + freeQty)))
+                                if ((paidQuantity / (buyQty + freeQty)) > Math.Floor(paidQuantity / (buyQty + freeQty)))
                                 {
-                                    quantityE -= Free;
+                                    paidQuantity -= Free;
                                 }
                             }
-                            else if ((quantityE / (buyQty)) >= 1)
+                            else if ((paidQuantity / (buyQty)) >= 1)
                             {
-                                Free = Math.Floor(quantityE / (buyQty)) * freeQty;
-                                if ((quantityE / (buyQty)) > Math.Floor(quantityE / (buyQty)))
+                                Free = Math.Floor(paidQuantity / (buyQty)) * freeQty;
+                                if ((paidQuantity / (buyQty)) > Math.Floor(paidQuantity / (buyQty)))
                                 {
-                                    quantityE -= Free;
+                                    paidQuantity -= Free;
                                 }
                             }
                         }
                     }
                     // The backing field is set directly to the reduced value. A later set is
                     // compared against this reduced value, not against what the user typed.
-                    quantity = quantityE;
+                    quantity = paidQuantity;
                     OnPropertyChanged("Quantity");
                     // The amount is cleared first so that it reads 0 when there is no product or
                     // prices are hidden.
                     productAmount = 0;
                     if (SelectedProduct != null && CRMApp.ShowPrices)
-                        productAmount = quantityE * (SelectedProduct.PTR ?? 0);
+                        productAmount = paidQuantity * (SelectedProduct.PTR ?? 0);
                     OnPropertyChanged("ProductAmount");
                 }
             }
