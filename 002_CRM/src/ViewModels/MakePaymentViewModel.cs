@@ -376,10 +376,10 @@ namespace CRM.ViewModels
                             // from a hash of the user's password. Both byte arrays come from the
                             // tail of the same hash string: the last 32 and the last 16
                             // characters.
-                            var key = Helpers.Utils.getHashSha256(CRMApp.User.Password);
-                            var iv = Encoding.UTF8.GetBytes(key.Substring(key.Length - 32));
-                            var iv1 = Encoding.UTF8.GetBytes(key.Substring(key.Length - 16));
-                            var aesAlg = new Aes(iv, iv1);
+                            var passwordHash = Helpers.Utils.getHashSha256(CRMApp.User.Password);
+                            var aesKey = Encoding.UTF8.GetBytes(passwordHash.Substring(passwordHash.Length - 32));
+                            var aesIv = Encoding.UTF8.GetBytes(passwordHash.Substring(passwordHash.Length - 16));
+                            var aesAlg = new Aes(aesKey, aesIv);
 
                             var configs = JsonConvert.DeserializeObject<List<PaymentConfig>>(aesAlg.DecryptFromBase64String(response.Data));
 

@@ -596,10 +596,10 @@ namespace CRM.ViewModels
                     {
                         var sha256Hash = Utils.getHashSha256(CRMApp.User.Password);
 
-                        var iv = Encoding.UTF8.GetBytes(sha256Hash.Substring(sha256Hash.Length - 32));
-                        var key = Encoding.UTF8.GetBytes(sha256Hash.Substring(sha256Hash.Length - 16));
+                        var aesKey = Encoding.UTF8.GetBytes(sha256Hash.Substring(sha256Hash.Length - 32));
+                        var aesIv = Encoding.UTF8.GetBytes(sha256Hash.Substring(sha256Hash.Length - 16));
 
-                        var aes = new Aes(iv, key);
+                        var aes = new Aes(aesKey, aesIv);
 
                         var decrypted = aes.DecryptFromBase64String(result.Data);
 
