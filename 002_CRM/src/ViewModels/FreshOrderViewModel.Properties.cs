@@ -577,10 +577,10 @@ namespace CRM.ViewModels
 										var supplierId = selectedCompanion.UserId;
 
 										Companion crossReference = null;
-										var refernces = await CompanionApi.MyCompanions(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, "", supplierId);
-										if (refernces != null && refernces.Any())
+										var references = await CompanionApi.MyCompanions(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, "", supplierId);
+										if (references != null && references.Any())
 										{
-											crossReference = refernces.FirstOrDefault();
+											crossReference = references.FirstOrDefault();
 										}
 										if (crossReference != null)
 										{
@@ -814,11 +814,11 @@ namespace CRM.ViewModels
 						}
 						else if (ProductsUnfiltered == null || ProductsUnfiltered.Count == 0)
 						{
-							var itemsx = await ProductApi.Products(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, selectedCompanion.UserId, "", "", selectedOrderItem.ProductName);
-							if (itemsx != null)
+							var serverProducts = await ProductApi.Products(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, selectedCompanion.UserId, "", "", selectedOrderItem.ProductName);
+							if (serverProducts != null)
 							{
 								item =
-								itemsx.FirstOrDefault();
+								serverProducts.FirstOrDefault();
 							}
 						}
 						else

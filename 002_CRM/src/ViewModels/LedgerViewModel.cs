@@ -430,10 +430,10 @@ namespace CRM.ViewModels
 
         protected async Task ExecuteDialCommand(object o)
         {
-            var comapnion = o as Helpers.Models.Companion;
-            if (comapnion != null)
+            var companion = o as Helpers.Models.Companion;
+            if (companion != null)
             {
-                await Utils.DialCall(page, comapnion.Name, comapnion.Cell, comapnion.Phone);
+                await Utils.DialCall(page, companion.Name, companion.Cell, companion.Phone);
             }
         }
 

@@ -41,10 +41,10 @@ namespace CRM.Services.Api
                         response.StatusCode == System.Net.HttpStatusCode.NoContent)
                     {
 
-                        var ip_tmp = String.Format("{0}", JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result));
-                        if (!string.IsNullOrEmpty(ip_tmp))
+                        var host = String.Format("{0}", JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result));
+                        if (!string.IsNullOrEmpty(host))
                         {
-                            CachedUrl = String.Format("http://{0}/", ip_tmp);
+                            CachedUrl = String.Format("http://{0}/", host);
                             return CachedUrl;
                         }
                         else
