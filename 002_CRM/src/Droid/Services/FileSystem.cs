@@ -204,23 +204,23 @@ namespace CRM.Droid.Services
 
                 var sqlitePath = CRMApp.dbPath;
 
-                // Copies in 4 KB chunks. The last Read can return fewer bytes, so only readerz
+                // Copies in 4 KB chunks. The last Read can return fewer bytes, so only bytesRead
                 // bytes are written.
-                byte[] bufferr = new byte[4096];
-                var readerz = 0;
+                byte[] buffer = new byte[4096];
+                var bytesRead = 0;
 
-                FileStream fisz = System.IO.File.OpenRead(sqlitePath);
+                FileStream input = System.IO.File.OpenRead(sqlitePath);
 
-                FileStream fosz = System.IO.File.Create(backupPath);
-                while ((readerz = fisz.Read(bufferr, 0, bufferr.Length)) > 0)
+                FileStream output = System.IO.File.Create(backupPath);
+                while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    fosz.Write(bufferr, 0, readerz);
+                    output.Write(buffer, 0, bytesRead);
                 }
-                fisz.Close();
-                fosz.Flush();
-                fosz.Close();
-                fisz.Dispose();
-                fosz.Dispose();
+                input.Close();
+                output.Flush();
+                output.Close();
+                input.Dispose();
+                output.Dispose();
 
                 return backupPath;
             }
@@ -247,21 +247,21 @@ namespace CRM.Droid.Services
                 if (System.IO.File.Exists(sqlitePath))
                     return false;
 
-                byte[] bufferr = new byte[4096];
-                var readerz = 0;
+                byte[] buffer = new byte[4096];
+                var bytesRead = 0;
 
-                FileStream fisz = System.IO.File.OpenRead(backupPath);
+                FileStream input = System.IO.File.OpenRead(backupPath);
 
-                FileStream fosz = System.IO.File.Create(sqlitePath);
-                while ((readerz = fisz.Read(bufferr, 0, bufferr.Length)) > 0)
+                FileStream output = System.IO.File.Create(sqlitePath);
+                while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    fosz.Write(bufferr, 0, readerz);
+                    output.Write(buffer, 0, bytesRead);
                 }
-                fisz.Close();
-                fosz.Flush();
-                fosz.Close();
-                fisz.Dispose();
-                fosz.Dispose();
+                input.Close();
+                output.Flush();
+                output.Close();
+                input.Dispose();
+                output.Dispose();
 
                 return true;
             }
