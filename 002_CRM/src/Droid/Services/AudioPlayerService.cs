@@ -37,9 +37,9 @@ namespace CRM.Droid.Services
             {
                 localUri = Android.Net.Uri.Parse(CACHE_PATH);
             }
-            catch (Exception exz)
+            catch (Exception ex)
             {
-                Console.WriteLine("Error parse uri: " + exz);
+                Console.WriteLine("Error parse uri: " + ex);
             }
             if (activity != null && localUri != null)
             {
