@@ -10,7 +10,7 @@ namespace CRM.Pages
     public partial class FreshOrder : ContentPage
     {
         /// <summary>
-        /// The lines of one draft order, under the header row (FreshOrder.8).
+        /// The lines of one draft order, under the header row (FreshOrder.DraftLinesTemplate).
         /// </summary>
         private DataTemplate CreateCompanionDetailTemplate()
         {

@@ -16,7 +16,7 @@ namespace CRM.Pages
         private Grid OutstandingDetails;
 
         /// <summary>
-        /// Builds one outstanding-bill row: the page's document template (MakePayment.3).
+        /// Builds one outstanding-bill row: the page's document template (MakePayment.DocumentTemplate).
         /// </summary>
         private sealed class OutstandingItemTemplate
         {

@@ -62,7 +62,7 @@ namespace CRM.Pages
 
         /// <summary>
         /// Builds one collection-link row with its share icon: the page's own LoadDataTemplate
-        /// (LorbeZa.dll.sgen.cs), whose columns match the link header.
+        /// (PaymentIn.LinkRow), whose columns match the link header.
         /// </summary>
         private sealed class LinkTemplate
         {

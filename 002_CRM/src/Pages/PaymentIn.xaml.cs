@@ -8,7 +8,7 @@ namespace CRM.Pages
     public partial class PaymentIn : ContentPage
     {
         /// <summary>
-        /// Page content is built in code (PaymentIn.2).
+        /// Page content is built in code (PaymentIn.InitializeComponent).
         /// </summary>
         public PaymentIn()
         {

@@ -8,7 +8,7 @@ namespace CRM.Pages
     {
         public PaymentOut(int userId, int PartyId, List<object> PartyCR, decimal PartyCRAmount, int TransAccId, List<object> TransDrList, List<object> TransCrList, string PartyName)
     	{
-	    	// Builds the page content (PaymentOut.2), so it must run before anything else is added to the
+	    	// Builds the page content (PaymentOut.InitializeComponent), so it must run before anything else is added to the
 	    	// page.
 	    	InitializeComponent();
 			

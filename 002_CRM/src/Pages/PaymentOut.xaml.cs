@@ -12,7 +12,7 @@ namespace CRM.Pages
     {
         public PaymentOut()
         {
-            // Must run first so the controls built in PaymentOut.2 exist.
+            // Must run first so the controls built in PaymentOut.InitializeComponent exist.
             InitializeComponent();
         }
 
