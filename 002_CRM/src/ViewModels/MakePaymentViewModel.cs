@@ -228,10 +228,10 @@ namespace CRM.ViewModels
                                         // tightest tier that still covers it. With tiers of 10
                                         // days at 2% and 30 days at 1%, a bill 15 days old gets
                                         // 1%. A bill older than the last tier gets no discount.
-                                        var v = DiscountProfileItems.Where(x => x.Days >= days).FirstOrDefault();
-                                        if (v != null)
+                                        var tier = DiscountProfileItems.Where(x => x.Days >= days).FirstOrDefault();
+                                        if (tier != null)
                                         {
-                                            item.Discount = v.Discount.GetValueOrDefault();
+                                            item.Discount = tier.Discount.GetValueOrDefault();
                                         }
                                     }
 
@@ -1012,7 +1012,7 @@ namespace CRM.ViewModels
                         {
                             // The discount is rounded per bill before it is summed. For example,
                             // 1234.56 at 2% gives 24.6912, which is stored as 24.69.
-                            item.DiscountAmount = Math.Round(item.PendingAmount.GetValueOrDefault() * profileItem.Discount.GetValueOrDefault() / (double)100, 2);
+                            item.DiscountAmount = Math.Round(item.PendingAmount.GetValueOrDefault() * profileItem.Discount.GetValueOrDefault() / 100, 2);
                             DiscountAmount += item.DiscountAmount.Value;
                         }
                     }
