@@ -93,13 +93,13 @@ namespace CRM.ViewModels
                      || x.CompanionCode.ToLower().StartsWith(term));
                 }
 
-                List<Companion> lstCompaniones;
+                List<Companion> companionsPage;
 
                 if (ListedCompanions != null && ListedCompanions.Any())
                 {
                     // Paging is applied in memory, after the whole matching set has been read from
                     // the local database.
-                    lstCompaniones = ListedCompanions.Skip(actualCompanionCount).Take(CompanionPageSize).Select(x => x.ToCompanionModel()).ToList();
+                    companionsPage = ListedCompanions.Skip(actualCompanionCount).Take(CompanionPageSize).Select(x => x.ToCompanionModel()).ToList();
                 }
                 else
                 {
@@ -108,22 +108,22 @@ namespace CRM.ViewModels
                     // no cached list. The server does its own paging with the same offset and page
                     // size.
                     if (CompanionsUnfiltered == null || (CompanionsUnfiltered.Count == 0 && !checkFromStart)) //Si no hay companiones cargadas para filtrar y no es busqueda con comodin...
-                        lstCompaniones = await CompanionApi.MyCompanions(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, string.Empty, string.Empty, term, actualCompanionCount, CompanionPageSize);
+                        companionsPage = await CompanionApi.MyCompanions(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, string.Empty, string.Empty, term, actualCompanionCount, CompanionPageSize);
                     else if (CompanionsUnfiltered == null || CompanionsUnfiltered.Count == 0) //Si es busqueda con comodin y no hay companiones cargadas para filtrar
                     {
                         // The '*' is put back on the term so the server also treats it as a
                         // wildcard search.
-                        lstCompaniones = await CompanionApi.MyCompanions(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, string.Empty, string.Empty, $"*{term}", actualCompanionCount, CompanionPageSize);
+                        companionsPage = await CompanionApi.MyCompanions(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, string.Empty, string.Empty, $"*{term}", actualCompanionCount, CompanionPageSize);
                     }
                     else if (checkFromStart)
                     {
-                        lstCompaniones = CompanionsUnfiltered.Where(x => x.Name.ToLower().StartsWith(term)
+                        companionsPage = CompanionsUnfiltered.Where(x => x.Name.ToLower().StartsWith(term)
                                                       || x.UserId.ToLower().StartsWith(term)
                                                       || x.Code.ToLower().StartsWith(term)).Skip(actualCompanionCount).Take(CompanionPageSize).ToList();
                     }
                     else
                     {
-                        lstCompaniones = CompanionsUnfiltered.Where(x => x.Name.ToLower().Contains(term)
+                        companionsPage = CompanionsUnfiltered.Where(x => x.Name.ToLower().Contains(term)
                                                        || x.UserId.ToLower().StartsWith(term)
                                                        || x.Code.ToLower().StartsWith(term)).Skip(actualCompanionCount).Take(CompanionPageSize).ToList();
                     }
@@ -139,11 +139,11 @@ namespace CRM.ViewModels
                 // Each outstanding entry is matched to a companion by Code against BuyerId. Only
                 // the first companion with that code receives the amount, and a later entry for
                 // the same buyer overwrites an earlier one.
-                if (Outstandings != null && Outstandings.Count > 0 && lstCompaniones != null && lstCompaniones.Count > 0)
+                if (Outstandings != null && Outstandings.Count > 0 && companionsPage != null && companionsPage.Count > 0)
                 {
                     foreach (var item in Outstandings)
                     {
-                        var comps = lstCompaniones.Where(x => x.Code == item.BuyerId).FirstOrDefault();
+                        var comps = companionsPage.Where(x => x.Code == item.BuyerId).FirstOrDefault();
                         if (comps != null)
                             comps.Receivable = item.PendingAmount;
                     }
@@ -153,13 +153,13 @@ namespace CRM.ViewModels
 
                 // A page shorter than the page size is taken as the last one. With a page size of
                 // 20 and 13 results, loading more stops. An empty or null page also stops it.
-                if (lstCompaniones == null || lstCompaniones.Count < CompanionPageSize)
+                if (companionsPage == null || companionsPage.Count < CompanionPageSize)
                 {
                     //Si no hay datos entonces no se puede cargar mas
                     CanLoadMoreCompanion = false;
                 }
 
-                return lstCompaniones;
+                return companionsPage;
             }
             catch (Exception ex)
             {

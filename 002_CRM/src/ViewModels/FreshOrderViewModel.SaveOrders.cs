@@ -36,7 +36,7 @@ namespace CRM.ViewModels
             try
             {
                 
-                long invcnt = 1;
+                long nextRef = 1;
 
                 foreach (var order in DraftOrders)
                 {
@@ -44,15 +44,15 @@ namespace CRM.ViewModels
                     // draft order gets the next Ref (max + 1) and all lines of one order share it;
                     // e.g. with max 41, the first order's lines get 42 and the next order's lines
                     // get 43.
-                    var intmax = await CRMApp.db.Orders.ExecuteScalarAsync<long?>("SELECT MAX(Ref) FROM Orders");
+                    var maxRef = await CRMApp.db.Orders.ExecuteScalarAsync<long?>("SELECT MAX(Ref) FROM Orders");
                     // An empty Orders table returns null, so the first Ref stays 1.
-                    if (intmax != null)
-                        invcnt = (long)intmax + 1;
+                    if (maxRef != null)
+                        nextRef = (long)maxRef + 1;
 
                     foreach (var item in order.OrderItems)
                     {
                         item.OrderDate = DateTime.Today;
-                        item.Ref = invcnt;
+                        item.Ref = nextRef;
                         item.IsDraft = isDraft;
                         item.Sync = false;
                        
@@ -126,16 +126,16 @@ namespace CRM.ViewModels
         {
             try
             {
-                long invcnt = 1;
+                long nextRef = 1;
 
-                var intmax = await CRMApp.db.Orders.ExecuteScalarAsync<long?>("SELECT MAX(Ref) FROM Orders");
-                if (intmax != null)
-                    invcnt = (long)intmax + 1;
+                var maxRef = await CRMApp.db.Orders.ExecuteScalarAsync<long?>("SELECT MAX(Ref) FROM Orders");
+                if (maxRef != null)
+                    nextRef = (long)maxRef + 1;
 
                 foreach (var item in OrderItems)
                 {
                     item.OrderDate = DateTime.Today;
-                    item.Ref = invcnt;
+                    item.Ref = nextRef;
                     item.IsDraft = isDraft;
                     item.Sync = false;
 
