@@ -857,12 +857,12 @@ public class PrescriptionPreviewViewModel: BindableObject
                 }
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Page page1;
-                    page1 = RootPage.PageForOption(new GalleryViewOptionItem() { Params = new object[] { images } });
-                    page1.Padding = new Thickness(0);
-                    if (page1 != null)
+                    Page galleryPage;
+                    galleryPage = RootPage.PageForOption(new GalleryViewOptionItem() { Params = new object[] { images } });
+                    galleryPage.Padding = new Thickness(0);
+                    if (galleryPage != null)
                     {
-                        this.page.Navigation.PushAsync(page1);
+                        this.page.Navigation.PushAsync(galleryPage);
                     }
                 });
             }
