@@ -101,8 +101,7 @@ public class PrescriptionPreviewViewModel: BindableObject
                         }
                         // Fetches with the signed-in user's workspace and credentials on every
                         // call. Any failure is shown to the user as an alert titled "Products".
-                        var lst = await OrderApi.RxOrderItems(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, CurrentOrder.SellerId, CurrentOrder.CustId, CurrentOrder.OrderNumber, "", 0, 100);
-                        return lst;
+                        return await OrderApi.RxOrderItems(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, CurrentOrder.SellerId, CurrentOrder.CustId, CurrentOrder.OrderNumber, "", 0, 100);
                     }
                     catch (Exception e)
                     {
