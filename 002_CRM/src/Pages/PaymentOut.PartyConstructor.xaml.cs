@@ -12,7 +12,7 @@ namespace CRM.Pages
 	    	// page.
 	    	InitializeComponent();
 			
-			var lblHead = this.AddPageHeaderLabel("Make Payment");
+			this.AddPageHeaderLabel("Make Payment");
 			
 		}
 
