@@ -228,10 +228,10 @@ namespace CRM.ViewModels
                                         // tightest tier that still covers it. With tiers of 10
                                         // days at 2% and 30 days at 1%, a bill 15 days old gets
                                         // 1%. A bill older than the last tier gets no discount.
-                                        var v = DiscountProfileItems.Where(x => x.Days >= days).FirstOrDefault();
-                                        if (v != null)
+                                        var tier = DiscountProfileItems.Where(x => x.Days >= days).FirstOrDefault();
+                                        if (tier != null)
                                         {
-                                            item.Discount = v.Discount.GetValueOrDefault();
+                                            item.Discount = tier.Discount.GetValueOrDefault();
                                         }
                                     }
 
@@ -376,10 +376,10 @@ namespace CRM.ViewModels
                             // from a hash of the user's password. Both byte arrays come from the
                             // tail of the same hash string: the last 32 and the last 16
                             // characters.
-                            var key = Helpers.Utils.getHashSha256(CRMApp.User.Password);
-                            var iv = Encoding.UTF8.GetBytes(key.Substring(key.Length - 32));
-                            var iv1 = Encoding.UTF8.GetBytes(key.Substring(key.Length - 16));
-                            var aesAlg = new Aes(iv, iv1);
+                            var passwordHash = Helpers.Utils.getHashSha256(CRMApp.User.Password);
+                            var aesKey = Encoding.UTF8.GetBytes(passwordHash.Substring(passwordHash.Length - 32));
+                            var aesIv = Encoding.UTF8.GetBytes(passwordHash.Substring(passwordHash.Length - 16));
+                            var aesAlg = new Aes(aesKey, aesIv);
 
                             var configs = JsonConvert.DeserializeObject<List<PaymentConfig>>(aesAlg.DecryptFromBase64String(response.Data));
 
@@ -1012,7 +1012,7 @@ namespace CRM.ViewModels
                         {
                             // The discount is rounded per bill before it is summed. For example,
                             // 1234.56 at 2% gives 24.6912, which is stored as 24.69.
-                            item.DiscountAmount = Math.Round(item.PendingAmount.GetValueOrDefault() * profileItem.Discount.GetValueOrDefault() / (double)100, 2);
+                            item.DiscountAmount = Math.Round(item.PendingAmount.GetValueOrDefault() * profileItem.Discount.GetValueOrDefault() / 100, 2);
                             DiscountAmount += item.DiscountAmount.Value;
                         }
                     }

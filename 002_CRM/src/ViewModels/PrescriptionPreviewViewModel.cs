@@ -101,8 +101,7 @@ public class PrescriptionPreviewViewModel: BindableObject
                         }
                         // Fetches with the signed-in user's workspace and credentials on every
                         // call. Any failure is shown to the user as an alert titled "Products".
-                        var lst = await OrderApi.RxOrderItems(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, CurrentOrder.SellerId, CurrentOrder.CustId, CurrentOrder.OrderNumber, "", 0, 100);
-                        return lst;
+                        return await OrderApi.RxOrderItems(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, CurrentOrder.SellerId, CurrentOrder.CustId, CurrentOrder.OrderNumber, "", 0, 100);
                     }
                     catch (Exception e)
                     {
@@ -857,12 +856,12 @@ public class PrescriptionPreviewViewModel: BindableObject
                 }
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Page page1;
-                    page1 = RootPage.PageForOption(new GalleryViewOptionItem() { Params = new object[] { images } });
-                    page1.Padding = new Thickness(0);
-                    if (page1 != null)
+                    Page galleryPage;
+                    galleryPage = RootPage.PageForOption(new GalleryViewOptionItem() { Params = new object[] { images } });
+                    galleryPage.Padding = new Thickness(0);
+                    if (galleryPage != null)
                     {
-                        this.page.Navigation.PushAsync(page1);
+                        this.page.Navigation.PushAsync(galleryPage);
                     }
                 });
             }

@@ -10,12 +10,12 @@ namespace CRM.Pages
     public partial class FreshOrder : ContentPage
     {
         /// <summary>
-        /// The lines of one draft order, under the header row (FreshOrder.8).
+        /// The lines of one draft order, under the header row (FreshOrder.DraftLinesTemplate).
         /// </summary>
         private DataTemplate CreateCompanionDetailTemplate()
         {
             var template = new DataTemplate();
-            var loader = new ans.ant { parentValues = new object[] { template, this }, root = root };
+            var loader = new DraftOrderTemplate.DraftOrderLinesTemplate { parentValues = new object[] { template, this }, root = root };
             ((Xamarin.Forms.Internals.IDataTemplate)template).LoadTemplate = loader.LoadDataTemplate;
             return template;
         }
