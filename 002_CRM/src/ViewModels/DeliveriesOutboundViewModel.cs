@@ -353,9 +353,7 @@ namespace CRM.ViewModels
                         {
 							// The position is read and discarded; any failure here is swallowed so
 							// the sheet request still runs.
-							var po = await CrossGeolocator.Current.GetPositionAsync();
-							var lat = po.Latitude;
-							var lng = po.Longitude;
+							await CrossGeolocator.Current.GetPositionAsync();
 						}
                         catch (Exception) { }
                         var results = await DeliveryApi.DeliverySheets(CRMApp.User.Workspace, CRMApp.User.Username,

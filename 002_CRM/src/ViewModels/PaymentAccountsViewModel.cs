@@ -113,7 +113,7 @@ namespace CRM.ViewModels
                 var orders = await CRMApp.db.Orders.QueryAsync(x => x.IsDraft == false && x.Sync == true && x.OrderDate <= System.DateTime.Today.AddDays(-15));
                 if (orders != null)
                 {
-                    var sz = await CRMApp.db.Orders.RemoveAsync(orders);
+                    await CRMApp.db.Orders.RemoveAsync(orders);
                 }
             });
         }

@@ -33,11 +33,10 @@ namespace CRM.Droid.Services
                 _mediaPlayer.Stop();
                 _isStopped = true;
             }
-            var CACHE_PATH = pathToSoundName;
             Android.Net.Uri localUri = null;
             try
             {
-                localUri = Android.Net.Uri.Parse(CACHE_PATH);
+                localUri = Android.Net.Uri.Parse(pathToSoundName);
             }
             catch (Exception ex)
             {
