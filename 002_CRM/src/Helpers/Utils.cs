@@ -116,12 +116,12 @@ namespace CRM.Helpers
             {
                 var data = Encoding.UTF8.GetBytes(text);
                 byte[] hash = new SHA256Managed().ComputeHash(data);
-                string sPwd = "";
+                string hexHash = "";
                 for (int i = 0; i < hash.Length; i++)
                 {
-                    sPwd += String.Format("{0:x2}", hash[i]);
+                    hexHash += String.Format("{0:x2}", hash[i]);
                 }
-                return sPwd;
+                return hexHash;
             }
             return null;
         }

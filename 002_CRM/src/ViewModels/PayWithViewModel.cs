@@ -587,16 +587,16 @@ namespace CRM.ViewModels
                         {
                             if (os.Selected)
                             {
-                                var oi = new AppPaymentItem();
-                                oi.DocumentNumber = os.DocumentNumber;
-                                oi.DocumentDate = os.DocumentDate;
-                                oi.Amount = os.Amount.GetValueOrDefault();
-                                oi.PendingAmount = os.PendingAmount.GetValueOrDefault();
-                                oi.GrossAmount = os.PendingAmount.GetValueOrDefault();
-                                oi.DiscountPerc = os.Discount.GetValueOrDefault();
-                                oi.DiscountAmount = os.DiscountAmount.GetValueOrDefault();
-                                oi.PaymentAmount = os.PendingAmount.GetValueOrDefault() - os.DiscountAmount.GetValueOrDefault();
-                                item.Items.Add(oi);
+                                var paymentItem = new AppPaymentItem();
+                                paymentItem.DocumentNumber = os.DocumentNumber;
+                                paymentItem.DocumentDate = os.DocumentDate;
+                                paymentItem.Amount = os.Amount.GetValueOrDefault();
+                                paymentItem.PendingAmount = os.PendingAmount.GetValueOrDefault();
+                                paymentItem.GrossAmount = os.PendingAmount.GetValueOrDefault();
+                                paymentItem.DiscountPerc = os.Discount.GetValueOrDefault();
+                                paymentItem.DiscountAmount = os.DiscountAmount.GetValueOrDefault();
+                                paymentItem.PaymentAmount = os.PendingAmount.GetValueOrDefault() - os.DiscountAmount.GetValueOrDefault();
+                                item.Items.Add(paymentItem);
                             }
                         }
                     }
@@ -658,16 +658,16 @@ namespace CRM.ViewModels
                         {
                             if (os.Selected)
                             {
-                                var oi = new AppPaymentItem();
-                                oi.DocumentNumber = os.DocumentNumber;
-                                oi.DocumentDate = os.DocumentDate;
-                                oi.Amount = os.Amount.GetValueOrDefault();
-                                oi.PendingAmount = os.PendingAmount.GetValueOrDefault();
-                                oi.GrossAmount = os.PendingAmount.GetValueOrDefault();
-                                oi.DiscountPerc = os.Discount.GetValueOrDefault();
-                                oi.DiscountAmount = os.DiscountAmount.GetValueOrDefault();
-                                oi.PaymentAmount = os.PendingAmount.GetValueOrDefault() - os.DiscountAmount.GetValueOrDefault();
-                                item.Items.Add(oi);
+                                var paymentItem = new AppPaymentItem();
+                                paymentItem.DocumentNumber = os.DocumentNumber;
+                                paymentItem.DocumentDate = os.DocumentDate;
+                                paymentItem.Amount = os.Amount.GetValueOrDefault();
+                                paymentItem.PendingAmount = os.PendingAmount.GetValueOrDefault();
+                                paymentItem.GrossAmount = os.PendingAmount.GetValueOrDefault();
+                                paymentItem.DiscountPerc = os.Discount.GetValueOrDefault();
+                                paymentItem.DiscountAmount = os.DiscountAmount.GetValueOrDefault();
+                                paymentItem.PaymentAmount = os.PendingAmount.GetValueOrDefault() - os.DiscountAmount.GetValueOrDefault();
+                                item.Items.Add(paymentItem);
                             }
                         }
                     }

@@ -72,17 +72,17 @@ namespace CRM.ViewModels
                 {
                     try
                     {
-                        var ra = await PaymentApi.PaymentAccounts(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, "Receipt", ReceiptAccounts.Count(), this.ReceiptAccounts.PageSize);
+                        var accounts = await PaymentApi.PaymentAccounts(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, "Receipt", ReceiptAccounts.Count(), this.ReceiptAccounts.PageSize);
                         // ShouldLoadMore is set back to true before the size check, so one full
                         // page re-enables paging after an earlier short page.
                         this.ReceiptAccounts.ShouldLoadMore = true;
                         // The page size compared here is taken from PaymentAccounts; both
                         // collections use 50, so the two sizes must be kept equal.
-                        if (ra == null || ra.Count < this.PaymentAccounts.PageSize)
+                        if (accounts == null || accounts.Count < this.PaymentAccounts.PageSize)
                         {
                             ReceiptAccounts.ShouldLoadMore = false;
                         }
-                        return ra;
+                        return accounts;
                     }
                     catch (Exception exc)
                     {
