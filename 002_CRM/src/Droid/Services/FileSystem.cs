@@ -217,39 +217,7 @@ namespace CRM.Droid.Services
 
                 var sqlitePath = CRMApp.dbPath;
 
-                // Copies in 4 KB chunks. The last Read can return fewer bytes, so only bytesRead
-                // bytes are written.
-                byte[] buffer = new byte[4096];
-                var bytesRead = 0;
-
-                FileStream input = System.IO.File.OpenRead(sqlitePath);
-
-                FileStream output = null;
-                try
-                {
-                    output = System.IO.File.Create(backupPath);
-                    while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        output.Write(buffer, 0, bytesRead);
-                    }
-                    input.Close();
-                    output.Flush();
-                    output.Close();
-                }
-                catch
-                {
-                    if (output != null)
-                    {
-                        output.Dispose();
-                        System.IO.File.Delete(backupPath);
-                    }
-                    throw;
-                }
-                finally
-                {
-                    input.Dispose();
-                }
-                output.Dispose();
+                CopyFile(sqlitePath, backupPath);
 
                 return backupPath;
             }
@@ -257,6 +225,46 @@ namespace CRM.Droid.Services
             {
             }
             return null;
+        }
+
+        /// <summary>
+        /// Copies in 4 KB chunks. The last Read can return fewer bytes, so only bytesRead bytes are
+        /// written. A copy that fails partway is deleted and the error rethrown, so no truncated
+        /// file is left.
+        /// </summary>
+        private static void CopyFile(string sourcePath, string targetPath)
+        {
+            byte[] buffer = new byte[4096];
+            var bytesRead = 0;
+
+            FileStream input = System.IO.File.OpenRead(sourcePath);
+
+            FileStream output = null;
+            try
+            {
+                output = System.IO.File.Create(targetPath);
+                while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    output.Write(buffer, 0, bytesRead);
+                }
+                input.Close();
+                output.Flush();
+                output.Close();
+            }
+            catch
+            {
+                if (output != null)
+                {
+                    output.Dispose();
+                    System.IO.File.Delete(targetPath);
+                }
+                throw;
+            }
+            finally
+            {
+                input.Dispose();
+            }
+            output.Dispose();
         }
 
         /// <summary>
@@ -276,37 +284,7 @@ namespace CRM.Droid.Services
                 if (System.IO.File.Exists(sqlitePath))
                     return false;
 
-                byte[] buffer = new byte[4096];
-                var bytesRead = 0;
-
-                FileStream input = System.IO.File.OpenRead(backupPath);
-
-                FileStream output = null;
-                try
-                {
-                    output = System.IO.File.Create(sqlitePath);
-                    while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        output.Write(buffer, 0, bytesRead);
-                    }
-                    input.Close();
-                    output.Flush();
-                    output.Close();
-                }
-                catch
-                {
-                    if (output != null)
-                    {
-                        output.Dispose();
-                        System.IO.File.Delete(sqlitePath);
-                    }
-                    throw;
-                }
-                finally
-                {
-                    input.Dispose();
-                }
-                output.Dispose();
+                CopyFile(backupPath, sqlitePath);
 
                 return true;
             }
