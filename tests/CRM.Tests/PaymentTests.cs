@@ -17,7 +17,7 @@ namespace CRM.Tests
         {
             var phone = Retailer();
             phone.Do("menu");
-            Assert.Contains("1. INV-115 | 10-", phone.Do("tap Invoices"));
+            Assert.Contains($"1. INV-115 | {DateTime.Today.AddDays(-3):dd}-", phone.Do("tap Invoices"));
             var detail = phone.Do("row 1");
             Assert.Contains("Feverin 500mg Tab, 10x10 | 100 | 0", detail);
             Assert.Contains("Amoxa 250mg Cap, 10x10 | 10 | 0", detail);
@@ -37,7 +37,7 @@ namespace CRM.Tests
             Assert.Contains("Med Supply Distributors | 13888.00", phone.Do("tap PAYMENT LINKS"));
             // The link's bills come ticked, each less its early-payment tier: 8400 at 1% and 5600 at 2%.
             var bills = phone.Do("row 1");
-            Assert.Contains("INV-108 | (1%) | 01-", bills);
+            Assert.Contains($"INV-108 | (1%) | {DateTime.Today.AddDays(-12):dd}-", bills);
             Assert.Contains("₹ 14000.00", bills);
             Assert.Contains("-196.00", bills);
             phone.Do("tap PAY WITH ....");
