@@ -27,11 +27,12 @@ namespace CRM.Helpers
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A string that starts with the current culture's currency symbol, matched
-            // case-insensitively, is parsed as a decimal. Anything else goes back through Convert.
-            if (targetType == typeof(decimal) && value is string && ((string)value).StartsWith(NumberFormatInfo.CurrentInfo.CurrencySymbol, true, culture))
+            // A string, with or without the current culture's currency symbol, is parsed as a
+            // decimal; one that holds no amount leaves the source as it is. Anything else goes
+            // back through Convert.
+            if (targetType == typeof(decimal) && value is string)
             {
-                return decimal.Parse((string)value, NumberStyles.Currency);
+                return decimal.TryParse((string)value, NumberStyles.Currency, NumberFormatInfo.CurrentInfo, out var amount) ? amount : Binding.DoNothing;
             }
             return Convert(value, targetType, parameter, culture);
         }
