@@ -72,6 +72,8 @@ namespace CRM.Tests
             // Care Chemist's stored point is not taken for the customer opened next.
             phone.Do("row 1");
             phone.Do("back");
+            // Leaving the customer lets go of the GPS updates that opening it started.
+            Assert.False(CRM.CrossDevice.CrossGeolocator.Current.IsListening);
             Assert.Contains("Fresh Start Pharmacy", phone.Do("row 3"));
             phone.Do("tap LOCATION");
             Assert.Contains("Nothing to update!", phone.Do("tap \"MARK LOCATION\""));

@@ -74,6 +74,8 @@ namespace CRM.Tests
             phone.Do("tap delete4.png");
             Assert.Equal("Would you like to delete: Feverin 500mg Tab", Asked(phone));
             Assert.Contains("list orderItemList: (empty)", phone.Do("answer Yes"));
+            // With scheme editing on, a free figure typed where the scheme gives none stays.
+            Assert.Contains("Feverin 500mg Tab, 10x10 | 1 | 14.00 | 70.00", Do(phone, "type product fever", "row productList 1", "type Free 1", "type quantity 5", "tap Add"));
         }
 
         [Fact]
@@ -83,6 +85,14 @@ namespace CRM.Tests
             Assert.DoesNotContain("Feverin", Do(phone, "tap Fresh Order", "row 1", "type product a"));
             Assert.Contains("Amoxa 250mg Cap", phone.Screen().ToString());
             Assert.Contains("Feverin 500mg Tab", phone.Do("type product *a"));
+        }
+
+        [Fact]
+        public void ACompanionSearchMatchesTheNamesStartAndWithALeadingStarAnyPart()
+        {
+            var phone = Session.SignIn(fixture, "Distributor", "medsupply", "dist@123");
+            Assert.DoesNotContain("City Pharmacy", Do(phone, "tap Fresh Order", "wait 2", "type \"Search Companion\" harm"));
+            Assert.Contains("City Pharmacy", phone.Do("type \"Search Companion\" *harm"));
         }
 
         [Fact]
@@ -100,7 +110,9 @@ namespace CRM.Tests
         public void OrdersShowTheirLinesAndRepeatOrderCopiesThemForTheSupplier()
         {
             var phone = Retailer();
-            Do(phone, "tap Orders", "tap SO1001");
+            Do(phone, "tap Orders", "tap SO1003");
+            // Each order shows its own delivery option, not the one opened before.
+            Assert.Contains("label: Delivery to Store", Do(phone, "back", "tap SO1001"));
             Assert.Contains("Allerfree 10mg Tab, 10x10", phone.Screen().ToString());
             var fresh = phone.Do("tap REPEAT ORDER");
             Assert.Contains("label: Med Supply Distributors (medsupply)", fresh);

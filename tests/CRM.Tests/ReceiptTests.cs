@@ -44,19 +44,29 @@ namespace CRM.Tests
             phone.Do("menu");
             phone.Do("tap Receipts");
             phone.Do("tap add.png");
-            Assert.Contains("Error Updating Receipt. Exception: Amount is Required!", phone.Do("tap UPDATE RECEIPT"));
-            phone.Do("answer Ok");
-            phone.Do("type \"Amount Received\" 500");
+            // The placeholder "Select Customer" is no customer.
             Assert.Contains("Error Updating Receipt. Exception: Select Customer!", phone.Do("tap UPDATE RECEIPT"));
             phone.Do("answer Ok");
             // A customer chosen again, after another, shows its own bills.
             phone.Do("tap Select Customer");
             phone.Do("row 2");
             phone.Do("tap CONTINUE RECEIPT");
+            Assert.Contains("Error Updating Receipt. Exception: Amount is Required!", phone.Do("tap UPDATE RECEIPT"));
+            phone.Do("answer Ok");
             phone.Do("tap \"City Pharmacy\"");
             Assert.Contains("1. INV-104 |", phone.Do("row 1"));
             phone.Do("tap [ ]");
             Assert.Contains("entry Amount Received: 3200", phone.Do("tap CONTINUE RECEIPT"));
+            // Another customer, chosen and left without bills, takes neither those bills nor their amount.
+            phone.Do("tap \"Care Chemist\"");
+            phone.Do("row 3");
+            var other = phone.Do("back");
+            Assert.Contains("label: Select Bills", other);
+            Assert.Contains("entry Amount Received: 0", other);
+            phone.Do("tap \"Fresh Start Pharmacy\"");
+            phone.Do("row 1");
+            phone.Do("tap [ ]");
+            phone.Do("tap CONTINUE RECEIPT");
             phone.Do("pick picker Cheque");
             phone.Do("type \"Cheque Number\" 445566");
             Assert.Contains("? Information: Receipt updated successful!", phone.Do("tap UPDATE RECEIPT"));

@@ -115,7 +115,7 @@ namespace CRM.ViewModels
                         // wildcard search.
                         companionsPage = await CompanionApi.MyCompanions(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, string.Empty, string.Empty, $"*{term}", actualCompanionCount, CompanionPageSize);
                     }
-                    else if (checkFromStart)
+                    else if (!checkFromStart)
                     {
                         companionsPage = CompanionsUnfiltered.Where(x => x.Name.ToLower().StartsWith(term)
                                                       || x.UserId.ToLower().StartsWith(term)

@@ -220,8 +220,8 @@ namespace CRM.ViewModels
 					try
 					{
 						// Only the first comma-separated scheme is applied, and it must have the
-						// form "buy+free", for example "10+2". If either part fails to parse, Free
-						// stays 0 and Quantity keeps what was entered.
+						// form "buy+free", for example "10+2". If either part fails to parse, no free
+						// units are worked out and Quantity keeps what was entered.
 						var sch = SelectedProduct.ApplicableScheme.Split(',')[0].Split('+');
 						if (sch.Length > 1)
 						{
@@ -263,9 +263,11 @@ namespace CRM.ViewModels
 					{
 					}
 					// Setting Quantity here goes through its setter, which recomputes
-					// ProductAmount from the adjusted quantity.
+					// ProductAmount from the adjusted quantity. When the scheme gives no free
+					// units, a free figure the user entered with scheme editing on stays.
 					Quantity = qty;
-					Free = free;
+					if (free > 0 || EnableSchemeEdit == false)
+						Free = free;
 				}
 			}
 		}

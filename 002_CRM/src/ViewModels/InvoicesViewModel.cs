@@ -109,6 +109,9 @@ namespace CRM.ViewModels
                         }
 
                         var items = await InvoiceApi.InvoiceItems(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, SelectedInvoice.SupplierId, SelectedInvoice.BuyerId, SelectedInvoice.BillNumber);
+                        // All of an invoice's items come in this one call, so reaching their end asks
+                        // for no more; choosing another invoice loads its items all the same.
+                        InvoiceItems.ShouldLoadMore = false;
                         // The picture column, whose tap opens the gallery, shows once a line has pictures.
                         IsImageVisible = items != null && items.Any(i => i.ImageUrls != null && i.ImageUrls.Count > 0);
                         return items;

@@ -399,8 +399,8 @@ namespace CRM.ViewModels
         }
         
         /// <summary>
-        /// The finalizer unhooks the position handler and stops listening, because
-        /// CrossGeolocator.Current keeps the handler and this object alive until that happens.
+        /// The finalizer unhooks the position handler and stops listening, as leaving the detail
+        /// page does; while the handler is hooked, CrossGeolocator.Current keeps this object alive.
         /// </summary>
         ~MyCompanionsViewModel()
         {
@@ -761,6 +761,13 @@ namespace CRM.ViewModels
                                 // subscribing it more than once.
                                 CrossGeolocator.Current.PositionChanged -= Current_PositionChanged;
                                 CrossGeolocator.Current.PositionChanged += Current_PositionChanged;
+                                // Leaving the detail page lets go of the updates again, so the
+                                // geolocator holds neither the handler nor this view model.
+                                page.Disappearing += (sender, e) =>
+                                {
+                                    CrossGeolocator.Current.PositionChanged -= Current_PositionChanged;
+                                    CrossGeolocator.Current.StopListeningAsync().ConfigureAwait(false);
+                                };
 
                                 if (!CrossGeolocator.Current.IsListening)
                                 {

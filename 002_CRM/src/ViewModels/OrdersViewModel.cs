@@ -168,15 +168,17 @@ namespace CRM.ViewModels
                         {
                             OrderItems.Clear();
                         }
+                        DeliveryOption = null;
 
                         var orderItems = await OrderApi.OrderItems(CRMApp.User.Workspace, CRMApp.User.Username, CRMApp.User.Password, supplierId, buyerId, orderNumber);
+                        // An order's items come in one call, so reaching their end asks for no more.
+                        OrderItems.ShouldLoadMore = false;
                         if (orderItems != null && orderItems.Count > 0)
                         {
                             foreach (var item in orderItems)
                             {
-                                // DeliveryOption is taken from the first item that has one and is
-                                // then kept; it is not reset when another order is selected, so a
-                                // value set earlier stays.
+                                // DeliveryOption is taken from the first item that has one; it was
+                                // cleared above, so another order's value does not stay.
                                 if (string.IsNullOrEmpty(DeliveryOption))
                                     DeliveryOption = item.DeliveryOption;
                                 // Each item gets a back reference to the order it was loaded for,

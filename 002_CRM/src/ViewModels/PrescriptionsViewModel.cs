@@ -53,8 +53,8 @@ namespace CRM.ViewModels
 
         Command itemTapCommand;
         /// <summary>
-        /// Only read by the order items collection, whose loader always clears and refetches, so
-        /// this stays true and does not stop repeated loads.
+        /// Only read by the order items collection, whose loader clears and refetches; it turns
+        /// false once an order's items have come, so reaching their end does not load them again.
         /// </summary>
         bool CanLoadMore = true;
         public const string ItemTapCommandPropertyName = "ItemTapCommand";
@@ -182,6 +182,8 @@ namespace CRM.ViewModels
                         }
                         // Only the first 100 items of an order are requested, from offset 0.
                         List<ZenvoVoOrderItem> order_item_list = await OrderApi.RxOrderItems(workspace, username, password, order.SellerId, order.CustId, order.OrderNumber, "", 0, 100);
+                        // These are all the items asked for, so reaching their end asks for no more.
+                        CanLoadMore = false;
                         if (order_item_list != null && order_item_list.Count > 0) {
                             foreach (var o in order_item_list) {
                                 // Each item keeps a reference to its order so item views can reach

@@ -232,7 +232,15 @@ namespace CRM.ViewModels
                 OnPropertyChanged(nameof(SelectedCompanion));
 
                 // Bills from the previous customer are dropped before the new customer's discount
-                // profiles and bills are fetched.
+                // profiles and bills are fetched, and with them the bills ticked for that customer
+                // and the amount worked out from them.
+                if (Outstandings.Any(x => x.Selected))
+                {
+                    TotalToPay = 0;
+                    DiscountAmount = 0;
+                    Amount = 0;
+                }
+                SelectedBills = null;
                 Outstandings.Clear();
 
                 if (selectedCompanion == null)
@@ -476,7 +484,8 @@ namespace CRM.ViewModels
                         throw new Exception("Select Mode Of Payment!");
                     }
 
-                    if (SelectedCompanion == null)
+                    // The placeholder "Select Customer" has no code, so it counts as no customer.
+                    if (SelectedCompanion == null || string.IsNullOrEmpty(SelectedCompanion.CompanionCode))
                     {
                         throw new Exception("Select Customer!");
                     }
